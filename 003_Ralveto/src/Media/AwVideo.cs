@@ -1,0 +1,151 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+using AviFile;
+
+using Ralveto.FrameProcessing;
+using System.Threading;
+
+
+namespace Ralveto.Media
+{
+    public class AwVideo
+    {
+        public PixelFormat pixelFormat;
+        AviManager aviManager;
+        VideoStream aviStream;
+        private bool recordProcessed;
+
+        public AwVideo()
+        {
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool StartVideo(float _fps, string DatVideoFileName, Avi.AVICOMPRESSOPTIONS options)
+        {
+            try
+            {
+                AddAwVideo(_fps, DatVideoFileName, options);
+                recordProcessed = true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool StartVideo(float _fps, string DatVideoFileName, [MarshalAs(UnmanagedType.U1)] bool _compressionOptions)
+        {
+            try
+            {
+                AddAwVideo(_fps, DatVideoFileName, _compressionOptions);
+                recordProcessed = true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool StopVideo()
+        {
+            try
+            {
+                // The flag is cleared first and the short sleep gives a frame already being added
+                // time to finish before the file is closed.
+                this.recordProcessed = false;
+                Thread.Sleep(10);
+                this.aviManager.Close();
+
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public bool RecordingProcessed
+        {
+            get { return recordProcessed; }
+        }
+
+        /// <summary>
+        /// With no stream yet, a default options struct is returned instead of null.
+        /// </summary>
+        public Avi.AVICOMPRESSOPTIONS CompressedOptions
+        {
+            get
+            {
+                if (aviStream != null)
+                {
+                    return aviStream.CompressOptions;
+                }
+                else
+                {
+                    Avi.AVICOMPRESSOPTIONS emptyOptions = new Avi.AVICOMPRESSOPTIONS();
+                    return emptyOptions;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Errors while adding a frame are swallowed, so a failed frame is dropped and recording
+        /// goes on.
+        /// </summary>
+        public void AddFrame(Bitmap bitmap)
+        {
+            try
+            {
+                aviStream.AddFrame(bitmap);
+            }
+            catch (Exception ex) { }
+        }
+
+        public double FrameRate
+        {
+            get
+            {
+                if (aviStream != null)
+                {
+                    return aviStream.FrameRate;
+                }
+                return 0;
+            }
+
+        }
+
+        private void AddAwVideo(float _fps, string DatVideoFileName, Avi.AVICOMPRESSOPTIONS options)
+        {
+            Bitmap bitmap = null;
+            aviManager = new AviManager(DatVideoFileName, false);
+
+            //Creating aviStreams with format parameters
+            int remainder = (FrameProcessing.Processing.Width * 3) % 4;
+            int stride = (FrameProcessing.Processing.Width + remainder) * 3;
+            bitmap = new Bitmap(FrameProcessing.Processing.Width, FrameProcessing.Processing.Height);
+
+            aviStream = aviManager.AddVideoStream(options, _fps, bitmap);
+        }
+
+
+        private void AddAwVideo(float _fps, string DatVideoFileName, [MarshalAs(UnmanagedType.U1)] bool _compressionOptions)
+        {
+            aviManager = new AviManager(DatVideoFileName, false);
+
+            //Creating aviStreams with format parameters
+            int remainder = (FrameProcessing.Processing.Width * 3) % 4;
+            int stride = (FrameProcessing.Processing.Width + remainder) * 3;
+
+            // The buffer size passed is stride times height, so it depends on the padded stride
+            // above.
+            aviStream = aviManager.AddVideoStream(_compressionOptions, _fps, stride * FrameProcessing.Processing.Height, FrameProcessing.Processing.Width, FrameProcessing.Processing.Height, this.pixelFormat);
+
+        }
+    }
+}
