@@ -56,6 +56,10 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
             AsyncCameraCapture result = new AsyncCameraCapture(count, wasCapturing, stateObject);
             try
             {
+                // Registered before capture starts; completion looks the provider up here, so a
+                // frame or timeout that completes the operation must find the entry.
+                lock(locker)
+                    association.Add(result, controller);
                 // Subscribed before capture starts so the first frame is not lost.
                 controller.ImageTransaction += result.OnImageCapture;
                 result.OperationCompleted += userCallback;
@@ -64,11 +68,6 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 // The timer is armed last, so a timeout cannot fire before the operation is wired
                 // up.
                 result.StartTimeMonitoring(millisecondsTimeout);
-                // Registered after the timer is armed; completion looks the provider up here, so a
-                // frame or timeout that completes the operation before this line runs finds no
-                // entry.
-                lock(locker)
-                    association.Add(result, controller);
                 return result;
             }
             catch
@@ -77,6 +76,8 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 // provider.
                 controller.ImageTransaction -= result.OnImageCapture;
                 result.OperationCompleted -= userCallback;
+                lock(locker)
+                    association.Remove(result);
                 result.Dispose();
                 throw;
             }
