@@ -26,10 +26,9 @@ namespace OpenCvSharp
         }
 
         /// <summary>Writes a 3-channel B, G, R image of the writer's size as the next frame.</summary>
-        public static int WriteFrame(CvVideoWriter writer, IplImage image)
+        public static void WriteFrame(CvVideoWriter writer, IplImage image)
         {
             writer.Writer.AddFrame(image.ImageData, image.WidthStep);
-            return 1;
         }
 
         /// <summary>Finishes the file; null and a writer already released are allowed.</summary>
@@ -126,7 +125,10 @@ namespace OpenCvSharp
             }
         }
 
-        /// <summary>Pumps the Windows Forms message loop for about delay ms; no key is ever reported (-1).</summary>
+        /// <summary>
+        /// Pumps the Windows Forms message loop for about delay ms (once for delay &lt;= 0); no key is
+        /// ever reported (-1).
+        /// </summary>
         public static int WaitKey(int delay)
         {
             Stopwatch watch = Stopwatch.StartNew();
