@@ -37,9 +37,8 @@ namespace Ralveto.FrameProcessing
 
             colorProcessing = new ColorReconstructionProcessing();
             
-            // Static value shared by all instances; 2 matches neither branch in
-            // ColorReconstructionProcessing, so the Grab methods leave the means from earlier
-            // calls in place.
+            // Static value shared by all instances; 2 is the demosaic on the Bayer grid in
+            // ConstructColor, 0 and 1 go through ColorReconstructionProcessing.
             ColorReconstructionProcessing.ColorReconstructionAlgorithm = 2;
             
             // A 3x3 row-major matrix. Each row sums to 1.2 - 0.1 - 0.1 = 1.0, so a grey pixel

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Windows.Forms;
-using AviFile;
 using System.Threading;
 
 namespace Ralveto.FrameProcessing
@@ -660,9 +659,9 @@ namespace Ralveto.FrameProcessing
                 tB = (int)((*(processedData + i) & 65535) >> bitShift - 8);
                 if (tB > 255) tB = 255;
                 
-                tempDataRGB[idxRGB] = (byte)tR;
+                tempDataRGB[idxRGB] = (byte)tB;
                 tempDataRGB[idxRGB + 1] = (byte)tG;
-                tempDataRGB[idxRGB + 2] = (byte)tB;
+                tempDataRGB[idxRGB + 2] = (byte)tR;
 
                 tempDataRGB[idxRGB + 3] = 255;
                          
@@ -677,9 +676,9 @@ namespace Ralveto.FrameProcessing
                                                      
                tempDataRGBmono[idxRGB + 3] = 255;
                   
-                    imageData.ProcessedDataARGBByte[idxRGB] = (byte)tR; 
+                    imageData.ProcessedDataARGBByte[idxRGB] = (byte)tB; 
                     imageData.ProcessedDataARGBByte[idxRGB + 1] = (byte)tG;
-                    imageData.ProcessedDataARGBByte[idxRGB + 2] = (byte)tB;
+                    imageData.ProcessedDataARGBByte[idxRGB + 2] = (byte)tR;
                     imageData.ProcessedDataARGBByte[idxRGB + 3] = 255;
 
                     imageData.ProcessedDataRGBByte[ipos + 2] = (byte)tR;

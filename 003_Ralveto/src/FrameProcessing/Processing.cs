@@ -5,14 +5,8 @@ using System.Timers;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
-using EMotion;
-using AFE_Module;
-using AviFile;
 using Ralveto;
-using Ralveto.Vision;
 using Ralveto.Drivers;
-using Ralveto.Misc;
-using Ralveto.Drivers.Filter;
 using Ralveto.Imaging;
 using System.Drawing;
 #endregion

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ralveto.Media;
 using System.Drawing.Imaging;
 using System.Drawing;
-using Ralveto.Gui;
 
 namespace Ralveto.FrameProcessing
 {
