@@ -59,17 +59,19 @@ namespace Ralveto.Tests
             Assert.True(bgr[i + 2] > 150 && bgr[i] < 20);
         }
 
-        [Fact]
-        public void BrightnessScalesTheOutput()
+        [Theory]
+        [InlineData(0, 120, 240)]
+        [InlineData(1, 100, 200)]
+        public void BrightnessScalesTheOutput(int fpAlgorithm, int expectedBefore, int expectedAfter)
         {
-            Processing p = NewProcessing(0);
+            Processing p = NewProcessing(fpAlgorithm);
             p.RunImageProcessingAlgorithms(RedSites(400), 2);
             int before = p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).R;
             p.brightness.Value = 2;
             p.RunImageProcessingAlgorithms(RedSites(400), 2);
             int after = p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).R;
-            Assert.Equal(120, before);
-            Assert.Equal(240, after);
+            Assert.Equal(expectedBefore, before);
+            Assert.Equal(expectedAfter, after);
         }
 
         [Fact]
@@ -132,7 +134,7 @@ namespace Ralveto.Tests
 
         /// <summary>Job 23: a snapshot holds the frame processed while it waited, and keeps it.</summary>
         [Fact]
-        public void SnapshotTakesRawAndProcessedOfTheNextFrame()
+        public async Task SnapshotTakesRawAndProcessedOfTheNextFrame()
         {
             Processing p = NewProcessing(0);
             bool done = false;
@@ -146,7 +148,7 @@ namespace Ralveto.Tests
             });
             Snapshot snapshot = p.TakeSnapshost();
             Volatile.Write(ref done, true);
-            feeder.Wait(5000);
+            await feeder;
 
             Assert.Equal(800, snapshot.rawImage[1, 0]);
             Assert.True(snapshot.processedImage.GetPixel(W / 2, H / 2).R > 150);

@@ -342,8 +342,8 @@ namespace Ralveto.FrameProcessing
                 {
                     // Snapshot capture: only done while TakeSnapshost is waiting with
                     // GetRawProcessedData set.
-                    rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
                     GetProcessedImage = CreateBitmap(processedByteDataMono, rotation, Width, Height);
+                    rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
                 }
 
                 processedData = processedByteData;
@@ -730,10 +730,11 @@ namespace Ralveto.FrameProcessing
             if (GetRawProcessedData)
             {
                 imageData.SetDataRaw(data);
-                rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
 
                 bmp = CreateBitmap(tempDataRGB, rotation, Width, Height);
                 GetProcessedImage = bmp;
+                // Set last: TakeSnapshost stops waiting when it sees rawImg.
+                rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
             }
 
 

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Runtime.InteropServices;
 using OpenCvSharp;
 using Ralveto.Imaging;
@@ -76,8 +75,8 @@ namespace Ralveto.FrameProcessing
 
             if (GetRawProcessedData)
             {
-                rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
                 GetProcessedImage = CreateBitmap(imageData.ProcessedDataARGBByte, rotation, Width, Height);
+                rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
             }
 
             return imageData.ProcessedDataRGBByte;
