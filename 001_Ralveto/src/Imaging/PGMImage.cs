@@ -322,7 +322,7 @@ namespace Ralveto.Imaging
         public static explicit operator PGMImage(Bitmap bmp)
         {
             //NOTE: PGM format with PGM image in R^16
-            // 2^24 / 2^16 ~= 2^8 (256)
+            // The mean of red, green and blue, scaled from 8 to 16 bits (x257)
             PGMImage temp = new PGMImage(bmp.Width, bmp.Height, defaultBitsPerPixel); //always create with 16 bpp for we most resolution available
             double unitConvFactor = 257;
             int bogusRed;
@@ -330,10 +330,10 @@ namespace Ralveto.Imaging
                 for (int j = 0; j < temp.width; j++)
                 {
                     bogusRed = (int)bmp.GetPixel(j, i).ToArgb();
-                    bogusRed &= 0x00FF0000;
-                    bogusRed += (bmp.GetPixel(j, i).ToArgb() & 0x0000FF00);
+                    bogusRed = (bogusRed >> 16) & 0xFF;
+                    bogusRed += (bmp.GetPixel(j, i).ToArgb() >> 8) & 0xFF;
                     bogusRed += (bmp.GetPixel(j, i).ToArgb() & 0x000000FF);
-                    bogusRed *= (int)(unitConvFactor / 3);
+                    bogusRed = (int)(bogusRed * unitConvFactor / 3);
                     temp[i, j] = bogusRed & 0x0000ffff; 
                 }
    
@@ -388,7 +388,7 @@ namespace Ralveto.Imaging
                 if (this.width < 0 || this.height < 0)
                     throw new FormatException("Invalid image dimensions");
                 //number of bytes for each pixel
-                int bytesPerPixel = (int)(Math.Ceiling(Math.Round(Math.Log(value, 2)) / 8));
+                int bytesPerPixel = value > 255 ? 2 : 1;
                 this.maxGreyValue = value;
                 this.BitsPerPixel = bytesPerPixel * 8;
                 this.rawData = new byte[checked(this.Width * this.Height * bytesPerPixel)];

@@ -366,7 +366,7 @@ namespace Ralveto.Imaging
                 if (this.width < 0 || this.height < 0)
                     throw new FormatException("Invalid image dimensions");
                 //number of bytes for each channel (one channel contains one color - red, green and blue)
-                int bytesPerChannel = (int)(Math.Ceiling(Math.Round(Math.Log(value, 2)) / 8));
+                int bytesPerChannel = value > 255 ? 2 : 1;
                 this.maxColorIntensity = value;
                 this.BitsPerPixel = (bytesPerChannel * 8) * 3; // "3" colour channels (red, blue and green)
                 this.rawData = new byte[checked((this.Width * this.Height * bytesPerChannel ) * 3)]; // "3" colour channels (red, blue and green)

@@ -76,7 +76,7 @@ namespace Ralveto.Imaging.Processing
             {
                 int tempI = (i + yOff);
                 int tempJ = (j + xOff);
-                if (tempI < 0 || tempJ < 0 || tempI > yOff + height || tempJ > xOff + width)
+                if (tempI < yOff || tempJ < xOff || tempI >= yOff + height || tempJ >= xOff + width)
                     throw new InvalidOperationException("Index out of bounds");
                 return image[i + yOff, j + xOff];
             }

@@ -1,0 +1,66 @@
+using System.Drawing;
+using System.IO;
+using Ralveto.Imaging;
+using Ralveto.Imaging.ColorProcessing;
+using Xunit;
+
+namespace Ralveto.Tests
+{
+    public class ColorReconstructorTests
+    {
+        static readonly int Orange = Color.FromArgb(200, 100, 50).ToArgb();
+
+        /// <summary>An 8x8 mosaic of one colour (red 200, green 100, blue 50) laid out in the given pattern.</summary>
+        static PGMImage Mosaic(DebayerDecorator.Pattern pattern, int bits)
+        {
+            // Colour of the top-left 2x2 cell, row by row, for each pattern.
+            int[][] cells = { new[] { 200, 100, 100, 50 }, new[] { 100, 200, 50, 100 },
+                              new[] { 50, 100, 100, 200 }, new[] { 100, 50, 200, 100 } };
+            var image = new PGMImage(8, 8, bits);
+            for (int i = 0; i < 8; i++)
+                for (int j = 0; j < 8; j++)
+                    image[i, j] = cells[(int)pattern][(i % 2) * 2 + j % 2] << (bits - 8);
+            return image;
+        }
+
+        static PPMImage SavedAsPpm(ColorReconstructor colour)
+        {
+            var ms = new MemoryStream();
+            colour.Save(ms);
+            ms.Position = 0;
+            return PPMImage.FromStream(ms);
+        }
+
+        // Job 13: a Bayer frame debayered and a four-line-sequential frame reconstructed, both saved as PPM.
+        [Fact]
+        public void ReconstructedColourIsSavedAsPpm()
+        {
+            var debayered = SavedAsPpm(new DebayerDecorator(Mosaic(DebayerDecorator.Pattern.RGGB, 8), DebayerDecorator.Pattern.RGGB));
+            Assert.Equal(8, debayered.Width);
+            Assert.Equal(Orange, debayered[3, 4]);
+
+            // Source rows repeat: unused, red, green, blue.
+            var lines = new PGMImage(2, 8, 12);
+            for (int i = 0; i < 8; i++)
+                for (int j = 0; j < 2; j++)
+                    lines[i, j] = new[] { 0, 200, 100, 50 }[i % 4] << 4;
+            var interpolated = SavedAsPpm(new LinearInterpolator4LS(lines));
+            Assert.Equal(6, interpolated.Height);
+            for (int i = 0; i < 6; i++)
+                Assert.Equal(Orange, interpolated[i, 1]);
+        }
+
+        [Theory]
+        [InlineData(DebayerDecorator.Pattern.RGGB, 8)]
+        [InlineData(DebayerDecorator.Pattern.GRBG, 16)]
+        [InlineData(DebayerDecorator.Pattern.BGGR, 10)]
+        [InlineData(DebayerDecorator.Pattern.GBRG, 12)]
+        public void EachPatternAndDepthGivesTheSameColourInside(DebayerDecorator.Pattern pattern, int bits)
+        {
+            var colour = new DebayerDecorator(Mosaic(pattern, bits), pattern);
+            for (int i = 2; i < 6; i++)
+                for (int j = 2; j < 6; j++)
+                    Assert.Equal(Orange, colour[i, j]);
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Ralveto.Imaging;
+using Xunit;
+
+namespace Ralveto.Tests
+{
+    public class NetpbmTests
+    {
+        static MemoryStream Text(string s) { return new MemoryStream(Encoding.ASCII.GetBytes(s)); }
+
+        static MemoryStream Saved(RawImage image)
+        {
+            var ms = new MemoryStream();
+            image.Save(ms);
+            ms.Position = 0;
+            return ms;
+        }
+
+        // Job 10: P5 written and read back, P2 text read back, and the Bitmap conversions both ways.
+        [Fact]
+        public void PgmRoundTripsThroughP5P2AndBitmap()
+        {
+            var pgm = new PGMImage(3, 2, 16);
+            pgm[0, 0] = 0; pgm[0, 2] = 257 * 128; pgm[1, 1] = 65535;
+            pgm.Tags.Add("camera 1");
+
+            var p5 = PGMImage.FromStream(Saved(pgm));
+            Assert.Equal(new[] { "camera 1" }, p5.Tags);
+            var p2 = PGMImage.FromStream(Text(pgm.ToString()));
+            foreach (var back in new[] { p5, p2 })
+            {
+                Assert.Equal(3, back.Width);
+                Assert.Equal(2, back.Height);
+                Assert.Equal(257 * 128, back[0, 2]);
+                Assert.Equal(65535, back[1, 1]);
+            }
+
+            using (Bitmap bmp = pgm)
+            {
+                Assert.Equal(Color.FromArgb(128, 128, 128).ToArgb(), bmp.GetPixel(2, 0).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(1, 1).ToArgb());
+                var fromBmp = (PGMImage)bmp;
+                Assert.Equal(0, fromBmp[0, 0]);
+                Assert.Equal(257 * 128, fromBmp[0, 2]);
+                Assert.Equal(65535, fromBmp[1, 1]);
+            }
+        }
+
+        [Fact]
+        public void HeaderCommentsAndMaxValueSetTheSampleSize()
+        {
+            // A comment after the max value ends the header; 255 means one byte per sample.
+            var p5 = PGMImage.FromStream(new MemoryStream(
+                Encoding.ASCII.GetBytes("P5\n2 1\n255# last\n").Concat(new byte[] { 7, 200 }).ToArray()));
+            Assert.Equal(8, p5.BitsPerPixel);
+            Assert.Equal(new[] { " last" }, p5.Tags);
+            Assert.Equal(200, p5[0, 1]);
+
+            // Any max value above 255 takes two bytes per sample.
+            var p2 = PGMImage.FromStream(Text("P2\n# comment\n2 1\n300\n7 300\n"));
+            Assert.Equal(16, p2.BitsPerPixel);
+            Assert.Equal(300, p2[0, 1]);
+            Assert.Equal(48, PPMImage.FromStream(Text("P3\n1 1\n300\n300 0 0\n")).BitsPerPixel);
+        }
+
+        [Fact]
+        public void MalformedInputIsRejected()
+        {
+            Assert.Throws<FormatException>(() => PGMImage.FromStream(Text("P6\n1 1\n255\n\0\0\0")));
+            Assert.Throws<FormatException>(() => PGMImage.FromStream(Text("P5\n2 2\n255\n\0")));
+            Assert.Throws<FormatException>(() => PGMImage.FromStream(Text("P5\n2 2\n")));
+            Assert.Throws<FormatException>(() => PPMImage.FromStream(Text("P3\n1 x\n255\n")));
+            Assert.Throws<ArgumentException>(() => PGMImage.FromFile("image.txt"));
+            Assert.Throws<ArgumentException>(() => new PGMImage(2, 2, 8, new byte[3]));
+            Assert.Throws<InvalidOperationException>(() => new PGMImage(2, 2, 8)[2, 0]);
+        }
+
+        // Job 11: P6 written and read back, P3 text read back, and the Bitmap conversions both ways.
+        [Fact]
+        public void PpmRoundTripsThroughP6P3AndBitmap()
+        {
+            int color = Color.FromArgb(200, 100, 50).ToArgb();
+            var ppm = new PPMImage(2, 2, 8);
+            ppm[0, 1] = color;
+            ppm[1, 0] = Color.White.ToArgb();
+
+            var p6 = PPMImage.FromStream(Saved(ppm));
+            var p3 = PPMImage.FromStream(Text(ppm.ToString()));
+            foreach (var back in new[] { p6, p3 })
+            {
+                Assert.Equal(2, back.Width);
+                Assert.Equal(color, back[0, 1]);
+                Assert.Equal(Color.Black.ToArgb(), back[1, 1]);
+            }
+
+            using (Bitmap bmp = ppm)
+            {
+                Assert.Equal(color, bmp.GetPixel(1, 0).ToArgb());
+                Assert.Equal(color, ((PPMImage)bmp)[0, 1]);
+            }
+        }
+
+        [Fact]
+        public void SixteenBitPpmKeepsEightBitColours()
+        {
+            var ppm = new PPMImage(1, 1, 16);
+            int color = Color.FromArgb(1, 128, 255).ToArgb();
+            ppm[0, 0] = color;
+            Assert.Equal(color, ppm[0, 0]);
+            Assert.Throws<InvalidOperationException>(() => ppm[0, 0] = 0x00123456);
+        }
+    }
+}
