@@ -178,8 +178,9 @@ namespace Ralveto.Components
                 {
                     RichTextBox rtbox = (TextBox as RichTextBox);
                     // Text end before appending, so that only the new text is selected for
-                    // indenting.
+                    // indenting; the caret goes there so the previous message is not replaced.
                     int initialEndLine = rtbox.Text.Length;
+                    rtbox.Select(initialEndLine, 0);
                     rtbox.SelectionColor = eventType == TraceEventType.Error ? ErrorColor :
                                            eventType == TraceEventType.Warning ? WarningColor :
                                            eventType == TraceEventType.Verbose ? VerboseColor : TextBox.ForeColor;
