@@ -40,7 +40,7 @@ namespace Ralveto.Tests
                 Assert.Equal(Color.Blue.ToArgb(), Painted(display, 80, 80).ToArgb());
                 display.ZoomIn();
                 Assert.Equal(Color.White.ToArgb(), Painted(display, 15, 15).ToArgb());
-                Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), Painted(display, 80, 80).ToArgb());
+                Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), Painted(display, 60, 60).ToArgb());
             }
         }
 
