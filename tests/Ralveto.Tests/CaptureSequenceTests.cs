@@ -45,8 +45,7 @@ namespace Ralveto.Tests
             using (var camera = new LinearCameraModel())
             {
                 camera.StartCapture();
-                // Two frames: a single one could arrive before the wait begins, whose pulse would be lost.
-                Assert.Equal(2, camera.CaptureSequence(2, 5000).Count());
+                Assert.Single(camera.CaptureSequence(1, 5000));
                 Assert.Single(camera.CaptureSequenceAsync(1, 5000).Result);
                 Assert.True(camera.IsCapturing);
                 camera.StopCapture();

@@ -403,13 +403,14 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 if(!wasCapturing)
                     controller.StartCapture();
                 
-                // If the last frame arrives before this lock is taken, its Pulse is lost and Wait
-                // runs until the timeout.
+                // A last frame that arrived before this lock was taken has already filled the
+                // list, so the wait is skipped rather than left to the timeout; a count of zero still
+                // waits for the timeout, as the asynchronous sequence does.
                 lock (images)
                 {
                     // Wait releases the lock so handlers can add frames, and returns false on
                     // timeout.
-                    if (!System.Threading.Monitor.Wait(images, millisecondsTimeout))
+                    if ((count == 0 || images.Count < count) && !System.Threading.Monitor.Wait(images, millisecondsTimeout))
                         throw new TimeoutException("Fail to grab images. Connection timeout.");
                 }
             }
