@@ -201,7 +201,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         // Only sensors that have a matching processor and a valid
                                         // frame are processed. senId and frameMiliseconds are left
                                         // holding the last sensor processed, and the events below
-                                        // use them.
+                                        // use its time stamp.
                                         if ((f.SenId < sensors) && (f.Valid==1))
                                         {
                                             frameMiliseconds = Convert.ToUInt32(f.TimeStamp.TotalMilliseconds);
@@ -232,7 +232,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         }
                                         if (ImageTransaction != null)
                                         {
-                                            ImageTransaction(this, new ImageReceivedEventArgs(_frameCounter, f.Width, f.Height, 10, frameMiliseconds, im[senId].dataRawPixels2Byte, c));
+                                            ImageTransaction(this, new ImageReceivedEventArgs(_frameCounter, f.Width, f.Height, 10, frameMiliseconds, im[c].dataRawPixels2Byte, c));
                                         }
 
                                         c++;

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing.Imaging;
 using System.Threading;
-using Ralveto.Registers;
-using Ralveto.UsbProtocol;
 using Ralveto.Drivers.Grabbers.NanEye;
 using Ralveto.Algorithms;
-using GeneralFpgaAlgorithms;
 namespace Ralveto.Drivers.Grabbers 
 {
     /// <summary>

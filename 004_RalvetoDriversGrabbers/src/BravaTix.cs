@@ -318,6 +318,7 @@ namespace Ralveto.Drivers.Grabbers
              if(payload.Address>=0x00100000)
             {   
                 manager[payload.SensorID].SetFPGAValue((UInt32)payload.Address, (UInt32)payload.Value);
+                fpgaValues[new KeyValuePair<int, int>(payload.SensorID, payload.Address)] = payload.Value;
             }
             else
             {
@@ -338,12 +339,11 @@ namespace Ralveto.Drivers.Grabbers
         }
 
         /// <summary>
-        /// A controller is appended only when manId is past the end, so asking for index 3 on an
-        /// empty list adds one at index 0 and then fails on index 3.
+        /// Controllers are appended until there is one at manId.
         /// </summary>
         public Ralveto.Algorithms.AutomaticExposureControlHardware AutomaticExpControl(int manId)
         {
-            if (autoExpControl.Count <= manId)
+            while (autoExpControl.Count <= manId)
                 autoExpControl.Add(new AutomaticExposureControlNanoUSB(new Ralveto.Algorithms.AutomaticExposureControlHardware(), this));
             return autoExpControl[manId].aec;
         }

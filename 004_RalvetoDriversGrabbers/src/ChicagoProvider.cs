@@ -115,7 +115,7 @@ namespace Ralveto.Drivers.Grabbers
 
         public ChicagoEFM01Provider()
         {
-            Location.viewer = Ralveto.Viewer.Chicago;
+            Location.viewer = Viewer.Chicago;
             provider = new BravaTix();
             
 
@@ -209,7 +209,7 @@ namespace Ralveto.Drivers.Grabbers
 
         public ChicagoEFM01StereoProvider()
         {
-            Location.viewer = Ralveto.Viewer.Chicago;
+            Location.viewer = Viewer.Chicago;
             provider = new BravaTix();
 
 
@@ -304,7 +304,7 @@ namespace Ralveto.Drivers.Grabbers
 
         public ChicagoNanoUSB2Provider()
         {
-            Location.viewer = Ralveto.Viewer.Chicago;
+            Location.viewer = Viewer.Chicago;
             provider = new BravaTix();
 
 

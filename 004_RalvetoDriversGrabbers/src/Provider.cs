@@ -2,14 +2,10 @@
 
 using System;
 using System.Collections.Generic;
-using AW.NanEye;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Marshal = System.Runtime.InteropServices.Marshal;
 using Ralveto.Drivers;
-using NLog;
-using Ralveto.Drivers.Grabbers.Cesys;
-using Ralveto.Drivers.Grabbers.Cesys.EventArgs;
 using Ralveto.Drivers.Grabbers;
 using Ralveto.Algorithms;
 
@@ -358,13 +354,10 @@ namespace Ralveto.Drivers.Grabbers
         public NanEye2DNanoUSB2Provider()
         {
             this.provider = new NanEyeNanoUSB2Provider();
-            // The same handler is attached to the wrapper's ImageProcessed and to its
-            // ImageProcessed1. The wrapper's ImageProcessed adds subscribers straight to the
-            // underlying Bravatix, and its ImageProcessed1 is raised from that provider's
-            // ImageProcessed too. One frame can therefore reach provider_ImageProcessed twice, and
-            // each time it goes out on both ImageProcessed and ImageProcessed2.
+            // Only the wrapper's ImageProcessed is hooked: its ImageProcessed1 is raised by the
+            // same Bravatix event, so hooking both would bring every frame here twice. Each frame
+            // goes out on both ImageProcessed and ImageProcessed2.
             this.provider.ImageProcessed += new EventHandler<OnImageReceivedBitmapEventArgs>(this.provider_ImageProcessed);
-            this.provider.ImageProcessed1 += new EventHandler<OnImageReceivedBitmapEventArgs>(this.provider_ImageProcessed);
 
             // Any failure in the start-up writes is swallowed, including one from the exposure
             // control call. The object is still built, and the sensor then runs with whatever
