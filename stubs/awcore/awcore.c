@@ -173,11 +173,12 @@ int ManagerInit(int m)
 
 int FinishDestination(int handle, int m);
 
+/* Taking down a manager that is already down is no error: Dispose and the finalizer both do. */
 int ManagerDeInit(int m)
 {
     int e = enter(m);
     if (e)
-        return leave(e);
+        return leave(e == E_NOT_INIT ? E_OK : e);
     leave(E_OK);
     for (int i = 0; i < AW_MAX_DEST; i++)
         if (mgr[m].dest[i].open)

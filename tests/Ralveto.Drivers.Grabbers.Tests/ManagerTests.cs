@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ralveto.Drivers.Grabbers.NanEye;
+using Xunit;
+
+namespace Ralveto.Drivers.Grabbers.Tests
+{
+    /// <summary>
+    /// The manager as BravaTix drives it. No processor is set up, so the manager's own thread
+    /// pulls no frames and every frame goes to the test.
+    /// </summary>
+    public class ManagerTests : BoardTest
+    {
+        static RawFrame Next(Manager m, List<ArgbFrame> argb = null)
+        {
+            var raw = new List<RawFrame> { new RawFrame(250, 250) };
+            argb = argb ?? new List<ArgbFrame> { new ArgbFrame(250, 250) };
+            Assert.True(WaitFor(() => m.GetNextFrame(argb, raw)));
+            return raw[0];
+        }
+
+        /// <summary>Job 30: sources, sensor configuration, destination, pipe config, error text.</summary>
+        [Fact]
+        public void ManagerRunsSourcesSensorDestinationAndPipe()
+        {
+            Manager m = OpenManager();
+            m.SetBinFile("nanousb2_fpga_v07.bin");
+            m.SetSensor(3);
+            var sensor = new Sensor(0, 0, 0, 0, 0, 1.8);
+            m.ConfigureSensor(sensor);
+            m.SetSource(new SensorSource(0));
+            double bright = Next(m).Data.Average(v => v);
+            sensor.Exposure = 200;
+            m.ConfigureSensor(sensor);
+            double dark = Next(m).Data.Average(v => v);
+            Assert.True(dark < bright / 2, dark + " " + bright);
+
+            string file = Path.GetTempFileName();
+            var destination = new FileDestination(file);
+            m.AddDestination(destination);
+            ushort[] first = Next(m).Data;
+            Next(m);
+            m.FinishDestination(destination);
+            Assert.Equal(2, destination.FrameCount);
+            var replay = new FileSource(file);
+            m.SetSource(replay);
+            Assert.Equal(2, replay.FrameCount);
+            Assert.Equal(first, Next(m).Data);
+
+            m.SetSource(new PatternGeneratorSource(250, 250, PatternGeneratorSource.PatternType.Red));
+            var pipe = new PipeConfig();
+            pipe.DeMosaic.Enable = true;
+            pipe.Brightness = 40;
+            Assert.Equal(0, m.SetPipeConfig(pipe, 0));
+            var argb = new List<ArgbFrame> { new ArgbFrame(250, 250) };
+            Next(m, argb);
+            Assert.Equal(unchecked((int)0xFFFF2828), argb[0].Data[125 * 250 + 125]);
+
+            Exception e = Assert.Throws<Exception>(() => m.SetSource(new FileSource(file + ".missing")));
+            Assert.Contains("cannot be opened", e.Message);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void CallsTheBoardRefusesThrowItsErrorText()
+        {
+            Manager m = OpenManager();
+            var sensor = new SensorSource(0);
+            m.SetSource(sensor);
+            Assert.False(sensor.Pausable);
+            Assert.Contains("cannot be paused", Assert.Throws<Exception>(() => sensor.Pause()).Message);
+            string notVideo = Path.GetTempFileName();
+            File.WriteAllBytes(notVideo, new byte[64]);
+            Assert.Contains("not a 250x250 raw video", Assert.Throws<Exception>(() => m.SetSource(new FileSource(notVideo))).Message);
+            File.Delete(notVideo);
+            Assert.NotEqual(0, m.SetPipeConfig(new PipeConfig(), 1));
+
+            Manager.ClearManager();
+            Assert.Contains("not initialised", Assert.Throws<Exception>(() => m.SetSensor(3)).Message);
+        }
+
+        /// <summary>A file that ends before its header's frame count is a board error.</summary>
+        [Fact]
+        public void TruncatedFileRaisesTheBoardErrorEvent()
+        {
+            Manager m = OpenManager();
+            string file = Path.GetTempFileName();
+            var destination = new FileDestination(file);
+            m.SetSource(new SensorSource(0));
+            m.AddDestination(destination);
+            Next(m);
+            m.FinishDestination(destination);
+            byte[] data = File.ReadAllBytes(file);
+            data[7] = 2;
+            File.WriteAllBytes(file, data);
+            int errors = 0;
+            m.BoardErrorEvent += (s, e) => errors++;
+            m.SetSource(new FileSource(file));
+            Next(m);
+            var raw = new List<RawFrame> { new RawFrame(250, 250) };
+            var argb = new List<ArgbFrame> { new ArgbFrame(250, 250) };
+            Assert.Throws<Exception>(() => WaitFor(() => m.GetNextFrame(argb, raw)));
+            Assert.Equal(1, errors);
+            File.Delete(file);
+        }
+    }
+}
