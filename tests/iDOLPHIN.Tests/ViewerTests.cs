@@ -1,0 +1,168 @@
+using Ralveto.Drivers.Grabbers;
+using Ralveto.FrameProcessing;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace iDOLPHIN.Tests
+{
+    /// <summary>Jobs 1 to 9 of the program, each through the form on the stand-in board.</summary>
+    public class ViewerTests : IClassFixture<Viewer>
+    {
+        private readonly Viewer v;
+        private const string ImageFolder = @"C:\iDOLPHIN_IMG";
+
+        public ViewerTests(Viewer viewer)
+        {
+            v = viewer;
+        }
+
+        private int Register(int address)
+        {
+            var provider = (NanEye2DNanoUSB2Provider)v.Field("provider");
+            return provider.ReadRegister(new NanEyeRegisterPayload(false, address, true, 0, 0));
+        }
+
+        [Fact]
+        public void Job1_StartOpensTheWindowSetsUpTheBoardAndMakesTheImageFolder()
+        {
+            Assert.True(v.Do(f => f.Visible));
+            Assert.Equal("iDOLPHIN Viewer v2.0", v.Do(f => f.Text).Trim());
+            Assert.True(Directory.Exists(Path.Combine(v.Folder, ImageFolder)));
+            Assert.Equal(3, Register(2));
+            Assert.Equal(1, Register(7));
+            Assert.Equal(1.25f, ProcessingWrapper.pr[0].colorReconstruction.BlueGain);
+        }
+
+        [Fact]
+        public void Job2_PlayShowsFramesFromTheBoardAndPauseStopsThem()
+        {
+            v.PlayUntilFrame();
+            Image first = v.Do(f => f.Controls["VideoBox"].BackgroundImage);
+            Viewer.Until(() => v.Do(f => f.Controls["VideoBox"].BackgroundImage) != first);
+
+            v.Play(false);
+            Thread.Sleep(200);
+            Assert.Null(v.Do(f => f.Controls["VideoBox"].BackgroundImage));
+        }
+
+        [Fact]
+        public void Job3_ZoomGoesThroughTheFourSizesAndStopsAtBothEnds()
+        {
+            v.Play(true);
+            foreach (int size in new[] { 500, 750, 1000, 1000 })
+            {
+                v.Click("BZoomIn");
+                Assert.Equal(new Size(size, size), v.Do(f => f.Controls["VideoBox"].Size));
+            }
+            foreach (int size in new[] { 750, 500, 250, 250 })
+            {
+                v.Click("BZoomOut");
+                Assert.Equal(new Size(size, size), v.Do(f => f.Controls["VideoBox"].Size));
+            }
+            v.Play(false);
+        }
+
+        [Fact]
+        public void Job5_BrightnessSliderSetsTheBrightness()
+        {
+            v.Do(f =>
+            {
+                var slider = (TrackBar)f.Controls["trackBarBrigtness"];
+                slider.Value = 250;
+                Viewer.Raise(f, "trackBarBrigtness_Scroll", slider);
+            });
+            Assert.Equal(2.5f, ProcessingWrapper.pr[0].brightness.Value);
+            v.Do(f =>
+            {
+                var slider = (TrackBar)f.Controls["trackBarBrigtness"];
+                slider.Value = 120;
+                Viewer.Raise(f, "trackBarBrigtness_Scroll", slider);
+            });
+        }
+
+        [Fact]
+        public void Job6_ScreenshotWritesTheFrameAsJpegWhilePlayingOnly()
+        {
+            v.PlayUntilFrame();
+            v.Click("BScreenshot");
+            string jpeg = Assert.Single(v.Files("*_image.jpg"));
+            using (var image = new Bitmap(jpeg))
+            {
+                Assert.Equal(ImageFormat.Jpeg.Guid, image.RawFormat.Guid);
+                Assert.Equal(new Size(250, 250), image.Size);
+            }
+            File.Delete(jpeg);
+
+            v.Play(false);
+            v.Do(f => Viewer.Raise(f, "BScreenshot_Click", f.Controls["BScreenshot"]));
+            Assert.Empty(v.Files("*_image.jpg"));
+        }
+
+        [Fact]
+        public void Job7_RecordWritesAnAviUntilTheSecondClick()
+        {
+            v.PlayUntilFrame();
+            IAsyncResult recording = v.Form.BeginInvoke((Action)(() => ((Button)v.Form.Controls["BRecording"]).PerformClick()));
+            Viewer.Until(() => !string.IsNullOrEmpty(v.Do(f => f.Controls["BRecording"].Text)));
+            Thread.Sleep(200);
+            v.Click("BRecording");
+            Assert.True(recording.AsyncWaitHandle.WaitOne(5000), "the recording loop did not end");
+
+            string avi = Assert.Single(v.Files("*.avi"));
+            byte[] data = File.ReadAllBytes(avi);
+            int frames = BitConverter.ToInt32(data, 48);
+            Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(data, 0, 4));
+            Assert.True(frames > 1, "frames: " + frames);
+            Assert.True(data.Length > frames * 250 * 250 * 3);
+            v.Play(false);
+            File.Delete(avi);
+        }
+
+        [Fact]
+        public void Job8_EffectsDialogStartsFromTheSlotsAndAppliesChanges()
+        {
+            v.Play(true);
+            int[] start = null;
+            string shown = v.ClickWithDialog("BEffects", dialog =>
+            {
+                start = new int[8];
+                string[] names = { "trackBarGrey", "trackBarRed", "trackBarGreen1", "trackBarGreen2", "trackBarBlue",
+                                   "trackBarRegister2", "trackBarRegister7", "trackBarRegister8" };
+                for (int i = 0; i < 8; i++)
+                    start[i] = ((TrackBar)dialog.Controls[names[i]]).Value;
+                foreach (var change in new[] { Tuple.Create("trackBarGrey", 512), Tuple.Create("trackBarRed", 150), Tuple.Create("trackBarRegister8", 0) })
+                {
+                    var bar = (TrackBar)dialog.Controls[change.Item1];
+                    bar.Value = change.Item2;
+                    Viewer.Raise(dialog, "trackBar_Scroll", bar);
+                }
+            });
+            v.Play(false);
+
+            Assert.Equal("EffectsForm", shown);
+            Assert.Equal(new[] { 400, 100, 86, 85, 125, 3, 1, 2 }, start);
+            Assert.Equal(new[] { 512, 150, 86, 85, 125, 3, 1, 0 }, (int[])v.Field("EffectValue"));
+            var provider = (NanEye2DNanoUSB2Provider)v.Field("provider");
+            Assert.Equal(512, provider.AutomaticExpControl().TargetGreyValue);
+            Assert.Equal(1.5f, ProcessingWrapper.pr[0].colorReconstruction.RedGain);
+            Assert.Equal(0, Register(8));
+        }
+
+        [Fact]
+        public void Job9_FolderButtonMakesAMissingFolderAgainWithoutTheDialog()
+        {
+            v.Play(true);
+            Directory.Delete(Path.Combine(v.Folder, ImageFolder));
+            string shown = v.ClickWithDialog("BFolder", dialog => { });
+            v.Play(false);
+
+            Assert.Contains("MessageBox", shown);
+            Assert.True(Directory.Exists(Path.Combine(v.Folder, ImageFolder)));
+        }
+    }
+}
