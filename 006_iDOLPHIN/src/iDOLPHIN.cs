@@ -761,7 +761,7 @@ namespace iDOLPHIN
                 }
 
      
-                BitmapIMG.Save(saveFile + @"_image.jpg");
+                BitmapIMG.Save(saveFile + @"_image.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
                 player.Play();
             }
         }

@@ -27,12 +27,19 @@ namespace iDOLPHIN.Tests
             File.Copy(wav, Path.Combine(Folder, "shutter-sound.wav"));
             Environment.CurrentDirectory = Folder;
 
-            ui = new Thread(() => typeof(IDOLPHIN).Assembly.EntryPoint.Invoke(null, null));
+            Exception failed = null;
+            ui = new Thread(() =>
+            {
+                try { typeof(IDOLPHIN).Assembly.EntryPoint.Invoke(null, null); }
+                catch (Exception e) { failed = e; }
+            });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
             IDOLPHIN form = null;
-            Until(() => (form = Application.OpenForms.OfType<IDOLPHIN>().FirstOrDefault()) != null && form.IsHandleCreated);
+            Until(() => failed != null || (form = Application.OpenForms.OfType<IDOLPHIN>().FirstOrDefault()) != null && form.IsHandleCreated);
+            if (failed != null)
+                throw failed;
             Form = form;
         }
 

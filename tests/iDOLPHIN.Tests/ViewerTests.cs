@@ -54,15 +54,12 @@ namespace iDOLPHIN.Tests
         public void Job3_ZoomGoesThroughTheFourSizesAndStopsAtBothEnds()
         {
             v.Play(true);
-            foreach (int size in new[] { 500, 750, 1000, 1000 })
+            foreach (var step in new[] { "BZoomIn:1", "BZoomIn:2", "BZoomIn:3", "BZoomIn:3", "BZoomOut:2", "BZoomOut:1", "BZoomOut:0", "BZoomOut:0" })
             {
-                v.Click("BZoomIn");
-                Assert.Equal(new Size(size, size), v.Do(f => f.Controls["VideoBox"].Size));
-            }
-            foreach (int size in new[] { 750, 500, 250, 250 })
-            {
-                v.Click("BZoomOut");
-                Assert.Equal(new Size(size, size), v.Do(f => f.Controls["VideoBox"].Size));
+                v.Click(step.Split(':')[0]);
+                int zoom = int.Parse(step.Split(':')[1]);
+                Assert.Equal(zoom, v.Field("Zoom"));
+                Viewer.Until(() => v.Do(f => f.Controls["VideoBox"].Size) == new Size(250 * (zoom + 1), 250 * (zoom + 1)));
             }
             v.Play(false);
         }
