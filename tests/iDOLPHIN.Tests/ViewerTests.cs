@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -61,6 +62,53 @@ namespace iDOLPHIN.Tests
                 Assert.Equal(zoom, v.Field("Zoom"));
                 Viewer.Until(() => v.Do(f => f.Controls["VideoBox"].Size) == new Size(250 * (zoom + 1), 250 * (zoom + 1)));
             }
+            v.Play(false);
+        }
+
+        /// <summary>
+        /// Waits for two new frames in the video box and names the edge strip that is brightest:
+        /// the board's scene brightens from left to right and is even from top to bottom.
+        /// </summary>
+        private string BrightSide()
+        {
+            Image shown = v.Do(f => f.Controls["VideoBox"].BackgroundImage);
+            for (int i = 0; i < 2; i++)
+            {
+                Image last = shown;
+                Viewer.Until(() => (shown = v.Do(f => f.Controls["VideoBox"].BackgroundImage)) != last && shown != null);
+            }
+            double[] sum = new double[4];
+            using (Bitmap frame = v.Do(f => new Bitmap(shown)))
+                for (int a = 2; a < 248; a++)
+                    for (int b = 2; b < 40; b++)
+                    {
+                        sum[0] += frame.GetPixel(b, a).GetBrightness();
+                        sum[1] += frame.GetPixel(249 - b, a).GetBrightness();
+                        sum[2] += frame.GetPixel(a, b).GetBrightness();
+                        sum[3] += frame.GetPixel(a, 249 - b).GetBrightness();
+                    }
+            return new[] { "left", "right", "top", "bottom" }[Array.IndexOf(sum, sum.Max())];
+        }
+
+        [Fact]
+        public void Job4_RotateAndMirrorTurnAndFlipTheFrame()
+        {
+            v.PlayUntilFrame();
+            Assert.Equal("right", BrightSide());
+            // Rotation goes 1 (90 clockwise), 2 (180), 3 (-90), 4 (none); mirroring comes first.
+            foreach (string side in new[] { "bottom", "left", "top", "right" })
+            {
+                v.Click("BRotation");
+                Assert.Equal(side, BrightSide());
+            }
+            v.Click("BReverse");
+            Assert.Equal("left", BrightSide());
+            v.Click("BRotation");
+            Assert.Equal("top", BrightSide());
+            v.Click("BRotation");
+            v.Click("BRotation");
+            v.Click("BRotation");
+            v.Click("BReverse");
             v.Play(false);
         }
 
