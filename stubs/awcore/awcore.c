@@ -480,7 +480,7 @@ static void sensor_frame(Manager *s, uint16_t *raw)
             s->noise = s->noise * 1103515245u + 12345u;
             int n = (int)((s->noise >> 16) % 7) - 3;
             raw[y * AW_W + x] = (uint16_t)clamp(black + (int)(scene * tint[site(x, y)] * exposure
-                                                             * gain * 700.0) + n, 0, 1023);
+                                                             * gain * 400.0) + n, 0, 1023);
         }
 }
 
