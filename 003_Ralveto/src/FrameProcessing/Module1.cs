@@ -40,9 +40,7 @@ namespace Ralveto.FrameProcessing
         /// </summary>
         public static ushort ke(ushort value, ushort max, ushort min)
         {
-            if (value > max) return max;
-            if (value < min) return min;
-            return value;
+            return (ushort)Processing.clamp(min, max, value);
         }
 
         /// <summary>
@@ -74,9 +72,7 @@ namespace Ralveto.FrameProcessing
 
         public static int Clamp(ushort min, ushort max, int value)
         {
-            if (value < min) return min;
-            if (value > max) return max;
-            return value;
+            return Processing.clamp(min, max, value);
         }
     }
 }
