@@ -355,6 +355,8 @@ namespace Ralveto.FrameProcessing
             }
             else if (fpAlgorithm == 1 || fpAlgorithm == 2)
             {
+                imageData = new ImageData();
+                imageData.SetDataRaw(dataByte, numBytesPerPixel);
                 processedData = DoOpenCVProcessing(dataByte, numBytesPerPixel); 
             }
 
