@@ -9,23 +9,15 @@ namespace Ralveto.Tests
 {
     public class CaptureSequenceTests
     {
+        // Job 19: the synchronous, Begin/End and Task sequences return the frames asked and stop the capture they started.
         [Fact]
-        public void TaskSequenceEndsWithTheFramesAsked()
-        {
-            using (var camera = new LinearCameraModel())
-            {
-                var frames = camera.CaptureSequenceAsync(3, 5000).Result.ToList();
-                Assert.Equal(3, frames.Count);
-            }
-        }
-
-        // Job 19: the synchronous and the Begin/End sequences return the frames asked and stop the capture they started.
-        [Fact]
-        public void SyncAndBeginEndSequencesReturnTheFramesAsked()
+        public void SyncBeginEndAndTaskSequencesReturnTheFramesAsked()
         {
             using (var camera = new LinearCameraModel())
             using (var called = new ManualResetEventSlim())
             {
+                Assert.Equal(3, camera.CaptureSequenceAsync(3, 5000).Result.Count());
+
                 var frames = camera.CaptureSequence(2, 5000).ToList();
                 Assert.Equal(2, frames.Count);
                 Assert.Equal(2048, frames[1].Width);
