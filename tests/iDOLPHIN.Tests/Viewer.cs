@@ -55,11 +55,6 @@ namespace iDOLPHIN.Tests
             Do(f => { action(f); return 0; });
         }
 
-        public Control this[string name]
-        {
-            get { return Form.Controls[name]; }
-        }
-
         public void Click(string button)
         {
             Do(f => ((Button)f.Controls[button]).PerformClick());
