@@ -157,6 +157,7 @@ namespace iDOLPHIN.Tests
             Thread.Sleep(200);
             v.Click("BRecording");
             Assert.True(recording.AsyncWaitHandle.WaitOne(5000), "the recording loop did not end");
+            v.Form.EndInvoke(recording);
 
             string avi = Assert.Single(v.Files("*.avi"));
             byte[] data = File.ReadAllBytes(avi);
