@@ -609,17 +609,16 @@ int GetNextFrame(int *argb, uint16_t *raw, uint64_t *time, unsigned char *rawByt
         *counter = s->counter;
         if (raw)
             memcpy(raw, frame, sizeof frame);
+        for (int i = 0; i < AW_PIXELS; i++)
+            bytes[2 * i] = frame[i] & 0xFF, bytes[2 * i + 1] = frame[i] >> 8;
         if (rawBytes)
-            for (int i = 0; i < AW_PIXELS; i++)
-                rawBytes[2 * i] = frame[i] & 0xFF, rawBytes[2 * i + 1] = frame[i] >> 8;
+            memcpy(rawBytes, bytes, sizeof bytes);
         if (argb)
             to_argb(s, frame, argb);
         for (int i = 0; i < AW_MAX_DEST; i++) {
             Dest *d = &s->dest[i];
             if (!d->open)
                 continue;
-            for (int k = 0; k < AW_PIXELS; k++)
-                bytes[2 * k] = frame[k] & 0xFF, bytes[2 * k + 1] = frame[k] >> 8;
             if (fwrite(bytes, 1, sizeof bytes, d->f) == sizeof bytes)
                 d->frames++;
             else
