@@ -554,7 +554,7 @@ static void to_argb(Manager *s, const uint16_t *raw, int *argb)
                 int bx = x & ~1, by = y & ~1, px[4];
                 for (int k = 0; k < 4; k++) {
                     px[k] = v[(by + k / 2) * AW_W + bx + k % 2];
-                    if (s->pipeSet && adjust[k] != 0.0)
+                    if (adjust[k] != 0.0)
                         px[k] = (int)(px[k] * adjust[k]);
                 }
                 rgb[0] = px[2];
