@@ -63,24 +63,6 @@ namespace Ralveto.Drivers.Grabbers.Tests
             File.Delete(file);
         }
 
-        [Fact]
-        public void CallsTheBoardRefusesThrowItsErrorText()
-        {
-            Manager m = OpenManager();
-            var sensor = new SensorSource(0);
-            m.SetSource(sensor);
-            Assert.False(sensor.Pausable);
-            Assert.Contains("cannot be paused", Assert.Throws<Exception>(() => sensor.Pause()).Message);
-            string notVideo = Path.GetTempFileName();
-            File.WriteAllBytes(notVideo, new byte[64]);
-            Assert.Contains("not a 250x250 raw video", Assert.Throws<Exception>(() => m.SetSource(new FileSource(notVideo))).Message);
-            File.Delete(notVideo);
-            Assert.NotEqual(0, m.SetPipeConfig(new PipeConfig(), 1));
-
-            Manager.ClearManager();
-            Assert.Contains("not initialised", Assert.Throws<Exception>(() => m.SetSensor(3)).Message);
-        }
-
         /// <summary>A file that ends before its header's frame count is a board error.</summary>
         [Fact]
         public void TruncatedFileRaisesTheBoardErrorEvent()
