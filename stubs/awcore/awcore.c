@@ -4,8 +4,9 @@
  * source, FPGA values, pipe configuration and file destinations. Frames are 250x250 10-bit
  * Bayer (GBRG: even rows G B, odd rows R G), one every 1/30 s on a clock shared by all managers.
  * Sources: a synthetic scene whose level follows exposure and gain, a named test pattern, or a
- * raw video file (the format Ralveto.Media.AwRawVideo writes). A file destination records the
- * frames handed out in that same format. The FPGA bin file name is kept; its content is not
+ * raw video file (the format Ralveto.Media.AwRawVideo writes, with 16-bit samples high byte first
+ * as the frame processing hands them to it). A file destination records the frames handed out in
+ * that same format. The FPGA bin file name is kept; its content is not
  * read, as there is no FPGA. Calls return 0 or an error index whose text GetErrorText gives.
  */
 #include <math.h>
@@ -517,7 +518,7 @@ static int file_frame(Manager *s, uint16_t *raw)
         || fread(b, 1, sizeof bytes, s->file) != sizeof bytes)
         return E_READ;
     for (int i = 0; i < AW_PIXELS; i++)
-        raw[i] = (uint16_t)(b[2 * i] | b[2 * i + 1] << 8);
+        raw[i] = (uint16_t)(b[2 * i] << 8 | b[2 * i + 1]);
     s->current++;
     return E_OK;
 }
@@ -610,7 +611,7 @@ int GetNextFrame(int *argb, uint16_t *raw, uint64_t *time, unsigned char *rawByt
         if (raw)
             memcpy(raw, frame, sizeof frame);
         for (int i = 0; i < AW_PIXELS; i++)
-            bytes[2 * i] = frame[i] & 0xFF, bytes[2 * i + 1] = frame[i] >> 8;
+            bytes[2 * i] = frame[i] >> 8, bytes[2 * i + 1] = frame[i] & 0xFF;
         if (rawBytes)
             memcpy(rawBytes, bytes, sizeof bytes);
         if (argb)
