@@ -257,12 +257,14 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                     return wh; 
                 }
             }
+            /// <summary>
+            /// Always false, and readable after disposal: Task.FromAsync reads it once Begin
+            /// returns, when a quick sequence may already have been ended and disposed.
+            /// </summary>
             public bool CompletedSynchronously
             {
                 get
                 {
-                    if (disposed)
-                        throw new ObjectDisposedException(typeof(AsyncCameraCapture).Name);
                     return false;
                 }
             }
