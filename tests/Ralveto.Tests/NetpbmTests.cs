@@ -60,11 +60,26 @@ namespace Ralveto.Tests
             Assert.Equal(new[] { " last" }, p5.Tags);
             Assert.Equal(200, p5[0, 1]);
 
-            // Any max value above 255 takes two bytes per sample.
+            // Any max value above 255 takes two bytes per sample; 300 needs 9 bits.
             var p2 = PGMImage.FromStream(Text("P2\n# comment\n2 1\n300\n7 300\n"));
-            Assert.Equal(16, p2.BitsPerPixel);
+            Assert.Equal(9, p2.BitsPerPixel);
             Assert.Equal(300, p2[0, 1]);
             Assert.Equal(48, PPMImage.FromStream(Text("P3\n1 1\n300\n300 0 0\n")).BitsPerPixel);
+        }
+
+        [Fact]
+        public void PgmFromAFileKeepsItsMaximumGreyValue()
+        {
+            var p2 = PGMImage.FromStream(Text("P2\n2 1\n1000\n0 1000\n"));
+            var p5 = PGMImage.FromStream(new MemoryStream(
+                Encoding.ASCII.GetBytes("P5\n2 1\n4095\n").Concat(new byte[] { 0, 0, 15, 255 }).ToArray()));
+            Assert.StartsWith("P5\n2 1\n1000\n", Encoding.ASCII.GetString(Saved(p2).ToArray()));
+            Assert.StartsWith("P5\n2 1\n4095\n", Encoding.ASCII.GetString(Saved(p5).ToArray()));
+            foreach (var pgm in new[] { p2, p5 })
+                using (Bitmap bmp = pgm)
+                    Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(1, 0).ToArgb());
+            // An image made in code writes the range of its bits per pixel.
+            Assert.StartsWith("P5\n1 1\n4095\n", Encoding.ASCII.GetString(Saved(new PGMImage(1, 1, 12)).ToArray()));
         }
 
         [Fact]

@@ -24,12 +24,20 @@ namespace Ralveto.Imaging
             }
         }
 
+        /// <summary>
+        /// Sample value shown as white: the full range of BitsPerPixel.
+        /// </summary>
+        protected virtual int FullScale
+        {
+            get { return (1 << bitsPerPixel) - 1; }
+        }
+
         public override Bitmap ConvertToBitmap()
         {
             int width = this.Width;
             int height = this.Height;
             // Full-scale value, for example 4095 at 12 bits, which maps to 255.
-            int dynRange = (1 << bitsPerPixel) - 1;
+            int dynRange = FullScale;
 
             Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);

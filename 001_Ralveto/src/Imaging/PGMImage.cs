@@ -390,9 +390,17 @@ namespace Ralveto.Imaging
                 //number of bytes for each pixel
                 int bytesPerPixel = value > 255 ? 2 : 1;
                 this.maxGreyValue = value;
-                this.BitsPerPixel = bytesPerPixel * 8;
+                this.BitsPerPixel = Math.Max(8, Convert.ToString(value, 2).Length); //bits of the maximum grey value, at least one byte
                 this.rawData = new byte[checked(this.Width * this.Height * bytesPerPixel)];
             }
+        }
+
+        /// <summary>
+        /// The maximum grey value read from the file, else the full range of BitsPerPixel
+        /// </summary>
+        protected override int FullScale
+        {
+            get { return this.maxGreyValue != -1 ? this.maxGreyValue : base.FullScale; }
         }
 
         /// <summary>
@@ -446,7 +454,7 @@ namespace Ralveto.Imaging
                 buff.Append(' ');
                 buff.Append(this.height);
                 buff.Append('\n');
-                buff.Append((1 << this.BitsPerPixel) - 1);
+                buff.Append(this.FullScale);
                 buff.Append('\n');
                 //Write metadata on top of the file
                 byte[] imgMetaData = Encoding.Default.GetBytes(buff.ToString());
