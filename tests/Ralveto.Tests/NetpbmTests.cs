@@ -120,6 +120,19 @@ namespace Ralveto.Tests
         }
 
         [Fact]
+        public void PpmMadeInCodeIsWrittenWithItsSampleRange()
+        {
+            using (var bmp = new Bitmap(1, 1))
+            {
+                bmp.SetPixel(0, 0, Color.FromArgb(100, 50, 0));
+                Assert.StartsWith("P6\n1 1\n255\n", Encoding.ASCII.GetString(Saved((PPMImage)bmp).ToArray()));
+            }
+            Assert.Equal(Color.Black.ToArgb(), PPMImage.FromStream(Saved(new PPMImage(1, 1, 8)))[0, 0]);
+            var fromFile = PPMImage.FromStream(Text("P3\n1 1\n100\n100 0 0\n"));
+            Assert.StartsWith("P6\n1 1\n100\n", Encoding.ASCII.GetString(Saved(fromFile).ToArray()));
+        }
+
+        [Fact]
         public void SixteenBitPpmKeepsEightBitColours()
         {
             var ppm = new PPMImage(1, 1, 16);

@@ -422,7 +422,7 @@ namespace Ralveto.Imaging
             buff.Append(' ');
             buff.Append(this.height);
             buff.Append('\n');
-            buff.Append(MaxIntensity);
+            buff.Append(this.maxColorIntensity != -1 ? this.maxColorIntensity : (1 << (this.BitsPerPixel / 3)) - 1); //the file's maximum, else the range of bits per sample
             buff.Append('\n');
             //Write metadata on top of the file
             byte[] imgMetaData = Encoding.Default.GetBytes(buff.ToString());
