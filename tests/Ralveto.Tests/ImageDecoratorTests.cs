@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using Ralveto.Imaging;
 using Ralveto.Imaging.Processing;
 using Xunit;
@@ -76,6 +77,24 @@ namespace Ralveto.Tests
             };
             Assert.Equal(expected, visual[0, 0]);
             Assert.Equal(bits, visual.BitsPerPixel);
+        }
+
+        [Fact]
+        public void VisualFormatClampsToItsRangeAndWritesBack()
+        {
+            var visual = new VisualDecorator(PGMImage.From2DArray(new[,] { { 1536, 3069, 0 } }))
+            {
+                InFormat = InputFormat.TenBitsLSB, Contrast = 3
+            };
+            using (var bmp = visual.ConvertToBitmap())
+            {
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(1, 0).ToArgb());
+            }
+            visual.InFormat = InputFormat.TenBitsMSB;
+            visual.Brightness = 10;
+            visual[0, 2] = 700;
+            Assert.Equal(700, visual[0, 2]);
         }
     }
 }

@@ -61,20 +61,20 @@ namespace Ralveto.Imaging.Processing
                 tmp += offset; //apply offset
                 if (tmp <= 0) //limit to mininmum to 16 bit representation
                     return 0;
-                if (tmp >= 65535) //limite value to maximum of 16bit representattion
-                    return 65535;
+                if (tmp >= (1 << BitsPerPixel) - 1) //limit value to the maximum of the format
+                    return (1 << BitsPerPixel) - 1;
                 return tmp;
             }
             set
             {
-                int tmp = value / scale;
-                tmp -= offset;
+                int tmp = value - offset;
+                tmp /= scale;
                 if (((int)format % 2) == 0)
                     image[i, j] = (tmp > 0) ? (tmp < masks[(int)format]) ? tmp : masks[(int)format] : 0; //ensure image length
                 else
                 {
                     int max = (0xFFFF) >> masks[(int)format]; //ensure image length
-                    image[i, j] = (tmp > 0) ? (value < max) ? tmp : max : 0;
+                    image[i, j] = ((tmp > 0) ? (tmp < max) ? tmp : max : 0) << masks[(int)format];
                 }
             }
         }
