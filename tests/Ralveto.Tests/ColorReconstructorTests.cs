@@ -62,5 +62,22 @@ namespace Ralveto.Tests
                 for (int j = 2; j < 6; j++)
                     Assert.Equal(Orange, colour[i, j]);
         }
+
+        // A white 4x4 square on black: its centre stays white and the black around it stays dark.
+        [Fact]
+        public void DebayerClampsInsteadOfWrapping()
+        {
+            var square = new PGMImage(8, 8, 8);
+            for (int i = 2; i < 6; i++)
+                for (int j = 2; j < 6; j++)
+                    square[i, j] = 255;
+            var colour = new DebayerDecorator(square, DebayerDecorator.Pattern.RGGB);
+            for (int i = 0; i < 8; i++)
+                for (int j = 0; j < 8; j++)
+                    if (i >= 3 && i < 5 && j >= 3 && j < 5)
+                        Assert.Equal(Color.White.ToArgb(), colour[i, j]);
+                    else if (square[i, j] == 0)
+                        Assert.Equal(0, colour[i, j] & 0x808080);
+        }
     }
 }

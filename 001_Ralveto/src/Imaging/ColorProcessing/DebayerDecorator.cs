@@ -196,8 +196,7 @@ namespace Ralveto.Imaging.ColorProcessing
 
         /// <summary>
         /// Taps outside the image are skipped rather than mirrored, so the sum is smaller near
-        /// edges; negative weights can push it below zero, and the final mask keeps only the low
-        /// byte.
+        /// edges; negative weights can push it below zero, and the result is clamped to 0..255.
         /// </summary>
         private int RunKernel(int i, int j, Tuple<int, int, int>[] kernel)
         {
@@ -214,7 +213,7 @@ namespace Ralveto.Imaging.ColorProcessing
 
             // Shift by discardedBitsQnty: 12-bit input with a flat value of 4095 sums to 65520,
             // and shifting right by 8 gives 255.
-            return (val >> discardedBitsQnty) & 0xFF;
+            return Math.Max(0, Math.Min(255, val >> discardedBitsQnty));
         }
 
         private int ArgbFromRedPixel(int i, int j)
