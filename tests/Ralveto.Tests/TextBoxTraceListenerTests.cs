@@ -45,7 +45,22 @@ namespace Ralveto.Tests
                 listener.WriteLine("a" + Environment.NewLine + "b");
                 listener.Close();
                 source.TraceEvent(TraceEventType.Error, 2, "after close");
-                Assert.Equal(string.Join(Environment.NewLine, "kept", "a", "    b", "    "), box.Text);
+                Assert.Equal(string.Join(Environment.NewLine, "kept", "    a", "    b", ""), box.Text);
+            }
+        }
+
+        [Fact]
+        public void PlainTextBoxIndentsOnlyTheIndentedMessage()
+        {
+            using (var box = new TextBox { Multiline = true })
+            using (var listener = new TextBoxTraceListener { TextBox = box })
+            {
+                listener.WriteLine("one");
+                listener.IndentLevel = 1;
+                listener.WriteLine("two");
+                listener.IndentLevel = 0;
+                listener.WriteLine("three");
+                Assert.Equal(string.Join(Environment.NewLine, "one", "    two", "three", ""), box.Text);
             }
         }
     }

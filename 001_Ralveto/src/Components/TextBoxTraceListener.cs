@@ -198,11 +198,12 @@ namespace Ralveto.Components
                 {
                     //text box
                     StringBuilder indentString = new StringBuilder(2 * msg.Length);
-                    // A plain text box cannot indent by pixels, so spaces follow each newline.
-                    // With level 1 and size 4, four spaces follow every line break; the message's
-                    // first line gets none.
-                    indentString.Append(msg).
-                                 Replace(Environment.NewLine, Environment.NewLine + new string(' ', (IndentLevel * IndentSize)));
+                    // A plain text box cannot indent by pixels, so spaces start each line of the message.
+                    // With level 1 and size 4, four spaces start its first line and follow every line
+                    // break but the final one, which leaves the next message unindented.
+                    string indent = new string(' ', (IndentLevel * IndentSize));
+                    indentString.Append(indent).Append(msg).
+                                 Replace(Environment.NewLine, Environment.NewLine + indent, indent.Length, msg.Length - 1);
                     TextBox.AppendText(indentString.ToString());
                 }
             }
