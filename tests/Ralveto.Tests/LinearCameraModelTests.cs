@@ -39,6 +39,17 @@ namespace Ralveto.Tests
         }
 
         [Fact]
+        public void HundredthsReadBackAsWritten()
+        {
+            using (var camera = new LinearCameraModel())
+                foreach (int address in new[] { 0x03, 0x0C })
+                {
+                    camera.WriteRegister(new Register(address, 29));
+                    Assert.Equal(29, camera.ReadRegister(new Register(address)));
+                }
+        }
+
+        [Fact]
         public void InvalidAddressOrValueIsRefused()
         {
             using (var camera = new LinearCameraModel())

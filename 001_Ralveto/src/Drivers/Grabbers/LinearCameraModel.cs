@@ -333,9 +333,7 @@ namespace Ralveto.Drivers.Grabbers
                 case 0x02:
                     return this.BitsPerPixel;
                 case 0x03:
-                    // Truncation can lose a hundredth on round-trip, e.g. 0.29 x 100 can read back
-                    // 28.
-                    return (int) (this.QuantumEfficiency * 100);
+                    return (int) Math.Round(this.QuantumEfficiency * 100);
                 case 0x04:
                     return (int) this.FullWellCapacity;
                 case 0x05:
@@ -353,7 +351,7 @@ namespace Ralveto.Drivers.Grabbers
                 case 0x0B:
                     return (int) this.OffsetNoise;
                 case 0x0C:
-                    return (int) (this.GainNoise * 100);
+                    return (int) Math.Round(this.GainNoise * 100);
                 default:
                     throw new RegisterOperationException("Invalid address.");
             }
