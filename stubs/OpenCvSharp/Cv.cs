@@ -61,8 +61,8 @@ namespace OpenCvSharp
         public static unsafe void CvtColor(IplImage src, IplImage dst, ColorConversion code)
         {
             // Row and column parity of the red site; blue sits diagonally opposite.
-            int ry = code == ColorConversion.BayerBG2BGR || code == ColorConversion.BayerGB2BGR ? 1 : 0;
-            int rx = code == ColorConversion.BayerBG2BGR || code == ColorConversion.BayerGR2BGR ? 1 : 0;
+            int ry = code == ColorConversion.BayerRG2BGR || code == ColorConversion.BayerGR2BGR ? 1 : 0;
+            int rx = code == ColorConversion.BayerRG2BGR || code == ColorConversion.BayerGB2BGR ? 1 : 0;
             int w = src.Width, h = src.Height;
             int* sum = stackalloc int[3];
             int* count = stackalloc int[3];

@@ -17,7 +17,10 @@ namespace OpenCvSharp
         MP42,
     }
 
-    /// <summary>Bayer mosaic to B, G, R: the two letters name the first row's first two sites.</summary>
+    /// <summary>
+    /// Bayer mosaic to B, G, R: as in OpenCV, the two letters name the second row's second and third
+    /// sites, so BayerBG is R G / G B, BayerGB is G R / B G, BayerRG is B G / G R, BayerGR is G B / R G.
+    /// </summary>
     public enum ColorConversion
     {
         BayerBG2BGR = 46,

@@ -124,6 +124,68 @@ namespace Ralveto.Tests
             }
         }
 
+        /// <summary>
+        /// Frames mean as the program sets it: the finite mean of a flickering scene holds steady,
+        /// and again after a change of scene; the infinite mean moves slowly towards a new level.
+        /// </summary>
+        [Fact]
+        public void FramesMeanAveragesTheLastFrames()
+        {
+            Processing p = NewProcessing(0);
+            p.framesMean.ApplyFiniteAlgorithm = true;
+            p.framesMean.ImagesToDoMean = 4;
+            foreach (ushort level in new ushort[] { 400, 400, 400, 400, 400, 420, 380, 420, 380, 420, 380, 820, 780, 820, 780, 820, 780, 820 })
+            {
+                p.RunImageProcessingAlgorithms(Flat(level), 2);
+                if (level == 380) Assert.Equal(100, p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).G);
+            }
+            Assert.Equal(200, p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).G);
+
+            p = NewProcessing(0);
+            p.framesMean.ApplyInFiniteAlgorithm = true;
+            p.framesMean.ImagesToDoMean = 4;
+            foreach (ushort level in new ushort[] { 400, 400, 400, 400, 400, 400, 420, 420 })
+                p.RunImageProcessingAlgorithms(Flat(level), 2);
+            // (420 + 10 * 400) / 11 = 401, then (420 + 10 * 401) / 11 = 402; 10 bits to 8.
+            Assert.Equal(100, p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).G);
+        }
+
+        /// <summary>Offset subtraction from column 0: each row loses the mean of columns 0 to 3.</summary>
+        [Fact]
+        public void OffsetSubtractionTakesTheRowMeanFromColumnZero()
+        {
+            Processing p = NewProcessing(0);
+            p.offsetSubtraction.Apply = true;
+            p.offsetSubtraction.PixelStart = 0;
+            p.offsetSubtraction.PixelEnd = 3;
+            ushort[] frame = Flat(400);
+            for (int i = 0; i < frame.Length; i += W)
+                frame[i] = frame[i + 1] = frame[i + 2] = frame[i + 3] = 200;
+            p.RunImageProcessingAlgorithms(frame, 2);
+            // 400 - 200 = 200; 10 bits to 8.
+            Color c = p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2);
+            Assert.Equal(Color.FromArgb(50, 50, 50), Color.FromArgb(c.R, c.G, c.B));
+        }
+
+        /// <summary>The OpenCV path shows the red sites red in each of the four Bayer grids.</summary>
+        [Theory]
+        [InlineData(0, 0, 0)]
+        [InlineData(1, 0, 1)]
+        [InlineData(2, 1, 0)]
+        [InlineData(3, 1, 1)]
+        public void OpenCvPathKeepsRedInEveryGrid(int grid, int redY, int redX)
+        {
+            Processing p = NewProcessing(1);
+            p.colorReconstruction.SetBayerGrid(grid);
+            var frame = new ushort[W * H];
+            for (int y = redY; y < H; y += 2)
+                for (int x = redX; x < W; x += 2)
+                    frame[y * W + x] = 800;
+            p.RunImageProcessingAlgorithms(frame, 2);
+            Color c = p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2);
+            Assert.True(c.R > 150 && c.G < 20 && c.B < 20, c.ToString());
+        }
+
         [Fact]
         public void AllZeroFrameIsRefused()
         {

@@ -64,6 +64,25 @@ namespace Ralveto.Tests
             Assert.Equal(300, raw[16 + W * H * 2 + W * 2] << 8 | raw[16 + W * H * 2 + W * 2 + 1]);
         }
 
+        /// <summary>A second recording with the same AwRawVideo counts its own frames in its header.</summary>
+        [Fact]
+        public void AwRawVideoSecondRecordingCountsItsOwnFrames()
+        {
+            Processing p = FrameProcessingTests.NewProcessing(0);
+            Assert.True(p.awRawVideo.StartVideo(Path.Combine(dir, "first.raw")));
+            p.RunImageProcessingAlgorithms(FrameProcessingTests.RedSites(800), 2);
+            p.RunImageProcessingAlgorithms(FrameProcessingTests.RedSites(800), 2);
+            Assert.True(p.awRawVideo.Close());
+            string file = Path.Combine(dir, "second.raw");
+            Assert.True(p.awRawVideo.StartVideo(file));
+            p.RunImageProcessingAlgorithms(FrameProcessingTests.RedSites(300), 2);
+            Assert.True(p.awRawVideo.Close());
+
+            byte[] raw = File.ReadAllBytes(file);
+            Assert.Equal(new byte[] { 0, 0, 0, 1 }, raw.Skip(4).Take(4));
+            Assert.Equal(16 + W * H * 2, raw.Length);
+        }
+
         [Fact]
         public void AwRawVideoReportsAFileItCannotOpen()
         {

@@ -36,11 +36,12 @@ namespace Ralveto.FrameProcessing
         }
 
         /// <summary>
-        /// Clamps value to min..max.
+        /// Clamps a running sum of frames to min..ushort.MaxValue: max is one frame's range, which
+        /// the sum of several frames passes.
         /// </summary>
         public static ushort ke(ushort value, ushort max, ushort min)
         {
-            return (ushort)Processing.clamp(min, max, value);
+            return (ushort)Processing.clamp(min, ushort.MaxValue, value);
         }
 
         /// <summary>

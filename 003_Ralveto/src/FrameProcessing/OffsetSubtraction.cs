@@ -32,6 +32,12 @@ namespace Ralveto.FrameProcessing
             for (int i = 0; i < Processing.Width * Processing.Height; i++)
             {
                 value = i % Processing.Width;
+                // The sum is reset at column 0, before column 0 is added, so each row uses only its
+                // own mean.
+                if (value == 0)
+                {
+                    sum = 0;
+                }
                 if (value >= PixelStart && value <= PixelEnd)
                 {
                     doneSum = false;
@@ -54,11 +60,6 @@ namespace Ralveto.FrameProcessing
                         // Prevent going over the value
                         *(framePixels + i) = 0;
                     }
-                }
-                // The sum is reset at column 0, so each row uses only its own mean.
-                if (value == 0)
-                {
-                    sum = 0;
                 }
             }
 

@@ -595,8 +595,8 @@ namespace Ralveto.FrameProcessing
                 // The processing order matters. Frame averaging runs first, on the raw frame; then
                 // line repair, LUT, black and white masks and offset subtraction; then statistics,
                 // bad pixels, colour reconstruction and brightness. Each step returns the buffer
-                // that the next step uses.
-                dataHelper = framesMean.DoFramesMean(dataHelper);
+                // that the next step uses; the mean is copied, as it returns its own buffers.
+                Buffer.MemoryCopy(framesMean.DoFramesMean(dataHelper), dataHelper, Width * Height * 2, Width * Height * 2);
                 watchMeanFrames.Stop();
 
 

@@ -373,7 +373,7 @@ namespace Ralveto.FrameProcessing
                                     this.framesData[_i][index] = (UInt16)(meanFrame[index]);
                                 }
                                 //Deliberate removal of pixel (noise);
-                                sumImage[index] = newImage[index];
+                                sumImage[index] = (UInt16)(newImage[index] * ImagesToDoMean);
                                 this.framesData[ImagesToDoMean - 1][index] = newImage[index];
                                 
                             }

@@ -51,9 +51,11 @@ namespace Ralveto.FrameProcessing
                     for (int x = 0; x < Width; x++)
                     {
                         int i = y * Width + x;
+                        // GetOpenCvBayerGrid()'s codes take each grid's red sites for blue ones,
+                        // so OpenCV's B, G, R output holds the scene's R, G, B.
                         for (int c = 0; c < 3; c++)
                         {
-                            byte value = (byte)clamp(0, 255, row[x * 3 + c] * finalValue >> 8);
+                            byte value = (byte)clamp(0, 255, row[x * 3 + 2 - c] * finalValue >> 8);
                             imageData.ProcessedDataRGBByte[i * 3 + c] = value;
                             imageData.ProcessedDataARGBByte[i * 4 + c] = value;
                         }

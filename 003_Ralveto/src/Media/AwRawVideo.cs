@@ -41,6 +41,7 @@ namespace Ralveto.Media
                 // Header layout is magic id, frame count, width, height, each four bytes, so
                 // frames begin at byte 16.
                 magicId = 0xA2E0CE52;
+                frameCount = 0;
                 allFrames = new List<byte[]>();
                 output = new FileStream(DatVideoFileName, FileMode.Create);
                 writer = new BinaryWriter(output);
