@@ -21,7 +21,7 @@ namespace iDOLPHIN
 
         private int Zoom;    // zoom
         private bool bZoom = true;
-        private bool bPlay, bRecording;
+        private bool bPlay, bRecording, bRecordingLoop;
         private bool FPSContStat;
         /// <summary>
         /// BRotation_Click cycles this through 1, 2, 3, 4, 1. The frame handler turns 1 to 90, 2 to
@@ -30,7 +30,7 @@ namespace iDOLPHIN
         private int Rotation;
         private bool bReverse;
         private CvVideoWriter CVwriter;
-        private string ErrorTxt, ErrorTxt2;
+        private string ErrorTxt;
         private int CountFPS, CountStatus, second, RecodingSecond;
         private Bitmap BitmapIMG = new Bitmap(250, 250);
         private Bitmap BitmapIMG1 = new Bitmap(250, 250);
@@ -270,17 +270,10 @@ namespace iDOLPHIN
                 }
 
             
-                // ErrorTxt2 holds the message seen on the previous tick. A repeated message
-                // restores the plain title and restarts the counter, so the status title only
-                // remains after a tick whose message differs from the previous one.
-                if(ErrorTxt2 == ErrorTxt)
-                {
-                    Text = "iDOLPHIN Viewer v2.0 ";
-                    CountStatus = 0;
-                }
-
-
-                ErrorTxt2 = ErrorTxt;
+                // ErrorTxt is cleared once read, so it holds only the errors since the previous
+                // tick: one that keeps coming counts CountStatus up, and the first tick without
+                // one restores the plain title.
+                ErrorTxt = null;
                 CountStatus++;
             }
             else
@@ -447,7 +440,7 @@ namespace iDOLPHIN
 
         /// <summary>
         /// Flips around the vertical axis, giving a left-right mirror. The copy goes through a
-        /// 3-channel 8-bit image, so the returned bitmap carries no alpha.
+        /// 3-channel 8-bit image and comes back as a 32-bit bitmap, which the video box draws.
         /// </summary>
         private Bitmap AdjucstInvertImage(Bitmap b)
         {
@@ -457,7 +450,7 @@ namespace iDOLPHIN
 
             BitmapConverter.CopyFrom(iplOriginal, b);
             Cv.Flip(iplOriginal, iplOutPut, FlipMode.Y);
-            c = BitmapConverter.ToBitmap(iplOutPut);
+            c = new Bitmap(BitmapConverter.ToBitmap(iplOutPut));
 
             return c;
         }
@@ -668,7 +661,7 @@ namespace iDOLPHIN
                 // through Explorer would stay behind it.
                 this.TopMost = false;
 
-                Process.Start("explorer.exe", filePath);
+                Process.Start("explorer.exe", "\"" + filePath + "\"");
             }
 
 
@@ -848,6 +841,7 @@ namespace iDOLPHIN
                 // what lets timer ticks and a second click on this button run while the loop holds
                 // the UI thread. That nested click clears bRecording and releases the writer, and
                 // this loop then ends at its next check.
+                bRecordingLoop = true;
                 while (bRecording == true)
                 {
                     // One frame is written per pass, whatever the camera rate, so BitmapIMG1 is
@@ -866,6 +860,11 @@ namespace iDOLPHIN
                     if (Cv.WaitKey(10) >= 0)
                         break;
                 }
+                // iDOLPHINClosing clears bRecordingLoop when the window is closed inside WaitKey,
+                // where the close would not end the message loop; the close is made again here.
+                if (!bRecordingLoop)
+                    Close();
+                bRecordingLoop = false;
             }
             else if (!bRecording || bPlay == false)
             {
@@ -931,6 +930,13 @@ namespace iDOLPHIN
 
         private void iDOLPHINClosing(object sender, FormClosingEventArgs e)
         {
+            // Closed while the recording loop runs: the loop ends first and then closes.
+            if (bRecordingLoop)
+            {
+                bRecording = bRecordingLoop = false;
+                e.Cancel = true;
+                return;
+            }
             Cv.ReleaseVideoWriter(CVwriter);
             Cv.DestroyWindow("Recording Start");
         }

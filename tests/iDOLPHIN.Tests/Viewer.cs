@@ -1,3 +1,4 @@
+using Ralveto.Drivers.Grabbers;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -134,10 +135,22 @@ namespace iDOLPHIN.Tests
             }
         }
 
+        /// <summary>Waits for the entry point to return, as the program's process would then end.</summary>
+        public bool Ended()
+        {
+            return ui.Join(10000);
+        }
+
         public void Dispose()
         {
-            Play(false);
-            Do(f => f.Close());
+            // A test that closed the program stops the capture that its process would have ended.
+            if (Form.IsDisposed)
+                ((NanEye2DNanoUSB2Provider)Field("provider")).StopCapture();
+            else
+            {
+                Play(false);
+                Do(f => f.Close());
+            }
             ui.Join(5000);
             Environment.CurrentDirectory = startFolder;
             try { Directory.Delete(Folder, true); } catch (IOException) { }

@@ -1,10 +1,12 @@
 using Ralveto.Drivers.Grabbers;
 using Ralveto.FrameProcessing;
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -12,6 +14,7 @@ using Xunit;
 namespace iDOLPHIN.Tests
 {
     /// <summary>Jobs 1 to 9 of the program, each through the form on the stand-in board.</summary>
+    [Collection("Viewer")]
     public class ViewerTests : IClassFixture<Viewer>
     {
         private readonly Viewer v;
@@ -49,6 +52,20 @@ namespace iDOLPHIN.Tests
             v.Play(false);
             Thread.Sleep(200);
             Assert.Null(v.Do(f => f.Controls["VideoBox"].BackgroundImage));
+        }
+
+        [Fact]
+        public void Job2_TheTitleShowsAnErrorThatKeepsComingUntilItStops()
+        {
+            // The same error before each tick of the form's one-second timer, as the provider
+            // reports a board that is gone.
+            MethodInfo handler = typeof(IDOLPHIN).GetMethod("provider_Exception", BindingFlags.NonPublic | BindingFlags.Instance);
+            Viewer.Until(() =>
+            {
+                handler.Invoke(v.Form, new object[] { v.Field("provider"), new OnExceptionEventArgs(new Exception("Frame timeout")) });
+                return v.Do(f => f.Text) == "iDOLPHIN Viewer v2.0 - No images from the sensor";
+            });
+            Viewer.Until(() => v.Do(f => f.Text) == "iDOLPHIN Viewer v2.0 ");
         }
 
         [Fact]
@@ -110,6 +127,27 @@ namespace iDOLPHIN.Tests
             v.Click("BRotation");
             v.Click("BReverse");
             v.Play(false);
+        }
+
+        [Fact]
+        public void Job4_MirrorAloneShowsTheFrameOnTheScreen()
+        {
+            v.PlayUntilFrame();
+            v.Click("BReverse");
+            Assert.Equal("left", BrightSide());
+            float shown = v.Do(f =>
+            {
+                using (var screen = new Bitmap(250, 250))
+                using (Graphics g = Graphics.FromImage(screen))
+                {
+                    f.Controls["VideoBox"].Refresh();
+                    g.CopyFromScreen(f.Controls["VideoBox"].PointToScreen(Point.Empty), Point.Empty, screen.Size);
+                    return screen.GetPixel(125, 125).GetBrightness();
+                }
+            });
+            v.Click("BReverse");
+            v.Play(false);
+            Assert.True(shown > 0.2f, "brightness on the screen: " + shown);
         }
 
         [Fact]
@@ -200,6 +238,37 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
+        public void Job9_FolderButtonHandsExplorerTheChosenFileWhole()
+        {
+            // An Explorer on PATH that writes down its first argument.
+            string chosen = Path.Combine(ImageFolder, "2026 December notes.txt"), handed = Path.Combine(v.Folder, "handed");
+            string explorer = Path.Combine(v.Folder, "explorer.exe");
+            File.WriteAllText(chosen, "");
+            File.WriteAllText(explorer, "#!/bin/sh\necho \"$1\" > '" + handed + "'\n");
+            Process.Start("chmod", "+x " + explorer).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", v.Folder + ":" + path);
+            try
+            {
+                v.Play(true);
+                v.ClickWithDialog("BFolder", dialog =>
+                {
+                    // The file name box is the plain combo box still empty.
+                    dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = Path.GetFileName(chosen);
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                });
+                v.Play(false);
+                Viewer.Until(() => File.Exists(handed) && File.ReadAllText(handed).EndsWith("\n"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                File.Delete(chosen);
+            }
+            Assert.Equal(Path.GetFullPath(chosen), Path.GetFullPath(File.ReadAllText(handed).TrimEnd('\n')));
+        }
+
+        [Fact]
         public void Job9_FolderButtonMakesAMissingFolderAgainWithoutTheDialog()
         {
             v.Play(true);
@@ -209,6 +278,29 @@ namespace iDOLPHIN.Tests
 
             Assert.Contains("MessageBox", shown);
             Assert.True(Directory.Exists(Path.Combine(v.Folder, ImageFolder)));
+        }
+    }
+
+    /// <summary>Closing the window, which ends the program: each test starts one of its own.</summary>
+    [Collection("Viewer")]
+    public class ClosingTests
+    {
+        [Fact]
+        public void Job7_ClosingWhileRecordingFinishesTheAviAndEndsTheProgram()
+        {
+            using (var v = new Viewer())
+            {
+                v.PlayUntilFrame();
+                IAsyncResult recording = v.Form.BeginInvoke((Action)(() => ((Button)v.Form.Controls["BRecording"]).PerformClick()));
+                Viewer.Until(() => !string.IsNullOrEmpty(v.Do(f => f.Controls["BRecording"].Text)));
+                v.Form.BeginInvoke((Action)(() => v.Form.Close()));
+                Assert.True(v.Ended(), "the program did not end");
+                v.Form.EndInvoke(recording);
+
+                byte[] data = File.ReadAllBytes(Assert.Single(v.Files("*.avi")));
+                Assert.Equal(data.Length - 8, BitConverter.ToInt32(data, 4));
+                Assert.True(BitConverter.ToInt32(data, 48) > 0);
+            }
         }
     }
 }
