@@ -181,9 +181,8 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         continue;
                                     }
 
-                                    // Processing only proceeds when sensor 0 delivered a valid
-                                    // frame. When it did not, the whole set is skipped, even if
-                                    // other sensors had valid frames.
+                                    // The rate is measured only on sensor 0's frames; a pass without
+                                    // one still processes the frames the other sensors delivered.
                                     if (rawFrame[0].SenId==0 && rawFrame[0].Valid==1)
                                     {
                                         // Rate comes only from sensor 0's timestamps: consecutive
@@ -193,7 +192,6 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         lastFps = 1000/(rawFrame[0].TimeStamp.TotalMilliseconds-lastTimestamp);
                                         lastTimestamp = rawFrame[0].TimeStamp.TotalMilliseconds;
                                     }
-                                    else continue;
                                     // _frameCounter is a byte, so it wraps from 255 back to 0.
                                     _frameCounter++;
                                     foreach (RawFrame f in rawFrame)
@@ -222,15 +220,15 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         }
                                     }
                                     int c = 0;
-                                    // Raises one event pair per instance. The slot index c is used
+                                    // Raises one event pair per new frame. The slot index c is used
                                     // as the sensor index for im and for the FPGA address.
                                     foreach (RawFrame f in rawFrame)
                                     {
-                                        if (this.ProcessedFrame != null)
+                                        if (this.ProcessedFrame != null && f.Valid == 1)
                                         {
                                             this.ProcessedFrame(this, new OnImageReceivedBitmapEventArgs(_frameCounter, f.Width, f.Height, 10, frameMiliseconds, MaxMiliseconds, im[c], c, GetFpgaSensorAddress(c)));
                                         }
-                                        if (ImageTransaction != null)
+                                        if (ImageTransaction != null && f.Valid == 1)
                                         {
                                             ImageTransaction(this, new ImageReceivedEventArgs(_frameCounter, f.Width, f.Height, 10, frameMiliseconds, im[c].dataRawPixels2Byte, c));
                                         }
@@ -393,8 +391,8 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             {
                 for (int i = Instances.Count; i < managerNumber + 1; i++)
                 {
-                    Manager m = new Manager(managerNumber);
-                    m._managerNumber = managerNumber;
+                    Manager m = new Manager(i);
+                    m._managerNumber = i;
                     Instances.Add(m);
                 }
             }
@@ -559,6 +557,8 @@ namespace Ralveto.Drivers.Grabbers.NanEye
 
                 // Passing null for a list makes the native side skip that output.
                 CppInterface.HandleError(CppInterface.GetNextFrame(argbFrame == null ? null : argbFrame[i].Data, rawFrame == null ? null : rawData, out timestamp, rawFrame == null ? null : rawDataByte, out counter, out pushbtn, out isvalid, i));
+                // A board without a new frame leaves its slot not valid, so no stale frame is used again.
+                rawFrame[i].Valid = isvalid;argbFrame[i].Valid = isvalid;
 
                 if (isvalid == 1)
                 {
@@ -569,7 +569,6 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                     rawFrame[i].FrameCounter = counter;
                     argbFrame[i].FrameCounter = counter;
                     rawFrame[i].SenId = i;
-                    rawFrame[i].Valid = isvalid;argbFrame[i].Valid = isvalid;
                     rawFrame[i].Data = (ushort[])rawData.Clone();
                     rawFrame[i].RawDataByte = (byte[])rawDataByte.Clone();
                     // The push-button state comes from the last valid frame. Assigning it raises

@@ -1,8 +1,10 @@
 /*
  * Stands in for the NanEye board and its native driver library awcore.dll (loaded by Mono as
  * libawcore.so). Each manager is one board connection with its own state: sensor settings,
- * source, FPGA values, pipe configuration and file destinations. Frames are 250x250 10-bit
- * Bayer (GBRG: even rows G B, odd rows R G), one every 1/30 s on a clock shared by all managers.
+ * source, FPGA values, pipe configuration and file destinations. Frames are 10-bit Bayer (GBRG:
+ * even rows G B, odd rows R G), one every 1/30 s on a clock shared by all managers, 250x250
+ * unless the sensor id given to SetSensor is one the providers size otherwise: 160x160 for ids
+ * 1 and 4, 100x100 for id 5. File sources and destinations have the manager's frame size.
  * Sources: a synthetic scene whose level follows exposure and gain, a named test pattern, or a
  * raw video file (the format Ralveto.Media.AwRawVideo writes, with 16-bit samples high byte first
  * as the frame processing hands them to it). A file destination records the frames handed out in
@@ -21,7 +23,7 @@
 #define AW_DEVICES 2
 #define AW_W 250
 #define AW_H 250
-#define AW_PIXELS (AW_W * AW_H)
+#define AW_PIXELS (AW_W * AW_H) /* the largest frame */
 #define AW_FPS 30
 #define AW_MAGIC 0xA2E0CE52u
 #define AW_BLACK 16
@@ -43,7 +45,7 @@ static const char *errors[E_COUNT] = {
     "Unknown source type",
     "Bad pattern name (expected width:height:White|Blue|Green|Red|WhiteBpr|RunningLine)",
     "The file cannot be opened",
-    "The file is not a 250x250 raw video file",
+    "The file is not a raw video file of the sensor's frame size",
     "The source cannot be paused or seeked",
     "Seek past the end of the file",
     "Unknown destination type",
@@ -81,7 +83,7 @@ typedef void (*RetryBoardEvent)(void);
 
 typedef struct { FILE *f; int used, open, frames; } Dest;
 typedef struct {
-    int init, sensorId, debug, correction, lineCorrection, pipeSet;
+    int init, sensorId, w, h, debug, correction, lineCorrection, pipeSet;
     char binFile[1024];
     Sensor sensor;
     PipeConfig pipe;
@@ -165,6 +167,7 @@ int ManagerInit(int m)
     }
     memset(&mgr[m], 0, sizeof(Manager));
     mgr[m].init = 1;
+    mgr[m].w = AW_W, mgr[m].h = AW_H;
     mgr[m].lastSlot = -1;
     mgr[m].noise = 12345u + m;
     if (clockStart < 0)
@@ -214,15 +217,15 @@ int SetSource(const SourceConfig *c, int m)
             return leave(E_PATTERN);
         close_source(s);
         s->pattern = p;
-        s->patW = w < AW_W ? w : AW_W;
-        s->patH = h < AW_H ? h : AW_H;
+        s->patW = w < s->w ? w : s->w;
+        s->patH = h < s->h ? h : s->h;
     } else if (c->Type == SRC_FILE) {
         unsigned char hd[16];
         FILE *f = c->SourceName ? fopen(c->SourceName, "rb") : NULL;
         if (!f)
             return leave(E_OPEN);
-        if (fread(hd, 1, 16, f) != 16 || rd32(hd) != AW_MAGIC || rd32(hd + 8) != AW_W
-            || rd32(hd + 12) != AW_H) {
+        if (fread(hd, 1, 16, f) != 16 || rd32(hd) != AW_MAGIC || rd32(hd + 8) != (unsigned)s->w
+            || rd32(hd + 12) != (unsigned)s->h) {
             fclose(f);
             return leave(E_FORMAT);
         }
@@ -231,7 +234,7 @@ int SetSource(const SourceConfig *c, int m)
         s->fileFrames = (int)rd32(hd + 4);
         if (s->fileFrames == 0) { /* never finished: count what is there */
             fseek(f, 0, SEEK_END);
-            s->fileFrames = (int)((ftell(f) - 16) / (AW_PIXELS * 2));
+            s->fileFrames = (int)((ftell(f) - 16) / (s->w * s->h * 2));
         }
         s->current = 0;
     } else if (c->Type == SRC_SENSOR) {
@@ -343,7 +346,7 @@ int SetSensor(int id, int m)
 {
     int e = enter(m);
     if (!e)
-        mgr[m].sensorId = id;
+        mgr[m].sensorId = id, mgr[m].w = mgr[m].h = id == 1 || id == 4 ? 160 : id == 5 ? 100 : AW_W;
     return leave(e);
 }
 
@@ -413,8 +416,8 @@ int AddDestination(int *handle, const DestinationConfig *c, int m)
     unsigned char hd[16];
     be32(hd, AW_MAGIC); /* the count slot (4..7) is filled in when the destination finishes */
     be32(hd + 4, 0);
-    be32(hd + 8, AW_W);
-    be32(hd + 12, AW_H);
+    be32(hd + 8, mgr[m].w);
+    be32(hd + 12, mgr[m].h);
     if (!f || fwrite(hd, 1, 16, f) != 16) {
         if (f)
             fclose(f);
@@ -459,7 +462,7 @@ int GetFrameDimensions(int *width, int *height, int m)
 {
     int e = enter(m);
     if (!e)
-        *width = AW_W, *height = AW_H;
+        *width = mgr[m].w, *height = mgr[m].h;
     return leave(e);
 }
 
@@ -473,14 +476,14 @@ static void sensor_frame(Manager *s, uint16_t *raw)
     static const double tint[4] = { 1.0, 0.75, 0.9, 1.0 };
     double exposure = (250 - clamp(s->sensor.Exposure, 0, 249)) / 250.0;
     double gain = 1.0 + 0.5 * clamp(s->sensor.Gain, 0, 6);
-    int black = AW_BLACK + 4 * clamp(s->sensor.Offset, 0, 32);
-    for (int y = 0; y < AW_H; y++)
-        for (int x = 0; x < AW_W; x++) {
-            double dx = (x - AW_W / 2.0) / (AW_W / 2.0), dy = (y - AW_H / 2.0) / (AW_H / 2.0);
-            double scene = 0.2 + 0.6 * fmax(0.0, 1.0 - (dx * dx + dy * dy) / 2.0) + 0.2 * x / AW_W;
+    int black = AW_BLACK + 4 * clamp(s->sensor.Offset, 0, 32), W = s->w, H = s->h;
+    for (int y = 0; y < H; y++)
+        for (int x = 0; x < W; x++) {
+            double dx = (x - W / 2.0) / (W / 2.0), dy = (y - H / 2.0) / (H / 2.0);
+            double scene = 0.2 + 0.6 * fmax(0.0, 1.0 - (dx * dx + dy * dy) / 2.0) + 0.2 * x / W;
             s->noise = s->noise * 1103515245u + 12345u;
             int n = (int)((s->noise >> 16) % 7) - 3;
-            raw[y * AW_W + x] = (uint16_t)clamp(black + (int)(scene * tint[site(x, y)] * exposure
+            raw[y * W + x] = (uint16_t)clamp(black + (int)(scene * tint[site(x, y)] * exposure
                                                              * gain * 400.0) + n, 0, 1023);
         }
 }
@@ -488,8 +491,8 @@ static void sensor_frame(Manager *s, uint16_t *raw)
 static void pattern_frame(Manager *s, long long slot, uint16_t *raw)
 {
     int line = (int)(slot % s->patH);
-    for (int y = 0; y < AW_H; y++)
-        for (int x = 0; x < AW_W; x++) {
+    for (int y = 0; y < s->h; y++)
+        for (int x = 0; x < s->w; x++) {
             int c = site(x, y), v = 0;
             if (x < s->patW && y < s->patH)
                 switch (s->pattern) {
@@ -503,7 +506,7 @@ static void pattern_frame(Manager *s, long long slot, uint16_t *raw)
                     break;
                 case PAT_RUNNINGLINE: v = y == line ? 1023 : 64; break;
                 }
-            raw[y * AW_W + x] = (uint16_t)v;
+            raw[y * s->w + x] = (uint16_t)v;
         }
 }
 
@@ -512,12 +515,13 @@ static unsigned char bytes[AW_PIXELS * 2]; /* used under the lock only */
 static int file_frame(Manager *s, uint16_t *raw)
 {
     unsigned char *b = bytes;
+    int n = s->w * s->h;
     if (s->current >= s->fileFrames)
         s->current = 0; /* plays in a loop */
-    if (fseek(s->file, 16L + (long)s->current * AW_PIXELS * 2, SEEK_SET) != 0
-        || fread(b, 1, sizeof bytes, s->file) != sizeof bytes)
+    if (fseek(s->file, 16L + (long)s->current * n * 2, SEEK_SET) != 0
+        || fread(b, 1, 2 * n, s->file) != (size_t)(2 * n))
         return E_READ;
-    for (int i = 0; i < AW_PIXELS; i++)
+    for (int i = 0; i < n; i++)
         raw[i] = (uint16_t)(b[2 * i] << 8 | b[2 * i + 1]);
     s->current++;
     return E_OK;
@@ -528,15 +532,16 @@ static void to_argb(Manager *s, const uint16_t *raw, int *argb)
 {
     static int v[AW_PIXELS];
     PipeConfig p = s->pipe;
+    int W = s->w, H = s->h;
     if (!s->pipeSet)
         memset(&p, 0, sizeof p), p.DeMosaic = 1;
-    for (int i = 0; i < AW_PIXELS; i++)
+    for (int i = 0; i < W * H; i++)
         v[i] = p.BlackLevelCorrection ? (raw[i] > AW_BLACK ? raw[i] - AW_BLACK : 0) : raw[i];
     if (p.BadPixelReplacement)
-        for (int y = 2; y < AW_H - 2; y++)
-            for (int x = 2; x < AW_W - 2; x++) {
-                int i = y * AW_W + x;
-                int mean = (v[i - 2] + v[i + 2] + v[i - 2 * AW_W] + v[i + 2 * AW_W]) / 4;
+        for (int y = 2; y < H - 2; y++)
+            for (int x = 2; x < W - 2; x++) {
+                int i = y * W + x;
+                int mean = (v[i - 2] + v[i + 2] + v[i - 2 * W] + v[i + 2 * W]) / 4;
                 if (abs(v[i] - mean) > p.BadPixelReplacementThreshold)
                     v[i] = mean;
             }
@@ -548,13 +553,13 @@ static void to_argb(Manager *s, const uint16_t *raw, int *argb)
     int useMatrix = 0;
     for (int k = 0; k < 9; k++)
         useMatrix |= mat[k] != 0.0;
-    for (int y = 0; y < AW_H; y++)
-        for (int x = 0; x < AW_W; x++) {
+    for (int y = 0; y < H; y++)
+        for (int x = 0; x < W; x++) {
             double rgb[3];
             if (p.DeMosaic) { /* the 2x2 cell holding the pixel gives its colour */
                 int bx = x & ~1, by = y & ~1, px[4];
                 for (int k = 0; k < 4; k++) {
-                    px[k] = v[(by + k / 2) * AW_W + bx + k % 2];
+                    px[k] = v[(by + k / 2) * W + bx + k % 2];
                     if (adjust[k] != 0.0)
                         px[k] = (int)(px[k] * adjust[k]);
                 }
@@ -567,12 +572,12 @@ static void to_argb(Manager *s, const uint16_t *raw, int *argb)
                         rgb[k] = mat[3 * k] * r + mat[3 * k + 1] * g + mat[3 * k + 2] * b;
                 }
             } else {
-                rgb[0] = rgb[1] = rgb[2] = v[y * AW_W + x];
+                rgb[0] = rgb[1] = rgb[2] = v[y * W + x];
             }
             int c[3];
             for (int k = 0; k < 3; k++)
                 c[k] = clamp((int)(rgb[k] / 4.0) + p.Brightness, 0, 255);
-            argb[y * AW_W + x] = (int)(0xFF000000u | c[0] << 16 | c[1] << 8 | c[2]);
+            argb[y * W + x] = (int)(0xFF000000u | c[0] << 16 | c[1] << 8 | c[2]);
         }
 }
 
@@ -587,6 +592,7 @@ int GetNextFrame(int *argb, uint16_t *raw, uint64_t *time, unsigned char *rawByt
     if (e)
         return leave(e);
     Manager *s = &mgr[m];
+    int n = s->w * s->h;
     double t = now_ms() - clockStart;
     long long slot = (long long)(t * AW_FPS / 1000.0);
     if (!s->srcSet || !s->running || s->paused || slot <= s->lastSlot) {
@@ -609,18 +615,18 @@ int GetNextFrame(int *argb, uint16_t *raw, uint64_t *time, unsigned char *rawByt
         *time = (uint64_t)(slot * 1000 / AW_FPS);
         *counter = s->counter;
         if (raw)
-            memcpy(raw, frame, sizeof frame);
-        for (int i = 0; i < AW_PIXELS; i++)
+            memcpy(raw, frame, n * sizeof *frame);
+        for (int i = 0; i < n; i++)
             bytes[2 * i] = frame[i] >> 8, bytes[2 * i + 1] = frame[i] & 0xFF;
         if (rawBytes)
-            memcpy(rawBytes, bytes, sizeof bytes);
+            memcpy(rawBytes, bytes, 2 * n);
         if (argb)
             to_argb(s, frame, argb);
         for (int i = 0; i < AW_MAX_DEST; i++) {
             Dest *d = &s->dest[i];
             if (!d->open)
                 continue;
-            if (fwrite(bytes, 1, sizeof bytes, d->f) == sizeof bytes)
+            if (fwrite(bytes, 1, 2 * n, d->f) == (size_t)(2 * n))
                 d->frames++;
             else
                 e = E_WRITE;

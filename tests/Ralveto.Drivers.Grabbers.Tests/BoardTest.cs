@@ -43,11 +43,12 @@ namespace Ralveto.Drivers.Grabbers.Tests
             ProcessingWrapper.pr.Clear();
         }
 
-        protected Manager OpenManager()
+        protected Manager OpenManager(int number = 0)
         {
             used = true;
-            Manager m = Manager.GetInstance(0);
-            closed.Add(m);
+            Manager m = Manager.GetInstance(number);
+            for (int i = 0; i <= number; i++)
+                closed.Add(Manager.GetInstance(i));
             return m;
         }
 

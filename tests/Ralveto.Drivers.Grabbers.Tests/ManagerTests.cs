@@ -87,5 +87,13 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.Equal(1, errors);
             File.Delete(file);
         }
+
+        /// <summary>Asking for manager 1 first makes managers 0 and 1, each on its own board.</summary>
+        [Fact]
+        public void GetInstanceNumbersEachManagerByItsIndex()
+        {
+            Manager m1 = OpenManager(1);
+            Assert.Equal(new[] { 0, 1 }, new[] { Manager.GetInstance(0).GetFpgaSensorAddress(), m1.GetFpgaSensorAddress() });
+        }
     }
 }

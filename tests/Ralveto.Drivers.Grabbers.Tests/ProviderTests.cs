@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Ralveto.Algorithms;
 using Ralveto.Drivers.Grabbers.NanEye;
 using Xunit;
 
@@ -32,7 +33,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.Contains(frames.Last().GetImageData.ProcessedDataARGBByte, b => b != 0);
         }
 
-        /// <summary>Job 32: each sensor's frames carry its id and its own raw data; two controllers.</summary>
+        /// <summary>Job 32: each sensor's frames carry its id and its own raw data.</summary>
         [Fact]
         public void StereoFramesCarryTheirOwnSensorAndData()
         {
@@ -53,12 +54,43 @@ namespace Ralveto.Drivers.Grabbers.Tests
             double mean0 = raw.Where(e => e.SensorID == 0).Average(e => RawMean(e.PixelData));
             double mean1 = raw.Where(e => e.SensorID == 1).Average(e => RawMean(e.PixelData));
             Assert.True(mean1 < mean0 / 2, mean0 + " " + mean1);
+        }
 
-            AutomaticExposureControlHardware aec1 = p.AutomaticExpControl(1);
-            Assert.NotSame(p.AutomaticExpControl(0), aec1);
-            aec1.SensorId = 1;
-            aec1.TargetGreyValue = 300;
-            Assert.Equal(0x0201012C, p.ReadRegister(new RegisterPayload(0x01100000, false, 1, 0)));
+        /// <summary>Stereo: each sensor's raised frames are the frames its board handed out, in a run, once each.</summary>
+        [Fact]
+        public void StereoRaisesEachSensorsFrameOnce()
+        {
+            var p = Open(new NanEyeNanoUSB2StereoProvider());
+            var raised = new[] { new List<string>(), new List<string>() };
+            // The manager raises on its own thread, while the frame's data is still the one processed.
+            Manager.GetInstance(0).ImageTransaction += (s, e) => raised[e.SensorID].Add(Convert.ToBase64String(e.PixelData));
+            var files = new[] { Path.GetTempFileName(), Path.GetTempFileName() };
+            var handedOut = files.Select(f => new FileDestination(f)).ToArray();
+            for (int i = 0; i < 2; i++)
+                Manager.GetInstance(i).AddDestination(handedOut[i]);
+            p.StartCapture();
+            Assert.True(WaitFor(() => raised[0].Count >= 30 && raised[1].Count >= 30));
+            p.StopCapture();
+            Thread.Sleep(100);
+            for (int i = 0; i < 2; i++)
+            {
+                Manager.GetInstance(i).FinishDestination(handedOut[i]);
+                byte[] data = File.ReadAllBytes(files[i]);
+                var frames = Enumerable.Range(0, (data.Length - 16) / 125000).Select(k => Convert.ToBase64String(data, 16 + k * 125000, 125000)).ToList();
+                Assert.Equal(frames.Skip(frames.IndexOf(raised[i][0])).Take(raised[i].Count), raised[i]);
+                File.Delete(files[i]);
+            }
+        }
+
+        /// <summary>Each stereo exposure controller writes its own sensor's block.</summary>
+        [Fact]
+        public void StereoExposureControllersWriteTheirOwnSensor()
+        {
+            var p = Open(new NanEyeNanoUSB2StereoProvider());
+            p.AutomaticExpControl(0).TargetGreyValue = 300;
+            p.AutomaticExpControl(1).TargetGreyValue = 100;
+            Assert.Equal(0x0201012C, p.ReadRegister(new RegisterPayload(0x00100000, false, 0, 0)));
+            Assert.Equal(0x02010064, p.ReadRegister(new RegisterPayload(0x01100000, false, 1, 0)));
         }
 
         /// <summary>Job 33: eFM01, fibre-source and Chicago boards deliver processed frames.</summary>
@@ -78,6 +110,18 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.All(frames, e => Assert.Equal(0, e.SensorID));
         }
 
+        /// <summary>A Chicago provider's frames come in the size it processes and reports.</summary>
+        [Fact]
+        public void ChicagoFramesHaveTheProvidersSize()
+        {
+            var p = Open(new Chicago10KNanoUSB2Provider());
+            OnImageReceivedBitmapEventArgs last = null;
+            p.ImageProcessed += (s, e) => last = e;
+            p.StartCapture();
+            Assert.True(WaitFor(() => last != null));
+            Assert.Equal(new[] { 100, 100, 100 * 100 * 2 }, new[] { last.Width, last.Height, last.GetImageData.dataRawPixels2Byte.Length });
+        }
+
         /// <summary>Job 34: the Red pattern comes out red.</summary>
         [Fact]
         public void RedPatternComesOutRed()
@@ -91,6 +135,25 @@ namespace Ralveto.Drivers.Grabbers.Tests
             byte[] bgra = last.GetImageData.ProcessedDataARGBByte;
             int i = (125 * 250 + 125) * 4;
             Assert.True(bgra[i + 2] > 150 && bgra[i + 1] < 40 && bgra[i] < 40, bgra[i + 2] + " " + bgra[i + 1] + " " + bgra[i]);
+        }
+
+        /// <summary>A pattern set on a stereo provider reaches both sensors, the first time and the next.</summary>
+        [Fact]
+        public void StereoPatternReachesBothSensors()
+        {
+            var p = Open(new NanEyeNanoUSB2StereoProvider());
+            var last = new OnImageReceivedBitmapEventArgs[2];
+            p.ImageProcessed1 += (s, e) => last[0] = e;
+            p.ImageProcessed2 += (s, e) => last[1] = e;
+            p.SetImageProcessedEventPerCamera();
+            p.StartCapture();
+            // The first two raw samples, high byte first: blue is on the second pixel, green on the first.
+            foreach (var pattern in new[] { PatternGeneratorSource.PatternType.Blue, PatternGeneratorSource.PatternType.Green })
+            {
+                p.SetPatternSource(pattern);
+                byte[] first = pattern == PatternGeneratorSource.PatternType.Blue ? new byte[] { 0, 0, 3, 255 } : new byte[] { 3, 255, 0, 0 };
+                Assert.True(WaitFor(() => last.All(e => e != null && e.GetImageData.dataRawPixels2Byte.Take(4).SequenceEqual(first))), pattern.ToString());
+            }
         }
 
         /// <summary>Job 35: registers read back as written; the exposure controller's writes reach the board.</summary>
