@@ -97,6 +97,9 @@ namespace Ralveto.Tests
             aec.TargetGreyValue = 400;
             Assert.Equal(0x01001000u, writes.Last().Address);
             Assert.Equal(0x02010190u, writes.Last().Value);
+
+            aec.Enabled = 1;
+            Assert.True(aec.IsEnabled);
         }
 
         /// <summary>Job 28: the ten byte registers, thresholds low byte first.</summary>
@@ -150,6 +153,25 @@ namespace Ralveto.Tests
             Assert.True(fpga.WriteReg("Brightness", 1.5f, 0));
             Assert.Equal(0x06, provider.Value(0x12000026));
             Assert.False(fpga.WriteReg("Brightness", 1.5f, 1));
+        }
+
+        [Fact]
+        public void FpgaEnableAndMaskBytesArePerSensor()
+        {
+            var pw = new List<Processing> { FrameProcessingTests.NewProcessing(0), FrameProcessingTests.NewProcessing(0) };
+            var provider = new RecordingProvider();
+            var fpga = new FrameProcessingFPGA(provider);
+            Assert.True(fpga.WriteAll(pw, 0) && fpga.WriteAll(pw, 1));
+            provider.SendImage(32);
+
+            fpga.WriteReg("GammaEnable", 0, 0);
+            fpga.WriteReg("BlackMaskEnable", 1, 0);
+            fpga.WriteReg("MasksEnable", 1, 1);
+            fpga.WriteReg("WhiteMaskEnable", 1, 1);
+            Assert.Equal(0x5F, provider.Value(0x120000FE));
+            Assert.Equal(0x7F, provider.Value(0x130000FE));
+            Assert.Equal(0x01, provider.Value(0x12000028));
+            Assert.Equal(0x04, provider.Value(0x13000028));
         }
     }
 }

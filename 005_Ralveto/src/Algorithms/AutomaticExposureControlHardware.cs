@@ -78,9 +78,8 @@ namespace Ralveto.Algorithms
 
         public bool IsEnabled
         {
-            // Gives true only when enabled is 0 and false when it is 1, the reverse of the Enabled
-            // value. Values other than 0 or 1 still give true.
-            get { return Convert.ToBoolean(1 - enabled); }
+            // True whenever Enabled is not 0.
+            get { return Convert.ToBoolean(enabled); }
         }
 
         private int frameNumber;

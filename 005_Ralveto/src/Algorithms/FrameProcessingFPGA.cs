@@ -41,14 +41,15 @@ namespace Ralveto.Algorithms
         ///   bit5: Gamma Enable
         ///   bit6: Brightness Enable
         ///   bit7: ColorReconstruction Disable
+        /// One byte per sensor, indexed by sensor id.
         /// </summary>
-        private byte Algorithm_Set = 0x7F;
+        private byte[] Algorithm_Set = { 0x7F, 0x7F, 0x7F, 0x7F };
 
         /// <summary>
         /// Index 0 is black mask enable, 1 black mask create, 2 white mask enable, 3 white mask
-        /// create. Each entry is expected to be 0 or 1.
+        /// create. Each entry is expected to be 0 or 1. One set per sensor, indexed by sensor id.
         /// </summary>
-        private byte[] maskValues = new byte[4];
+        private byte[][] maskValues = { new byte[4], new byte[4], new byte[4], new byte[4] };
         /// <summary>
         /// If the register Read Back Values are valid
         /// </summary>
@@ -63,7 +64,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                return Convert.ToByte((maskValues[3] << 3) | (maskValues[2] << 2) | (maskValues[1] << 1) | (maskValues[0]));
+                return Convert.ToByte((maskValues[SenId][3] << 3) | (maskValues[SenId][2] << 2) | (maskValues[SenId][1] << 1) | (maskValues[SenId][0]));
             }
         }
 
@@ -116,7 +117,7 @@ namespace Ralveto.Algorithms
                     // Bit 0 is ORed in unshifted, so the value must be 0 or 1. A larger value sets
                     // other enable bits, and anything that pushes the result past 255 makes
                     // Convert.ToByte throw.
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xfe) | Convert.ToByte(registerValue));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xfe) | Convert.ToByte(registerValue));
                     WriteEnable();
                     break;
 
@@ -134,10 +135,9 @@ namespace Ralveto.Algorithms
                     break;
 
                 case "MasksEnable":
-                    // Each enable case clears only its own bit and then rewrites the whole enable
-                    // byte. Algorithm_Set is shared by all sensors, though, so the byte written
-                    // here also carries bits last set for another sensor.
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xfd) | (Convert.ToByte(registerValue) << 1));
+                    // Each enable case clears only its own bit and then rewrites this sensor's
+                    // whole enable byte.
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xfd) | (Convert.ToByte(registerValue) << 1));
                     WriteEnable();
                     break;
 
@@ -158,12 +158,12 @@ namespace Ralveto.Algorithms
                     break;
 
                 case "PreGainEnable":
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xf7) | (Convert.ToByte(registerValue) << 3));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xf7) | (Convert.ToByte(registerValue) << 3));
                     WriteEnable();
                     break;
 
                 case "ColorReconstructionDisable":
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0x7f) | (Convert.ToByte(registerValue) << 7));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0x7f) | (Convert.ToByte(registerValue) << 7));
                     WriteEnable();
                     break;
 
@@ -204,7 +204,7 @@ namespace Ralveto.Algorithms
                     break;
 
                 case "ColorMatrixEnable":
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xef) | (Convert.ToByte(registerValue) << 4));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xef) | (Convert.ToByte(registerValue) << 4));
                     WriteEnable();
                     break;
 
@@ -213,7 +213,7 @@ namespace Ralveto.Algorithms
                     break;
 
                 case "GammaEnable":
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xdf) | (Convert.ToByte(registerValue) << 5));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xdf) | (Convert.ToByte(registerValue) << 5));
                     WriteEnable();
                     break;
 
@@ -222,29 +222,29 @@ namespace Ralveto.Algorithms
                     break;
 
                 case "BrightnessEnable":
-                    Algorithm_Set = Convert.ToByte((Algorithm_Set & 0xbf) | (Convert.ToByte(registerValue) << 6));
+                    Algorithm_Set[SenId] = Convert.ToByte((Algorithm_Set[SenId] & 0xbf) | (Convert.ToByte(registerValue) << 6));
                     WriteEnable();
                     break;
 
                 case "BlackMaskCreate":
-                    // Each mask case updates one flag and rewrites the combined mask byte. Flags
-                    // are shared across sensors in the same way as Algorithm_Set.
-                    maskValues[1] = Convert.ToByte(registerValue);
+                    // Each mask case updates one flag and rewrites this sensor's combined mask
+                    // byte.
+                    maskValues[SenId][1] = Convert.ToByte(registerValue);
                     WriteMask();
                     break;
 
                 case "BlackMaskEnable":
-                    maskValues[0] = Convert.ToByte(registerValue);
+                    maskValues[SenId][0] = Convert.ToByte(registerValue);
                     WriteMask();
                     break;
 
                 case "WhiteMaskCreate":
-                    maskValues[3] = Convert.ToByte(registerValue);
+                    maskValues[SenId][3] = Convert.ToByte(registerValue);
                     WriteMask();
                     break;
 
                 case "WhiteMaskEnable":
-                    maskValues[2] = Convert.ToByte(registerValue);
+                    maskValues[SenId][2] = Convert.ToByte(registerValue);
                     WriteMask();
                     break;
 
@@ -373,7 +373,7 @@ namespace Ralveto.Algorithms
         {
             // Offset 0xFE holds the feature-enable byte. Its bit layout is listed on
             // Algorithm_Set.
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0xFE), false, SenId, Algorithm_Set);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0xFE), false, SenId, Algorithm_Set[SenId]);
             provider.WriteRegister(rp);
         }
 
