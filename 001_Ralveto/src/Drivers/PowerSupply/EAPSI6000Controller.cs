@@ -131,14 +131,10 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // If SendFrame throws, the exception is swallowed and the stored address is
-                    // kept.
-                    address = value;
-                }
-                catch { }
+                SendFrame(frm);
+                // If SendFrame throws, the exception reaches the caller and the stored address
+                // is kept.
+                address = value;
             }
         }
 
@@ -161,25 +157,16 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
+                SendFrame(frm);
 
-                    // Little-endian 32-bit value from payload bytes 2 to 5 of the status reply.
-                    // For example, bytes 0x10,0x27,0,0 give 10000.
-                    return receivedFrame.Payload[2] +
-                        (receivedFrame.Payload[3] << 8) +
-                        (receivedFrame.Payload[4] << 16) +
-                        (receivedFrame.Payload[5] << 24);
+                // Little-endian 32-bit value from payload bytes 2 to 5 of the status reply.
+                // For example, bytes 0x10,0x27,0,0 give 10000.
+                return receivedFrame.Payload[2] +
+                    (receivedFrame.Payload[3] << 8) +
+                    (receivedFrame.Payload[4] << 16) +
+                    (receivedFrame.Payload[5] << 24);
 
 
-                }
-                catch
-                {
-                    // Any failure, including a timeout or a device error, reads as 0, so 0 cannot
-                    // be told apart from a real zero reading.
-                    return 0;
-                }
             }
 
             set
@@ -214,11 +201,7 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                }
-                catch { }
+                SendFrame(frm);
             }
         }
 
@@ -241,21 +224,14 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
+                SendFrame(frm);
 
-                    // Status reply bytes 9 to 12, little-endian.
-                    return receivedFrame.Payload[9] +
-                        (receivedFrame.Payload[10] << 8) +
-                        (receivedFrame.Payload[11] << 16) +
-                        (receivedFrame.Payload[12] << 24);
+                // Status reply bytes 9 to 12, little-endian.
+                return receivedFrame.Payload[9] +
+                    (receivedFrame.Payload[10] << 8) +
+                    (receivedFrame.Payload[11] << 16) +
+                    (receivedFrame.Payload[12] << 24);
 
-                }
-                catch
-                {
-                    return 0;
-                }
             }
 
             set
@@ -288,11 +264,7 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                }
-                catch { }
+                SendFrame(frm);
             }
         }
 
@@ -315,17 +287,10 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // Status reply bytes 0 and 1 form a little-endian 16-bit value.
-                    return (short)(receivedFrame.Payload[0] +
-                                   (receivedFrame.Payload[1] << 8));
-                }
-                catch
-                {
-                    return 0;
-                }
+                SendFrame(frm);
+                // Status reply bytes 0 and 1 form a little-endian 16-bit value.
+                return (short)(receivedFrame.Payload[0] +
+                               (receivedFrame.Payload[1] << 8));
             }
 
             set
@@ -357,11 +322,7 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                }
-                catch { }
+                SendFrame(frm);
             }
         }
 
@@ -384,16 +345,9 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // Bit 0 of status byte 6 holds the output state.
-                    return (OutputStates)(byte)(receivedFrame.Payload[6] & 1);
-                }
-                catch
-                {
-                    return OutputStates.Off;
-                }
+                SendFrame(frm);
+                // Bit 0 of status byte 6 holds the output state.
+                return (OutputStates)(byte)(receivedFrame.Payload[6] & 1);
             }
 
             set
@@ -422,7 +376,7 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                // Unlike the other setters, failures here are not swallowed and reach the caller.
+                // As in the other setters, failures reach the caller.
                 SendFrame(frm);
             }
         }
@@ -452,17 +406,10 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // Bit 1 of status byte 6; the masked value 0 or 2 maps directly onto
-                    // HeatLevel.
-                    return (HeatLevel)(byte)(receivedFrame.Payload[6] & (0x2));
-                }
-                catch
-                {
-                    return HeatLevel.Normal;
-                }
+                SendFrame(frm);
+                // Bit 1 of status byte 6; the masked value 0 or 2 maps directly onto
+                // HeatLevel.
+                return (HeatLevel)(byte)(receivedFrame.Payload[6] & (0x2));
             }
         }
 
@@ -491,17 +438,10 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // Bits 2 and 3 of status byte 6; the masked value maps onto OutputMode. A
-                    // masked value of 0 has no named member.
-                    return (OutputMode)(byte)(receivedFrame.Payload[6] & (0x8 + 0x4));
-                }
-                catch
-                {
-                    return OutputMode.Unreg;
-                }
+                SendFrame(frm);
+                // Bits 2 and 3 of status byte 6; the masked value maps onto OutputMode. A
+                // masked value of 0 has no named member.
+                return (OutputMode)(byte)(receivedFrame.Payload[6] & (0x8 + 0x4));
             }
         }
 
@@ -531,17 +471,10 @@ namespace Ralveto.Drivers.PowerSupply
                 };
                 frm.Checksum = ComputeCheckSum(frm);
 
-                try
-                {
-                    SendFrame(frm);
-                    // Bits 4 to 6 of status byte 6. Masked values 0x60 and 0x70 have no named
-                    // FanSpeed member.
-                    return (FanSpeed)(byte)(receivedFrame.Payload[6] & (0x10 + 0x20 + (0x40)));
-                }
-                catch
-                {
-                    return FanSpeed.Level0;
-                }
+                SendFrame(frm);
+                // Bits 4 to 6 of status byte 6. Masked values 0x60 and 0x70 have no named
+                // FanSpeed member.
+                return (FanSpeed)(byte)(receivedFrame.Payload[6] & (0x10 + 0x20 + (0x40)));
             }
         }
 
@@ -687,7 +620,8 @@ namespace Ralveto.Drivers.PowerSupply
                 // && binds tighter than ||, so the command check is a single OR combined into the
                 // running result.
                 isCorrectFrame &= frm.Command == (byte)Commands.ResponseInfo ||
-                                  frm.Command == (byte)Commands.DeviceState;
+                                  frm.Command == (byte)Commands.DeviceState ||
+                                  frm.Command == (byte)Commands.ProductModelInfo;
                 isCorrectFrame &= frm.Checksum == ComputeCheckSum(frm);
 
                 if (isCorrectFrame)
@@ -712,6 +646,8 @@ namespace Ralveto.Drivers.PowerSupply
             {
                 while (true)
                 {
+                    // A late reply to an earlier frame must not answer this one.
+                    waitHandle.Reset();
                     comPort.Write(frame.Serialize(), 0, Frame.Lenght);
 
                     if (!waitHandle.WaitOne(timeout))
@@ -725,11 +661,8 @@ namespace Ralveto.Drivers.PowerSupply
                             }
                             continue;
                         }
-                    }
 
-                    // Reached after the last timeout, when retries has reached maxRetries.
-                    if (retries == maxRetries)
-                    {
+                        // Reached after the last timeout, when retries has reached maxRetries.
                         throw new TimeoutException(String.Format("No response from power supply with address {0}", address));
                     }
 
