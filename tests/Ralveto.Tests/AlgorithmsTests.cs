@@ -12,7 +12,7 @@ namespace Ralveto.Tests
     public class AlgorithmsTests
     {
         /// <summary>A provider that keeps the registers written to it.</summary>
-        class RecordingProvider : ICameraDataProvider
+        internal class RecordingProvider : ICameraDataProvider
         {
             public readonly List<IRegisterPayload> Writes = new List<IRegisterPayload>();
             public event EventHandler<ImageReceivedEventArgs> ImageTransaction;

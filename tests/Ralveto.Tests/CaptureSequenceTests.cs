@@ -69,5 +69,16 @@ namespace Ralveto.Tests
                 Assert.Throws<InvalidOperationException>(() => camera.EndCaptureSequence(result));
             }
         }
+
+        [Fact]
+        public void FrameFailingAfterTheTimeoutKeepsTheTimeout()
+        {
+            // The provider's 1x1 frame carries more bytes than the image takes, so building it fails.
+            var provider = new AlgorithmsTests.RecordingProvider();
+            var result = provider.BeginCaptureSequence(1, 0, null, null);
+            Assert.True(result.AsyncWaitHandle.WaitOne(5000));
+            provider.SendImage(8);
+            Assert.Throws<TimeoutException>(() => provider.EndCaptureSequence(result));
+        }
     }
 }

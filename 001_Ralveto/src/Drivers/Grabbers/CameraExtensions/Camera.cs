@@ -94,13 +94,11 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
             if (asyncResult == null)
                 throw new ArgumentNullException("The asyncResult parameter cannot be null.");
 
-            // Read outside the lock, so it can race with a concurrent Remove from another End
-            // call.
-            if (!association.ContainsKey(asyncResult))
-                throw new InvalidOperationException("The async operation for this IAsyncResult object has already ended.");
-
             lock (locker)
             {
+                if (!association.ContainsKey(asyncResult))
+                    throw new InvalidOperationException("The async operation for this IAsyncResult object has already ended.");
+
                 // Rejects results from other sources or from another provider, which would
                 // otherwise unsubscribe the wrong handler.
                 if (!(asyncResult is AsyncCameraCapture) || association[asyncResult] != controller)
@@ -330,10 +328,14 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 catch (Exception ex)
                 {
                     // Pushes the counter past the limit so later frames are ignored after an
-                    // error.
+                    // error. Only an error that takes the ticket completes the operation; one
+                    // after completion (a late frame, or the user callback) is dropped.
                     Interlocked.Exchange(ref frameCtr, totalFrames + 1);
-                    Error = ex;
-                    SignalEndOfOperation();
+                    if (Interlocked.Exchange(ref tickets, 0) == 1)
+                    {
+                        Error = ex;
+                        SignalEndOfOperation();
+                    }
                 }
             }
 
