@@ -60,5 +60,14 @@ namespace Ralveto.Tests
                 Assert.Equal(2048, camera.ReadRegister(new Register(0x00)));
             }
         }
+
+        [Fact]
+        public void DisposeStopsARunningCapture()
+        {
+            var camera = new LinearCameraModel();
+            camera.StartCapture();
+            camera.Dispose();
+            Assert.False(camera.IsCapturing);
+        }
     }
 }

@@ -140,6 +140,8 @@ namespace Ralveto.Drivers.Grabbers
             if (disposed)
                 return;
 
+            // A running capture thread is stopped first; once disposed, StopCapture refuses.
+            StopCapture();
             disposed = true;
         }
 
@@ -156,8 +158,10 @@ namespace Ralveto.Drivers.Grabbers
 
             while(isCapturing)
             {
-                // max is the full-scale code; 12 bits gives 4095.
-                int width = this.Width, height = this.Height, max = (1 << this.BitsPerPixel) - 1;
+                // Settings read once, so the event reports the size and depth the frame was built
+                // with. max is the full-scale code; 12 bits gives 4095.
+                byte bitsPerPixel = this.BitsPerPixel;
+                int width = this.Width, height = this.Height, max = (1 << bitsPerPixel) - 1;
                 // Two bytes per pixel regardless of bit depth, high byte first.
                 byte[] image = new byte[width * height * 2];
 
@@ -187,15 +191,18 @@ namespace Ralveto.Drivers.Grabbers
                     }
                 }
 
-                if(isCapturing && av != null)
+                // Read once, so a last subscriber leaving on another thread cannot null it between
+                // the check and the invocation list read.
+                var handlers = av;
+                if(isCapturing && handlers != null)
                     if(Interlocked.Increment(ref tickets) == 1)
                     {
                         byte frameNumber = frameID++;
                         // Timestamp in microseconds since the loop started; the uint cast wraps
                         // after about 71 minutes.
-                        ImageReceivedEventArgs eventArgs = new ImageReceivedEventArgs(frameNumber, this.Width, this.Height, this.BitsPerPixel, (uint)(((DateTime.Now - sinceEpoch).TotalMilliseconds) * 1000.0), image);
+                        ImageReceivedEventArgs eventArgs = new ImageReceivedEventArgs(frameNumber, width, height, bitsPerPixel, (uint)(((DateTime.Now - sinceEpoch).TotalMilliseconds) * 1000.0), image);
 
-                        var invocationList = av.GetInvocationList();
+                        var invocationList = handlers.GetInvocationList();
                         // Counted before any BeginInvoke so a fast callback cannot bring the count
                         // to zero early.
                         Interlocked.Add(ref asyncFiredEvt, invocationList.Length);
