@@ -19,6 +19,14 @@ namespace Ralveto.Tests
             return image;
         }
 
+        /// <summary>A black image that keeps the last bitmap it was converted to.</summary>
+        class KeptBitmapImage : PGMImage
+        {
+            public Bitmap Last;
+            public KeptBitmapImage() : base(64, 48, 8) { }
+            public override Bitmap ConvertToBitmap() { return Last = base.ConvertToBitmap(); }
+        }
+
         static Color Painted(DisplayAdapter display, int x, int y)
         {
             using (var bmp = new Bitmap(display.Width, display.Height))
@@ -41,6 +49,18 @@ namespace Ralveto.Tests
                 display.ZoomIn();
                 Assert.Equal(Color.White.ToArgb(), Painted(display, 15, 15).ToArgb());
                 Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), Painted(display, 60, 60).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void PaintReleasesTheBitmapItDraws()
+        {
+            var image = new KeptBitmapImage();
+            using (var display = new DisplayAdapter { Size = new Size(100, 100) })
+            {
+                display.DrawImage(image);
+                Assert.Equal(Color.Black.ToArgb(), Painted(display, 5, 5).ToArgb());
+                Assert.Throws<ArgumentException>(() => image.Last.Width);
             }
         }
 

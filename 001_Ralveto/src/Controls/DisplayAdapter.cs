@@ -211,7 +211,9 @@ namespace Ralveto.Controls
             // image ends up in view.
             gUnit.TranslateTransform(this.AutoScrollPosition.X, this.AutoScrollPosition.Y);
 
-            gUnit.DrawImage(image.ConvertToBitmap(), rectangle);
+            // Each paint converts the image anew, so that bitmap is released once drawn.
+            using (Bitmap bitmap = image.ConvertToBitmap())
+                gUnit.DrawImage(bitmap, rectangle);
         }
 
         /// <summary>
