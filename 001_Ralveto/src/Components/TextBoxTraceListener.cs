@@ -19,8 +19,8 @@ namespace Ralveto.Components
         // Needed when writing from thread that doesnt own textbox
         private SynchronizationContext syncContext;
         /// <summary>
-        /// Each trace call enqueues IndentLevel*IndentSize before writing, and WriteIndent dequeues
-        /// one value per message. Values therefore stay in message order even when the write is
+        /// Each trace call enqueues IndentLevel*IndentSize before writing, and WriteIndent (or the
+        /// plain text box write) dequeues one value per message. Values therefore stay in message order even when the write is
         /// posted to another thread.
         /// </summary>
         private ConcurrentQueue<int> indentSzQueue; // thread safe indentQueue
@@ -200,8 +200,11 @@ namespace Ralveto.Components
                     StringBuilder indentString = new StringBuilder(2 * msg.Length);
                     // A plain text box cannot indent by pixels, so spaces start each line of the message.
                     // With level 1 and size 4, four spaces start its first line and follow every line
-                    // break but the final one, which leaves the next message unindented.
-                    string indent = new string(' ', (IndentLevel * IndentSize));
+                    // break but the final one, which leaves the next message unindented. The message's
+                    // queued indent is taken here, as WriteIndent does for a rich text box.
+                    int indentSize;
+                    indentSzQueue.TryDequeue(out indentSize);
+                    string indent = new string(' ', indentSize);
                     indentString.Append(indent).Append(msg).
                                  Replace(Environment.NewLine, Environment.NewLine + indent, indent.Length, msg.Length - 1);
                     TextBox.AppendText(indentString.ToString());
@@ -275,8 +278,8 @@ namespace Ralveto.Components
             }
 
             var sb = new StringBuilder(5000);
-            // data[0] is read unconditionally, so data must hold at least one item.
-            sb.AppendFormat("{0} ({1}) - {2}: {3}", source, eventType, id, data[0]);
+            // An empty data array leaves the header without data.
+            sb.AppendFormat("{0} ({1}) - {2}: {3}", source, eventType, id, data.Length > 0 ? data[0] : null);
             for (int i = 1; i < data.Length; i++)
                 sb.Append(", ").Append(data[i]);
 
@@ -328,9 +331,10 @@ namespace Ralveto.Components
                 return;
             }
 
-            indentSzQueue.Enqueue((IndentLevel * IndentSize));
-            // Formatting happens here, on the caller's thread, before any post.
+            // Formatting happens here, on the caller's thread, before any post; the indent is
+            // queued only once it has succeeded.
             string formatsString = string.Format(format, args);
+            indentSzQueue.Enqueue((IndentLevel * IndentSize));
             this.WriteToTextbox(eventType, (formatsString + Environment.NewLine));
 
         }
@@ -339,7 +343,8 @@ namespace Ralveto.Components
 
         public override void Write(string message)
         {
-            if (TextBox != null)
+            // An empty message writes nothing, so it queues no indent either.
+            if (TextBox != null && !string.IsNullOrEmpty(message))
             {
                 // Every Write and WriteLine overload ends here, so each message enqueues exactly
                 // one indent value.
@@ -351,14 +356,20 @@ namespace Ralveto.Components
 
         public override void Write(object o)
         {
-            this.Write(o.ToString());
+            this.Write(Convert.ToString(o));
         }
 
         public override void Write(string message, string category)
         {
             const string seperator = ": ";
+            // As in the base listener, a null category writes the message alone.
+            if (category == null)
+            {
+                this.Write(message);
+                return;
+            }
             // Capacity is the exact length of category, separator and message.
-            StringBuilder strBuilder = new StringBuilder(category.Length + (seperator.Length) + message.Length);
+            StringBuilder strBuilder = new StringBuilder(category.Length + (seperator.Length) + (message ?? string.Empty).Length);
             strBuilder.Append(category);
             strBuilder.Append(seperator);
             strBuilder.Append(message);
@@ -367,7 +378,7 @@ namespace Ralveto.Components
 
         public override void Write(object o, string category)
         {
-            this.Write(o.ToString(), category);
+            this.Write(Convert.ToString(o), category);
         }
 
         public override void WriteLine(string message)
@@ -377,12 +388,17 @@ namespace Ralveto.Components
 
         public override void WriteLine(object o)
         {
-            this.WriteLine(o.ToString());
+            this.WriteLine(Convert.ToString(o));
         }
         public override void WriteLine(string message, string category)
         {
             const string seperator = ": ";
-            StringBuilder strBuilder = new StringBuilder(category.Length + (seperator.Length) + message.Length + Environment.NewLine.Length);
+            if (category == null)
+            {
+                this.WriteLine(message);
+                return;
+            }
+            StringBuilder strBuilder = new StringBuilder(category.Length + (seperator.Length) + (message ?? string.Empty).Length + Environment.NewLine.Length);
             strBuilder.Append(category);
             strBuilder.Append(seperator);
             strBuilder.AppendLine(message);
@@ -392,7 +408,7 @@ namespace Ralveto.Components
 
         public override void WriteLine(object o, string category)
         {
-            base.WriteLine(o.ToString(), category);
+            base.WriteLine(Convert.ToString(o), category);
         }
 
 
