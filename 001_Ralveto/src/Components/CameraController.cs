@@ -244,7 +244,6 @@ namespace Ralveto.Components
                         // implicit dispose
                     }
                 }
-                catch (NullReferenceException nullEx) { }
                 catch (Exception ex) { throw; }
             }
         }
