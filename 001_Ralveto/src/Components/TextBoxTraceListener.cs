@@ -20,8 +20,8 @@ namespace Ralveto.Components
         private SynchronizationContext syncContext;
         /// <summary>
         /// Each trace call enqueues IndentLevel*IndentSize before writing, and WriteIndent (or the
-        /// plain text box write) dequeues one value per message. Values therefore stay in message order even when the write is
-        /// posted to another thread.
+        /// plain text box write) dequeues one value per message. Values therefore stay in message
+        /// order even when the write is posted to another thread.
         /// </summary>
         private ConcurrentQueue<int> indentSzQueue; // thread safe indentQueue
 
