@@ -132,6 +132,42 @@ namespace Ralveto.Tests
             Assert.StartsWith("P6\n1 1\n100\n", Encoding.ASCII.GetString(Saved(fromFile).ToArray()));
         }
 
+        // Channels are read and written against the file's maximum, below the range of one or two bytes.
+        [Fact]
+        public void PpmChannelsFollowTheFileMaximum()
+        {
+            var p8 = PPMImage.FromStream(Text("P3\n1 1\n100\n100 0 40\n"));
+            var p16 = PPMImage.FromStream(Text("P3\n1 1\n1023\n1023 0 409\n"));
+            Assert.Equal(Color.FromArgb(255, 0, 102).ToArgb(), p8[0, 0]);
+            Assert.Equal(Color.FromArgb(255, 0, 102).ToArgb(), p16[0, 0]);
+            int color = Color.FromArgb(200, 100, 50).ToArgb();
+            p16[0, 0] = color;
+            var back = PPMImage.FromStream(Saved(p16));
+            Assert.Equal(1023, back.MaxIntensity);
+            Assert.Equal(color, back[0, 0]);
+            // Samples are stored high byte first: 1023, 4096, 4096.
+            var raw = new PPMImage(1, 1, 16, new byte[] { 3, 255, 16, 0, 16, 0 });
+            Assert.Equal(4096, raw.MaxIntensity);
+            Assert.Equal(1023, raw.MinIntensity);
+        }
+
+        // A PPM has no alpha: see-through pixels keep their colour; text of a black image made in code reads back.
+        [Fact]
+        public void PpmFromATransparentBitmapAndBlackImagesAsText()
+        {
+            using (var bmp = new Bitmap(2, 1))
+            {
+                bmp.SetPixel(0, 0, Color.FromArgb(128, 200, 100, 50));
+                var ppm = (PPMImage)bmp;
+                Assert.Equal(Color.FromArgb(200, 100, 50).ToArgb(), ppm[0, 0]);
+                Assert.Equal(Color.Black.ToArgb(), ppm[0, 1]);
+            }
+            Assert.Equal(Color.Black.ToArgb(), PPMImage.FromStream(Text(new PPMImage(1, 1, 8).ToString()))[0, 0]);
+            var pgm = PGMImage.FromStream(Text(new PGMImage(1, 1, 12).ToString()));
+            Assert.Equal(0, pgm[0, 0]);
+            Assert.Equal(12, pgm.BitsPerPixel);
+        }
+
         [Fact]
         public void SixteenBitPpmKeepsEightBitColours()
         {

@@ -473,7 +473,7 @@ namespace Ralveto.Imaging
 
             using(StringWriter writer = new StringWriter(tmp))
             {
-                writer.Write(String.Format("P2{0:s}{1} {2}{0:s}{3}{0:s}", writer.NewLine, width, height, MaxGreyValue));
+                writer.Write(String.Format("P2{0:s}{1} {2}{0:s}{3}{0:s}", writer.NewLine, width, height, this.FullScale));
                 for (int i = 0; i < this.height; i++)
                     for (int j = 0; j < this.width; j++)
                         writer.Write(String.Concat(this[i, j].ToString(), j == width - 1?(i == height -1? "":writer.NewLine):" "));

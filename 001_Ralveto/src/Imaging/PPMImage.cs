@@ -200,21 +200,22 @@ namespace Ralveto.Imaging
                 int bytesPerChannel = is16bits ? 6 : 3;
                 //offset - how many bytes I have to advance in the rawData array
                 int offset = (i*width*bytesPerChannel + j*bytesPerChannel);
+                //samples are scaled from 0..FullScale to 0..255
+                float maxVal = this.FullScale;
 
                 //if 1 byte per channel
                 if(!is16bits)
                 {
-                    int retVal = unchecked((int)0xff000000) + (rawData[offset] << 16) + (rawData[++offset] << 8);
-                    return retVal + rawData[++offset];
+                    int retVal = unchecked((int)0xff000000) + ((int)Math.Round(rawData[offset] * 255 / maxVal) << 16) + ((int)Math.Round(rawData[++offset] * 255 / maxVal) << 8);
+                    return retVal + (int)Math.Round(rawData[++offset] * 255 / maxVal);
                 }
                 else //2 bytes per channel
                 {
-                    float maxValFrom2Bytes = 65535;
                     float convert2to1byte = 255;
                     int retVal = unchecked((int)0xff000000) | 
-                        (int) (((convert2to1byte *((rawData[offset] << 8)+rawData[++offset])) / maxValFrom2Bytes) ) <<16;
-                    retVal |= (int) (((convert2to1byte *((rawData[++offset] << 8)+rawData[++offset])) / maxValFrom2Bytes) ) << 8;
-                    retVal |= (int) (((convert2to1byte *((rawData[++offset] << 8)+rawData[++offset])) / maxValFrom2Bytes) ) ;
+                        (int) Math.Round((convert2to1byte *((rawData[offset] << 8)+rawData[++offset])) / maxVal) <<16;
+                    retVal |= (int) Math.Round((convert2to1byte *((rawData[++offset] << 8)+rawData[++offset])) / maxVal) << 8;
+                    retVal |= (int) Math.Round((convert2to1byte *((rawData[++offset] << 8)+rawData[++offset])) / maxVal) ;
                     return retVal;
                 }
             }
@@ -232,12 +233,14 @@ namespace Ralveto.Imaging
                 int bytesPerChannel = is16bits ? 6 : 3;
                 //offset - how many bytes we have to advance in the rawData array
                 int offset = (i * width * bytesPerChannel + j * bytesPerChannel);
+                //channels are scaled from 0..255 to 0..FullScale
+                int maxVal = this.FullScale;
 
                 if (!is16bits)
                 {
-                    rawData[offset] = (byte)(value >> 16); //red channel
-                    rawData[++offset] = (byte)(value >> 8); //green channel
-                    rawData[++offset] = (byte)(value); //blue channel
+                    rawData[offset] = (byte)Math.Round((double)(maxVal * ((value >> 16) & 0xff)) / 255); //red channel
+                    rawData[++offset] = (byte)Math.Round((double)(maxVal * ((value >> 8) & 0xff)) / 255); //green channel
+                    rawData[++offset] = (byte)Math.Round((double)(maxVal * (value & 0xff)) / 255); //blue channel
                 }
                 else
                 {
@@ -249,7 +252,7 @@ namespace Ralveto.Imaging
                     {
                         //mask the value
                         bitMask = (value >> (8*aux)) & 0x000000ff;
-                        temp = (ushort) Math.Round((double)(65535*(bitMask)) / 255); //Computing 16 bits per channel
+                        temp = (ushort) Math.Round((double)(maxVal*(bitMask)) / 255); //Computing 16 bits per channel
 
                         rawData[offset++] = (byte)(temp >> 8);
                         rawData[offset++] = (byte)(temp);
@@ -290,7 +293,7 @@ namespace Ralveto.Imaging
                 if (this.maxColorIntensity != -1) return this.maxColorIntensity;
 
                 if (this.BitsPerPixel > 24)
-                    return (from index in Enumerable.Range(0, rawData.Length) where index % 2 != 0 && index > 0 select (rawData[index] * 256) + rawData[index - 1]).Max();
+                    return (from index in Enumerable.Range(0, rawData.Length) where index % 2 != 0 && index > 0 select (rawData[index - 1] * 256) + rawData[index]).Max();
                 else
                     return rawData.Max();
             }
@@ -304,7 +307,7 @@ namespace Ralveto.Imaging
             get
             {                
                 if (this.BitsPerPixel > 24)
-                    return (from index in Enumerable.Range(0, rawData.Length) where index % 2 != 0 && index > 0 select (rawData[index] * 256) + rawData[index - 1]).Min();
+                    return (from index in Enumerable.Range(0, rawData.Length) where index % 2 != 0 && index > 0 select (rawData[index - 1] * 256) + rawData[index]).Min();
                 else
                     return rawData.Min();
             }
@@ -315,7 +318,7 @@ namespace Ralveto.Imaging
             PPMImage temp = new PPMImage(bmp.Width, bmp.Height, 8);
             for (int i = 0; i < temp.height; i++)
                 for (int j = 0; j < temp.width; j++)
-                    temp[i, j] = (int)bmp.GetPixel(j, i).ToArgb();
+                    temp[i, j] = (int)bmp.GetPixel(j, i).ToArgb() | unchecked((int)0xff000000); //PPM has no alpha: stored opaque
             return temp;                     
         }
 
@@ -374,6 +377,14 @@ namespace Ralveto.Imaging
         }
 
         /// <summary>
+        /// The maximum intensity read from the file, else the full range of the bits per colour channel
+        /// </summary>
+        private int FullScale
+        {
+            get { return this.maxColorIntensity != -1 ? this.maxColorIntensity : (1 << (this.BitsPerPixel / 3)) - 1; }
+        }
+
+        /// <summary>
         /// Saves a PPM image to a file
         /// </summary>
         /// <param name="filename">image location</param>
@@ -422,7 +433,7 @@ namespace Ralveto.Imaging
             buff.Append(' ');
             buff.Append(this.height);
             buff.Append('\n');
-            buff.Append(this.maxColorIntensity != -1 ? this.maxColorIntensity : (1 << (this.BitsPerPixel / 3)) - 1); //the file's maximum, else the range of bits per sample
+            buff.Append(this.FullScale);
             buff.Append('\n');
             //Write metadata on top of the file
             byte[] imgMetaData = Encoding.Default.GetBytes(buff.ToString());
@@ -441,7 +452,7 @@ namespace Ralveto.Imaging
             
             using (System.IO.StringWriter writer = new System.IO.StringWriter(tmp) { NewLine = "\n" })
             {
-                writer.Write(String.Format("P3{0:s}{1} {2}{0:s}{3}{0:s}", writer.NewLine, width, height, MaxIntensity));
+                writer.Write(String.Format("P3{0:s}{1} {2}{0:s}{3}{0:s}", writer.NewLine, width, height, this.BitsPerPixel > 24 ? 65535 : 255)); //the range of the channels written below
                 double convert = 1; //conversion factor from <= 8 bits per pixel to 2bytes per pixel 
                 if (this.BitsPerPixel > 24)
                     convert = 257; // conversion factor ( (2^16 - 1) / (2^8 - 1) )
