@@ -63,6 +63,17 @@ namespace Ralveto.Tests
                     Assert.Equal(Orange, colour[i, j]);
         }
 
+        // Each output row stores its own channel in its source row, at the source's depth.
+        [Fact]
+        public void ColourWrittenToFourLineSequentialReadsBack()
+        {
+            var colour = new LinearInterpolator4LS(new PGMImage(1, 8, 12));
+            for (int i = 0; i < colour.Height; i++)
+                colour[i, 0] = Orange;
+            for (int i = 0; i < colour.Height; i++)
+                Assert.Equal(Orange, colour[i, 0]);
+        }
+
         // A white 4x4 square on black: its centre stays white and the black around it stays dark.
         [Fact]
         public void DebayerClampsInsteadOfWrapping()

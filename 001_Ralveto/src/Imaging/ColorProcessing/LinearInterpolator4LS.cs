@@ -121,31 +121,25 @@ namespace Ralveto.Imaging.ColorProcessing
             }
             set
             {
-                // Writes go to the same source row the getter reads for this output row, replacing
-                // only the byte of the channel chosen by i % 3.
+                // Writes go to the same source row the getter reads for this output row, storing
+                // the channel chosen by i % 3 back at the source's bit depth.
                 int x = (4 * i + 3) / 3;
                 int rem = i % 3;
 
                 if (rem == 0)
                 {
-                    // Clear red channel
-                    image[x, j] &= unchecked((int)0xFF00FFFF);
                     // Set red channel
-                    image[x, j] |= (value & 0xFF) << 16;
+                    image[x, j] = ((value >> 16) & 0xFF) << bits2Discard;
                 }
                 else if (rem == 1)
                 {
-                    // Clear green channel
-                    image[x, j] &= unchecked((int)0xFFFF00FF);
                     // Set green channel
-                    image[x, j] |= (value & 0xFF) << 8;
+                    image[x, j] = ((value >> 8) & 0xFF) << bits2Discard;
                 }
                 else
                 {
-                    // Clear blue channel
-                    image[x, j] &= unchecked((int)0xFFFFFF00);
                     // Set blue channel
-                    image[x, j] |= (value & 0xFF);
+                    image[x, j] = (value & 0xFF) << bits2Discard;
                 }
             }
         }
