@@ -82,6 +82,8 @@ namespace Ralveto.Imaging.Processing
             }
             set
             {
+                if (i < 0 || j < 0 || i >= height || j >= width)
+                    throw new InvalidOperationException("Index out of bounds");
                 image[i + yOff, j + xOff] = value;
             }
         }
