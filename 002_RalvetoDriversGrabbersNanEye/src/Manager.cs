@@ -326,11 +326,14 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         }
 
         /// <summary>
-        /// The finalizer tears down all native managers and the shared thread. It runs on the
-        /// finalizer thread whenever any instance is collected.
+        /// The finalizer tears down all native managers and the shared thread. A manager no longer
+        /// listed was released when it left the list (or never came up), and the managers and
+        /// thread now running belong to others, so it leaves them alone.
         /// </summary>
         ~Manager()
         {
+            if (!Instances.Contains(this))
+                return;
             for (int i = 0; i < Instances.Count; i++)
             {
                 CppInterface.HandleError(CppInterface.ManagerDeInit(i));
@@ -481,8 +484,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
 
         /// <summary>
         /// Any failure here, including a native error, is swallowed, so callers get no signal. The
-        /// processor updated is the one for senId, the last sensor processed, and not necessarily
-        /// this manager's.
+        /// processor updated is this manager's, the one at its manager number.
         /// </summary>
         public void ConfigureSensor(Sensor sensor)
         {
@@ -491,14 +493,14 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                     CppInterface.HandleError(CppInterface.ConfigureSensor(sensor.CallStruct, _managerNumber));
                     sen = sensor;
                     // The processing wrapper may not exist yet, or may have fewer processors than
-                    // senId; the native configuration has still been applied in those cases.
+                    // managers; the native configuration has still been applied in those cases.
                     if (ProcessingWrapper.pr == null)
                         return;
-                    if (ProcessingWrapper.pr.Count <= senId)
+                    if (ProcessingWrapper.pr.Count <= _managerNumber)
                         return;
-                    ProcessingWrapper.pr[senId].SensorGain = sen.Gain;
-                    ProcessingWrapper.pr[senId].resetLine.sensor.RowsInReset = sen.Exposure;
-                    ProcessingWrapper.pr[senId].resetLine.sensor.Gain = sen.Gain;
+                    ProcessingWrapper.pr[_managerNumber].SensorGain = sen.Gain;
+                    ProcessingWrapper.pr[_managerNumber].resetLine.sensor.RowsInReset = sen.Exposure;
+                    ProcessingWrapper.pr[_managerNumber].resetLine.sensor.Gain = sen.Gain;
                 }
                 catch
                 {
@@ -508,6 +510,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
 
         public void AddDestination(Destination destination)
         {
+            destination._manager = _managerNumber;
             CppInterface.HandleError(CppInterface.AddDestination(out destination._handle, destination.CallStruct, _managerNumber));
         }
 
@@ -623,16 +626,13 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         }
 
         /// <summary>
-        /// Deinitializes every native manager, not only this one. Native return codes are ignored
-        /// here.
+        /// Deinitializes this manager's native manager only, so the others stay in use. Native
+        /// return codes are ignored here.
         /// </summary>
         public void Dispose()
         {
-            for (int i = 0; i < Instances.Count; i++)
-            {
-                System.Console.WriteLine("ENTERING DISPOSE");
-                CppInterface.ManagerDeInit(i);
-            }
+            System.Console.WriteLine("ENTERING DISPOSE");
+            CppInterface.ManagerDeInit(_managerNumber);
 
         }
 
@@ -654,8 +654,8 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         #endregion
 
         /// <summary>
-        /// Device index used by Stop, Pause, Seek and GetSourceInfo. Start uses the id it is given
-        /// instead.
+        /// Device index used by Stop, Pause, Seek and GetSourceInfo: the one given at construction
+        /// until Start, then the one the source was started on.
         /// </summary>
         private int __deviceId;
         internal CppInterface.SourceConfig CallStruct { get; private set; }
@@ -672,11 +672,12 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         #region "Properties"
 
         /// <summary>
-        /// Called by Manager.SetSource with the manager number, which may differ from the stored
-        /// device id.
+        /// Called by Manager.SetSource with the manager number, which the source's other calls
+        /// then address.
         /// </summary>
         public void Start(int deviceId)
         {
+            __deviceId = deviceId;
             CppInterface.HandleError(CppInterface.Start(deviceId));
             
         }
@@ -807,6 +808,10 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         /// -1 until Manager.AddDestination writes the native handle through its out parameter.
         /// </summary>
         internal int _handle = -1;
+        /// <summary>
+        /// The manager Manager.AddDestination added the destination to.
+        /// </summary>
+        internal int _manager;
 
         internal Destination(int type, string destinationName)
         {
@@ -817,12 +822,12 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         }
 
         /// <summary>
-        /// Always queries manager 0, whatever manager the destination was added to.
+        /// Queries the manager the destination was added to.
         /// </summary>
         internal CppInterface.DestinationInfo GetDestinationInfo()
         {
             CppInterface.DestinationInfo destinationInfo = new CppInterface.DestinationInfo();
-            CppInterface.HandleError(CppInterface.GetDestinationInfo(_handle, destinationInfo, 0));
+            CppInterface.HandleError(CppInterface.GetDestinationInfo(_handle, destinationInfo, _manager));
             return destinationInfo;
         }
 

@@ -1161,12 +1161,12 @@ namespace Ralveto.Drivers.Grabbers
 
             // Default values for REG12/14, External Sync
             provider.WriteRegister(new NanEyeRegisterPayload(false, 12, true, 0, 30));
-            // Only registers 12, 13 and 14 are written here. Register 4 keeps whatever value the
-            // board holds after initialization.
+            // The same four defaults as the single-board 2C wrapper.
             provider.WriteRegister(new NanEyeRegisterPayload(false, 13, true, 0, 30));
             // No try block surrounds these writes, so a failing write propagates out of the
             // constructor.
             provider.WriteRegister(new NanEyeRegisterPayload(false, 14, true, 0, 0x00000111));
+            provider.WriteRegister(new NanEyeRegisterPayload(false, 4, true, 0, 1750));
         }
 
         #region ICameraDataProvider Members

@@ -14,8 +14,8 @@ namespace Ralveto.Drivers.Grabbers.Tests
 {
     /// <summary>
     /// Each test opens the board afresh and closes it as a caller does: Dispose, then
-    /// Manager.ClearManager. Closed providers stay referenced, because a collected Manager's
-    /// finalizer takes down every current manager and the polling thread.
+    /// Manager.ClearManager. Closed providers stay referenced, so no manager of theirs is
+    /// finalized while later tests run.
     /// </summary>
     public abstract class BoardTest : IDisposable
     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Ralveto.Drivers.Grabbers.NanEye;
 using Xunit;
 
@@ -19,6 +20,14 @@ namespace Ralveto.Drivers.Grabbers.Tests
             argb = argb ?? new List<ArgbFrame> { new ArgbFrame(250, 250) };
             Assert.True(WaitFor(() => m.GetNextFrame(argb, raw)));
             return raw[0];
+        }
+
+        /// <summary>Waits for a new frame of manager number, polling managers 0 and 1.</summary>
+        static bool Pull(int number)
+        {
+            var raw = new List<RawFrame> { new RawFrame(250, 250), new RawFrame(250, 250) };
+            var argb = new List<ArgbFrame> { new ArgbFrame(250, 250), new ArgbFrame(250, 250) };
+            return WaitFor(() => Manager.GetInstance(0).GetNextFrame(argb, raw) && raw[number].Valid == 1);
         }
 
         /// <summary>Job 30: sources, sensor configuration, destination, pipe config, error text.</summary>
@@ -94,6 +103,58 @@ namespace Ralveto.Drivers.Grabbers.Tests
         {
             Manager m1 = OpenManager(1);
             Assert.Equal(new[] { 0, 1 }, new[] { Manager.GetInstance(0).GetFpgaSensorAddress(), m1.GetFpgaSensorAddress() });
+        }
+
+        /// <summary>A source and a destination on manager 1 address manager 1's board, not manager 0's.</summary>
+        [Fact]
+        public void SourceAndDestinationOfManager1AddressItsBoard()
+        {
+            Manager m1 = OpenManager(1);
+            Manager.GetInstance(0).SetSource(new SensorSource(0));
+            m1.SetSource(new SensorSource(0));
+            string file = Path.GetTempFileName();
+            var destination = new FileDestination(file);
+            m1.AddDestination(destination);
+            Assert.True(Pull(1));
+            Assert.True(Pull(1));
+            m1.FinishDestination(destination);
+            Assert.Equal(2, destination.FrameCount);
+            var replay = new FileSource(file);
+            m1.SetSource(replay);
+            Assert.Equal(2, replay.FrameCount);
+            replay.Stop();
+            Assert.True(Pull(0));
+            File.Delete(file);
+        }
+
+        /// <summary>Releasing the managers past the first leaves the first one running.</summary>
+        [Fact]
+        public void ReleaseInstancesKeepsTheManagersLeft()
+        {
+            OpenManager(1);
+            Manager.ReleaseInstances(1);
+            Manager m = Manager.GetInstance(0);
+            m.SetSource(new SensorSource(0));
+            Next(m);
+        }
+
+        /// <summary>Managers dropped after ClearManager are collected without taking down the ones made after them.</summary>
+        [Fact]
+        public void CollectedManagersLeaveTheNextOnesRunning()
+        {
+            OpenAndDropManagers();
+            Manager m = OpenManager();
+            m.SetSource(new SensorSource(0));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Next(m);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void OpenAndDropManagers()
+        {
+            Manager.GetInstance(1);
+            Manager.ClearManager();
         }
     }
 }

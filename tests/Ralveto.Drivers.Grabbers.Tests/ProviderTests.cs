@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Ralveto.Drivers.Grabbers.NanEye;
+using Ralveto.FrameProcessing;
 using Xunit;
 
 namespace Ralveto.Drivers.Grabbers.Tests
@@ -91,6 +92,15 @@ namespace Ralveto.Drivers.Grabbers.Tests
             p.AutomaticExpControl(1).TargetGreyValue = 100;
             Assert.Equal(0x0201012C, p.ReadRegister(new RegisterPayload(0x00100000, false, 0, 0)));
             Assert.Equal(0x02010064, p.ReadRegister(new RegisterPayload(0x01100000, false, 1, 0)));
+        }
+
+        /// <summary>A stereo sensor's gain reaches its own processor.</summary>
+        [Fact]
+        public void StereoGainReachesItsOwnProcessor()
+        {
+            var p = Open(new NanEyeNanoUSB2StereoProvider());
+            p.WriteRegister(new NanEyeRegisterPayload(false, 1, true, 1, 3));
+            Assert.Equal(new[] { 0, 3 }, ProcessingWrapper.pr.Select(x => x.SensorGain));
         }
 
         /// <summary>Job 33: eFM01, fibre-source and Chicago boards deliver processed frames.</summary>
