@@ -363,6 +363,7 @@ namespace iDOLPHIN
                     if (e.Width != 250 || e.Height != 250)
                         return;
 
+                    Bitmap shown = BitmapIMG1;
 
                     // In the reversed branch, mirroring comes before rotation. Swapping the two
                     // gives a different image for 90 and -90, but the same one for 180. Rotation 0
@@ -409,6 +410,8 @@ namespace iDOLPHIN
                         VideoBox.BackgroundImage = BitmapIMG;
                         BitmapIMG1 = BitmapIMG;
                     }
+
+                    ReleaseFrame(shown);
                 }
 
                 catch
@@ -422,7 +425,7 @@ namespace iDOLPHIN
         /// <summary>
         /// The output swaps width and height. The transforms move the centre to the origin, rotate,
         /// and move back, so the image stays centred. In GDI+ a positive angle turns clockwise on
-        /// screen, and a 250x250 input stays 250x250.
+        /// screen, and a 250x250 input stays 250x250. The input frame is released.
         /// </summary>
         private Bitmap AdjustRotateImage(Bitmap b, float angle)
         {
@@ -432,6 +435,8 @@ namespace iDOLPHIN
             graphics.RotateTransform(angle);
             graphics.TranslateTransform(-(float)b.Width / 2, -(float)b.Height / 2);
             graphics.DrawImage(b, new Point(0, 0));
+            graphics.Dispose();
+            ReleaseFrame(b);
 
             return rotated;
 
@@ -441,18 +446,37 @@ namespace iDOLPHIN
         /// <summary>
         /// Flips around the vertical axis, giving a left-right mirror. The copy goes through a
         /// 3-channel 8-bit image and comes back as a 32-bit bitmap, which the video box draws.
+        /// The input frame is released.
         /// </summary>
         private Bitmap AdjucstInvertImage(Bitmap b)
         {
-            IplImage iplOriginal = new IplImage(b.Width, b.Height, BitDepth.U8, 3);
-            IplImage iplOutPut = new IplImage(b.Width, b.Height, BitDepth.U8, 3);
-            Bitmap c = new Bitmap(b.Height, b.Width);
+            Bitmap c;
 
-            BitmapConverter.CopyFrom(iplOriginal, b);
-            Cv.Flip(iplOriginal, iplOutPut, FlipMode.Y);
-            c = new Bitmap(BitmapConverter.ToBitmap(iplOutPut));
+            using (IplImage iplOriginal = new IplImage(b.Width, b.Height, BitDepth.U8, 3))
+            using (IplImage iplOutPut = new IplImage(b.Width, b.Height, BitDepth.U8, 3))
+            {
+                BitmapConverter.CopyFrom(iplOriginal, b);
+                Cv.Flip(iplOriginal, iplOutPut, FlipMode.Y);
+                using (Bitmap flipped = BitmapConverter.ToBitmap(iplOutPut))
+                    c = new Bitmap(flipped);
+            }
+            ReleaseFrame(b);
 
             return c;
+        }
+
+        /// <summary>
+        /// Disposes a frame the frame handler has replaced. This runs on the UI thread, which paints
+        /// the video box, records and takes screenshots, so none of them is reading it then; a frame
+        /// BitmapIMG, BitmapIMG1 or the video box still holds is kept.
+        /// </summary>
+        private void ReleaseFrame(Bitmap old)
+        {
+            BeginInvoke(new MethodInvoker(delegate
+            {
+                if (old != BitmapIMG && old != BitmapIMG1 && old != VideoBox.BackgroundImage)
+                    old.Dispose();
+            }));
         }
 
         
@@ -612,13 +636,15 @@ namespace iDOLPHIN
             {
                 BPlay.Image = Properties.Resources.Pause;
 
-                // BRecording is enabled whenever capture runs, so the writer is released on every
-                // pause. bRecording is then forced false whatever the toggle left.
+                // BRecording is enabled whenever capture runs, so the writer, once a recording made
+                // one, is released on every pause. bRecording is then forced false whatever the
+                // toggle left.
                 if(BRecording.Enabled == true)
                 {
                     bRecording = !bRecording;
                     BRecording.Image = Properties.Resources.Record;
-                    Cv.ReleaseVideoWriter(CVwriter);
+                    if (CVwriter != null)
+                        Cv.ReleaseVideoWriter(CVwriter);
                     Cv.DestroyWindow("Recording Start");
                 }
                  RecodingSecond = 0;
@@ -842,13 +868,17 @@ namespace iDOLPHIN
                 // the UI thread. That nested click clears bRecording and releases the writer, and
                 // this loop then ends at its next check.
                 bRecordingLoop = true;
+                Stopwatch watch = Stopwatch.StartNew();
+                long written = 0;
                 while (bRecording == true)
                 {
-                    // One frame is written per pass, whatever the camera rate, so BitmapIMG1 is
-                    // written again until the frame handler stores a newer one. CopyFrom needs
-                    // BitmapIMG1 to keep the size that save was created with.
+                    // Each pass writes as many frames as the time since the start calls for at the
+                    // file's 30 a second, whatever the camera rate, so BitmapIMG1 is written again
+                    // until the frame handler stores a newer one. CopyFrom needs BitmapIMG1 to keep
+                    // the size that save was created with.
                     BitmapConverter.CopyFrom(save, BitmapIMG1);
-                    Cv.WriteFrame(CVwriter, save);
+                    for (; written <= watch.ElapsedMilliseconds * 30 / 1000; written++)
+                        Cv.WriteFrame(CVwriter, save);
 
                     Cv.ShowImage("Recording Start", image);
 
@@ -937,7 +967,8 @@ namespace iDOLPHIN
                 e.Cancel = true;
                 return;
             }
-            Cv.ReleaseVideoWriter(CVwriter);
+            if (CVwriter != null)
+                Cv.ReleaseVideoWriter(CVwriter);
             Cv.DestroyWindow("Recording Start");
         }
     }

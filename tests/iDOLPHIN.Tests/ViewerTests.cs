@@ -48,6 +48,8 @@ namespace iDOLPHIN.Tests
             v.PlayUntilFrame();
             Image first = v.Do(f => f.Controls["VideoBox"].BackgroundImage);
             Viewer.Until(() => v.Do(f => f.Controls["VideoBox"].BackgroundImage) != first);
+            // The replaced frame is released: a released bitmap has no width to give.
+            Viewer.Until(() => v.Do(f => { try { return first.Width < 0; } catch (ArgumentException) { return true; } }));
 
             v.Play(false);
             Thread.Sleep(200);
@@ -95,7 +97,8 @@ namespace iDOLPHIN.Tests
                 Viewer.Until(() => (shown = v.Do(f => f.Controls["VideoBox"].BackgroundImage)) != last && shown != null);
             }
             double[] sum = new double[4];
-            using (Bitmap frame = v.Do(f => new Bitmap(shown)))
+            // Copied as it is shown: a frame replaced since may already be released.
+            using (Bitmap frame = v.Do(f => new Bitmap(f.Controls["VideoBox"].BackgroundImage)))
                 for (int a = 2; a < 248; a++)
                     for (int b = 2; b < 40; b++)
                     {
@@ -190,12 +193,14 @@ namespace iDOLPHIN.Tests
         public void Job7_RecordWritesAnAviUntilTheSecondClick()
         {
             v.PlayUntilFrame();
+            Stopwatch watch = Stopwatch.StartNew();
             IAsyncResult recording = v.Form.BeginInvoke((Action)(() => ((Button)v.Form.Controls["BRecording"]).PerformClick()));
             Viewer.Until(() => !string.IsNullOrEmpty(v.Do(f => f.Controls["BRecording"].Text)));
-            Thread.Sleep(200);
+            Thread.Sleep(1000);
             v.Click("BRecording");
             Assert.True(recording.AsyncWaitHandle.WaitOne(5000), "the recording loop did not end");
             v.Form.EndInvoke(recording);
+            double seconds = watch.Elapsed.TotalSeconds;
 
             string avi = Assert.Single(v.Files("*.avi"));
             byte[] data = File.ReadAllBytes(avi);
@@ -203,6 +208,9 @@ namespace iDOLPHIN.Tests
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(data, 0, 4));
             Assert.True(frames > 1, "frames: " + frames);
             Assert.True(data.Length > frames * 250 * 250 * 3);
+            // The file plays at 30 frames a second, and holds 30 for each second recorded.
+            Assert.Equal(33333, BitConverter.ToInt32(data, 32));
+            Assert.InRange((double)frames, seconds * 15, seconds * 30 + 2);
             v.Play(false);
             File.Delete(avi);
         }
