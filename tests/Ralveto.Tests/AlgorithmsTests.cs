@@ -71,6 +71,11 @@ namespace Ralveto.Tests
             Assert.Equal(1, aec.Gain_Output);
             Assert.Equal(1, aec.RowsInReset_Output);
 
+            // At gain 0 the rows stop at the maximum.
+            aec.DoAutoExp(Flat(200), 150, 0);
+            Assert.Equal(0, aec.Gain_Output);
+            Assert.Equal(160, aec.RowsInReset_Output);
+
             aec.DoAutoExp(Flat(120), 150, 2);
             Assert.False(aec.Changed);
             Assert.Equal(150, aec.RowsInReset_Output);

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralveto.FrameProcessing;
@@ -124,6 +126,93 @@ namespace Ralveto.Tests
             }
         }
 
+        /// <summary>Algorithm 1 takes red from two rows up: a lit row of red sites reaches the red sites two rows below.</summary>
+        [Fact]
+        public void AlternativeAlgorithmTakesRedFromTwoRowsUp()
+        {
+            Processing p = NewProcessing(0);
+            p.colorReconstruction.SetColorReconstructionAlgorithm(1);
+            try
+            {
+                var frame = new ushort[W * H];
+                for (int x = 0; x < W; x += 2)
+                    frame[31 * W + x] = 800;
+                p.RunImageProcessingAlgorithms(frame, 2);
+                // Row 31 rebuilt to about 450 gives row 33 about 450 / 4; matrix 1.2, 10 bits to 8.
+                Assert.Equal(33, p.CreateProcessedBitmap(p.imageData).GetPixel(32, 33).R);
+            }
+            finally
+            {
+                p.colorReconstruction.SetColorReconstructionAlgorithm(2);
+            }
+        }
+
+        /// <summary>White balance means of a frame wider than high: each mosaic site's own mean.</summary>
+        [Fact]
+        public void WhiteBalanceMeansTakeEachSiteOfAWideFrame()
+        {
+            Processing p = NewProcessing(0, 64, 32);
+            var frame = new ushort[64 * 32];
+            // Default grid: green2 and blue on even rows, red and green1 on odd rows.
+            for (int i = 0; i < frame.Length; i++)
+                frame[i] = (ushort)new[] { 200, 100, 400, 300 }[((i / 64) & 1) << 1 | (i & 1)];
+            p.RunImageProcessingAlgorithms(frame, 2);
+            AutoWhiteBalance b = p.AutoBalancePixels;
+            Assert.Equal(new float[] { 400, 300, 200, 100 }, new[] { b.redPixel, b.green1Pixel, b.green2Pixel, b.bluePixel });
+        }
+
+        /// <summary>The OpenCV path brings each sensor depth to 8 bits: below 8 bits as it is, 14 to 16 bits shifted down.</summary>
+        [Theory]
+        [InlineData(7, 100, 100)]
+        [InlineData(14, 8192, 128)]
+        [InlineData(15, 16384, 128)]
+        [InlineData(16, 65535, 255)]
+        public void OpenCvPathScalesEveryDepthToEightBits(int bits, int level, int red)
+        {
+            Processing p = NewProcessing(1);
+            Processing.numBits = bits;
+            try
+            {
+                p.RunImageProcessingAlgorithms(RedSites((ushort)level), 2);
+                Assert.Equal(red, p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).R);
+            }
+            finally
+            {
+                Processing.numBits = 10;
+            }
+        }
+
+        /// <summary>The last mean returned by the list overload, fed flat frames of the given colours.</summary>
+        static uint LastMean(int imagesToDoMean, bool infinite, IEnumerable<uint> colours)
+        {
+            FramesMean mean = NewProcessing(0).framesMean;
+            mean.ImagesToDoMean = (ushort)imagesToDoMean;
+            mean.ApplyFiniteAlgorithm = !infinite;
+            mean.ApplyInFiniteAlgorithm = infinite;
+            var frames = new List<uint[]>();
+            uint[] result = null;
+            foreach (uint colour in colours)
+            {
+                frames.Add(Enumerable.Repeat(colour, W * H).ToArray());
+                result = mean.DoFramesMean(frames);
+            }
+            return result[W * H / 2];
+        }
+
+        /// <summary>
+        /// Frames mean of a frame list: it holds a scene and reaches a new one, a window of Weight
+        /// (3) frames keeps the scene, and the infinite mean's red above 255 stays at 255.
+        /// </summary>
+        [Fact]
+        public void FramesMeanOfAFrameListFollowsTheLastFrames()
+        {
+            uint grey = 0xFF643C14, other = 0xFFA0C828;
+            Assert.Equal(grey, LastMean(5, false, Enumerable.Repeat(grey, 10)));
+            Assert.Equal(other, LastMean(5, false, Enumerable.Repeat(grey, 10).Concat(Enumerable.Repeat(other, 10))));
+            Assert.Equal(grey, LastMean(3, false, Enumerable.Repeat(grey, 6)));
+            Assert.Equal(0xFFFF3C14, LastMean(4, true, Enumerable.Repeat(grey, 8)));
+        }
+
         /// <summary>
         /// Frames mean as the program sets it: the finite mean of a flickering scene holds steady,
         /// and again after a change of scene; the infinite mean moves slowly towards a new level.
@@ -150,13 +239,18 @@ namespace Ralveto.Tests
             Assert.Equal(100, p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2).G);
         }
 
-        /// <summary>Offset subtraction from column 0: each row loses the mean of columns 0 to 3.</summary>
-        [Fact]
-        public void OffsetSubtractionTakesTheRowMeanFromColumnZero()
+        /// <summary>
+        /// Offset subtraction from column 0 or 2: each row loses the mean of columns PixelStart to
+        /// 3 after column 3, and keeps the columns before.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(2)]
+        public void OffsetSubtractionTakesTheRowMeanFromColumnZero(int pixelStart)
         {
             Processing p = NewProcessing(0);
             p.offsetSubtraction.Apply = true;
-            p.offsetSubtraction.PixelStart = 0;
+            p.offsetSubtraction.PixelStart = pixelStart;
             p.offsetSubtraction.PixelEnd = 3;
             ushort[] frame = Flat(400);
             for (int i = 0; i < frame.Length; i += W)
@@ -165,6 +259,7 @@ namespace Ralveto.Tests
             // 400 - 200 = 200; 10 bits to 8.
             Color c = p.CreateProcessedBitmap(p.imageData).GetPixel(W / 2, H / 2);
             Assert.Equal(Color.FromArgb(50, 50, 50), Color.FromArgb(c.R, c.G, c.B));
+            Assert.Equal(50, p.CreateProcessedBitmap(p.imageData).GetPixel(0, H / 2).G);
         }
 
         /// <summary>The OpenCV path shows the red sites red in each of the four Bayer grids.</summary>

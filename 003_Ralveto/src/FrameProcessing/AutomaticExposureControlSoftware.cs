@@ -89,13 +89,18 @@ namespace Ralveto.FrameProcessing
                 // gerir variação do RowsInReset e Gain
                 if (RowsInReset_Output > rowsInReset)
                 {
-                    // When rows would pass the maximum, gain steps down and rows restart at 1.
+                    // When rows would pass the maximum, gain steps down and rows restart at 1; at
+                    // gain 0 rows stop at the maximum.
                     if (RowsInReset_Output > auxMax && gain > 0)
                     {
                         // incrementar o ganho
 
                         Gain_Output = Gain_Output - 1;
                         RowsInReset_Output = 1;
+                    }
+                    else if (RowsInReset_Output > auxMax)
+                    {
+                        RowsInReset_Output = auxMax;
                     }
                 }
                 else if (RowsInReset_Output < rowsInReset)

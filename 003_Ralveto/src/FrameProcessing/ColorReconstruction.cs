@@ -26,14 +26,13 @@ namespace Ralveto.FrameProcessing
         public ColorReconstruction()
         {
             rgbOrder = new sbyte[4];
-            // The default pattern is set by hand here; it does not use the same rgbOrder as
-            // SetBayerGrid case 2 (G,B,R,H here, H,B,R,G there).
+            // The default pattern is the one of SetBayerGrid case 2.
             bayerGrid = IPP.IppiBayerGrid.ippiBayerGBRG;
             openCvBayerGrid = 47;
-            rgbOrder[0] = (sbyte)'G';
+            rgbOrder[0] = (sbyte)'H';
             rgbOrder[1] = (sbyte)'B';
             rgbOrder[2] = (sbyte)'R';
-            rgbOrder[3] = (sbyte)'H';
+            rgbOrder[3] = (sbyte)'G';
 
             colorProcessing = new ColorReconstructionProcessing();
             

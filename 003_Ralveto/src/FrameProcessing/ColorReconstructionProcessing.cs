@@ -3,9 +3,8 @@ using System;
 namespace Ralveto.FrameProcessing
 {
     /// <summary>
-    /// Holds the neighbour offsets and the last sampled values for one frame; the Grab methods
-    /// rewrite some offsets near the frame edges, so the state carries over from one pixel to the
-    /// next.
+    /// Holds the neighbour offsets and the last sampled values for one frame; near the frame edges
+    /// the Grab methods fall back to nearer neighbours for that pixel only.
     /// </summary>
     class ColorReconstructionProcessing
     {
@@ -53,33 +52,38 @@ namespace Ralveto.FrameProcessing
             int[] sortValues = null;
             _width = Processing.Width;
             _height = Processing.Height;
-            // An offset that would read past width*height is reset to 0 and stays 0 for later
-            // pixels too, because the field itself is overwritten.
-            if (TwoRowsDownOffset + i > _width * _height) { TwoRowsDownOffset = 0; }
-            if (TwoRowsUpOffset - i < 0) { TwoRowsUpOffset = 0; }
+            // The edge fallbacks below change copies of the offsets, so they hold for this pixel only.
+            int TwoRowsDownOffset = this.TwoRowsDownOffset, TwoRowsUpOffset = this.TwoRowsUpOffset;
+            int ThreeRowsDownLeftOffset = this.ThreeRowsDownLeftOffset, ThreeRowsDownRightOffset = this.ThreeRowsDownRightOffset;
+            int ThreeRowsUpLeftOffset = this.ThreeRowsUpLeftOffset, ThreeRowsUpRightOffset = this.ThreeRowsUpRightOffset;
+            int TwoRowsUpLeftOffset = this.TwoRowsUpLeftOffset, TwoRowsUpRightOffset = this.TwoRowsUpRightOffset;
+            int TwoRowsDownLeftOffset = this.TwoRowsDownLeftOffset, TwoRowsDownRightOffset = this.TwoRowsDownRightOffset;
+            // An offset that would read outside the frame is replaced by 0, the pixel itself.
+            if (TwoRowsDownOffset + i >= _width * _height) { TwoRowsDownOffset = 0; }
+            if (TwoRowsUpOffset + i < 0) { TwoRowsUpOffset = 0; }
 
             // Near the bottom edge the three-rows-down diagonals fall back to the one-row-down
             // diagonals, which are blue sites around a red pixel.
-            if (ThreeRowsDownRightOffset + i > _width * _height)
+            if (ThreeRowsDownRightOffset + i >= _width * _height)
             {
                 ThreeRowsDownRightOffset = NextLineNextOffset;
                 ThreeRowsDownLeftOffset = NextLinePreviousOffset;
             }
             // Only the left offset is tested, but both up offsets are replaced together, so left
             // and right always fall back as a pair.
-            if (ThreeRowsUpLeftOffset - i < 0)
+            if (ThreeRowsUpLeftOffset + i < 0)
             {
                 ThreeRowsUpLeftOffset = PrevLinePreviousOffset;
                 ThreeRowsUpRightOffset = PrevLineNextOffset;
             }
 
-            if (TwoRowsUpLeftOffset - i < 0)
+            if (TwoRowsUpLeftOffset + i < 0)
             {
                 TwoRowsUpLeftOffset = PrevLinePreviousOffset;
                 TwoRowsUpRightOffset = PrevLineNextOffset;
             }
 
-            if (TwoRowsDownRightOffset + i > _width * _height)
+            if (TwoRowsDownRightOffset + i >= _width * _height)
             {
                 TwoRowsDownLeftOffset = NextLinePreviousOffset;
                 TwoRowsDownRightOffset = NextLineNextOffset;
@@ -159,16 +163,19 @@ namespace Ralveto.FrameProcessing
             _height = Processing.Height;
             // Like the red/blue case, but for a green site the out-of-range diagonals fall back to
             // the left and right neighbours on the same row.
-            if (TwoRowsDownOffset + i > _width * _height) { TwoRowsDownOffset = 0; }
-            if (TwoRowsUpOffset - i < 0) { TwoRowsUpOffset = 0; }                       
+            int TwoRowsDownOffset = this.TwoRowsDownOffset, TwoRowsUpOffset = this.TwoRowsUpOffset;
+            int TwoRowsUpLeftOffset = this.TwoRowsUpLeftOffset, TwoRowsUpRightOffset = this.TwoRowsUpRightOffset;
+            int TwoRowsDownLeftOffset = this.TwoRowsDownLeftOffset, TwoRowsDownRightOffset = this.TwoRowsDownRightOffset;
+            if (TwoRowsDownOffset + i >= _width * _height) { TwoRowsDownOffset = 0; }
+            if (TwoRowsUpOffset + i < 0) { TwoRowsUpOffset = 0; }                       
 
-            if (TwoRowsUpLeftOffset - i < 0)
+            if (TwoRowsUpLeftOffset + i < 0)
             {
                 TwoRowsUpLeftOffset = LeftOffset;
                 TwoRowsUpRightOffset = RightOffset;
             }
 
-            if (TwoRowsDownRightOffset + i > _width * _height)
+            if (TwoRowsDownRightOffset + i >= _width * _height)
             {
                 TwoRowsDownLeftOffset = LeftOffset;
                 TwoRowsDownRightOffset = RightOffset;
@@ -236,16 +243,19 @@ namespace Ralveto.FrameProcessing
             int _width, _height;
             _width = Processing.Width;
             _height = Processing.Height;
-            if (TwoRowsDownOffset + i > _width * _height) { TwoRowsDownOffset = 0; }
-            if (TwoRowsUpOffset - i < 0) { TwoRowsUpOffset = 0; }
+            int TwoRowsDownOffset = this.TwoRowsDownOffset, TwoRowsUpOffset = this.TwoRowsUpOffset;
+            int TwoRowsUpLeftOffset = this.TwoRowsUpLeftOffset, TwoRowsUpRightOffset = this.TwoRowsUpRightOffset;
+            int TwoRowsDownLeftOffset = this.TwoRowsDownLeftOffset, TwoRowsDownRightOffset = this.TwoRowsDownRightOffset;
+            if (TwoRowsDownOffset + i >= _width * _height) { TwoRowsDownOffset = 0; }
+            if (TwoRowsUpOffset + i < 0) { TwoRowsUpOffset = 0; }
 
-            if (TwoRowsUpLeftOffset - i < 0)
+            if (TwoRowsUpLeftOffset + i < 0)
             {
                 TwoRowsUpLeftOffset = LeftOffset;
                 TwoRowsUpRightOffset = RightOffset;
             }
 
-            if (TwoRowsDownRightOffset + i > _width * _height)
+            if (TwoRowsDownRightOffset + i >= _width * _height)
             {
                 TwoRowsDownLeftOffset = LeftOffset;
                 TwoRowsDownRightOffset = RightOffset;
@@ -311,27 +321,32 @@ namespace Ralveto.FrameProcessing
             int[] sortValues = null;
             _width = Processing.Width;
             _height = Processing.Height;
-            if (TwoRowsDownOffset + i > _width * _height) { TwoRowsDownOffset = 0; }
-            if (TwoRowsUpOffset - i < 0) { TwoRowsUpOffset = 0; }
+            int TwoRowsDownOffset = this.TwoRowsDownOffset, TwoRowsUpOffset = this.TwoRowsUpOffset;
+            int ThreeRowsDownLeftOffset = this.ThreeRowsDownLeftOffset, ThreeRowsDownRightOffset = this.ThreeRowsDownRightOffset;
+            int ThreeRowsUpLeftOffset = this.ThreeRowsUpLeftOffset, ThreeRowsUpRightOffset = this.ThreeRowsUpRightOffset;
+            int TwoRowsUpLeftOffset = this.TwoRowsUpLeftOffset, TwoRowsUpRightOffset = this.TwoRowsUpRightOffset;
+            int TwoRowsDownLeftOffset = this.TwoRowsDownLeftOffset, TwoRowsDownRightOffset = this.TwoRowsDownRightOffset;
+            if (TwoRowsDownOffset + i >= _width * _height) { TwoRowsDownOffset = 0; }
+            if (TwoRowsUpOffset + i < 0) { TwoRowsUpOffset = 0; }
 
-            if (ThreeRowsDownRightOffset + i > _width * _height)
+            if (ThreeRowsDownRightOffset + i >= _width * _height)
             {
                 ThreeRowsDownRightOffset = NextLineNextOffset;
                 ThreeRowsDownLeftOffset = NextLinePreviousOffset;
             }
-            if (ThreeRowsUpLeftOffset - i < 0)
+            if (ThreeRowsUpLeftOffset + i < 0)
             {
                 ThreeRowsUpLeftOffset = PrevLinePreviousOffset;
                 ThreeRowsUpRightOffset = PrevLineNextOffset;
             }
 
-            if (TwoRowsUpLeftOffset - i < 0)
+            if (TwoRowsUpLeftOffset + i < 0)
             {
                 TwoRowsUpLeftOffset = PrevLinePreviousOffset;
                 TwoRowsUpRightOffset = PrevLineNextOffset;
             }
 
-            if (TwoRowsDownRightOffset + i > _width * _height)
+            if (TwoRowsDownRightOffset + i >= _width * _height)
             {
                 TwoRowsDownLeftOffset = NextLinePreviousOffset;
                 TwoRowsDownRightOffset = NextLineNextOffset;

@@ -789,10 +789,9 @@ namespace Ralveto.FrameProcessing
             return data;
         }
         /// <summary>
-        /// Averages a 20x20 window around the centre in a 2x2 Bayer pattern. totalSum[0..1] come
-        /// from one row parity and [2..3] from the other, then they are divided by their sample
-        /// counts. Index arithmetic uses Height as the row stride at the start and Width when
-        /// stepping rows.
+        /// Averages a 20x20 window around the centre in a 2x2 Bayer pattern. The window starts on
+        /// an even row and column, so totalSum[0..3] are the mosaic sites 0..3 (even row, then odd
+        /// row), each divided by its sample count.
         /// </summary>
         private unsafe double[] DoPixelsMean(ushort* data, [MarshalAs(UnmanagedType.U1)] bool MoreBits)
         {
@@ -805,10 +804,12 @@ namespace Ralveto.FrameProcessing
             int limit;
             double[] resultPixel;
             int incrementIdx;
-            int iniIdx = (Width / 2 - centerpos / 2) * Height + Width / 2 - centerpos / 2;
-            int endIdx = (Width / 2 - centerpos / 2) * Height + Width / 2 + centerpos / 2;
-            int endIdxLine = (Width / 2 + centerpos / 2) * Height + Width / 2 - centerpos / 2;
-            int endIdx2 = (Width / 2 + centerpos / 2) * Height + Width / 2 + centerpos / 2;
+            int iniRow = (Height / 2 - centerpos / 2) & ~1;
+            int iniColumn = (Width / 2 - centerpos / 2) & ~1;
+            int iniIdx = iniRow * Width + iniColumn;
+            int endIdx = iniRow * Width + iniColumn + centerpos;
+            int endIdxLine = (iniRow + centerpos) * Width + iniColumn;
+            int endIdx2 = (iniRow + centerpos) * Width + iniColumn + centerpos;
             incrementIdx = 0;
             sumOddRowPixels = 0;
             sumRowPixels = 0;
@@ -1033,32 +1034,32 @@ namespace Ralveto.FrameProcessing
 
         #region *************************private methods
         /// <summary>
-        /// DividingFactor is 2^(numBits-8) for 8 to 13 bits, and 0 below 8 bits. bitsMask is
-        /// 2^numBits-1. For 14 and 15 both values keep whatever was set before. The switch reads
-        /// the static numBits, not num.
+        /// DividingFactor is 2^(numBits-8) from 8 to 16 bits, and 1 below 8 bits, whose values
+        /// already fit in 8 bits. bitsMask is 2^numBits-1. The switch reads the static numBits,
+        /// not num.
         /// </summary>
         private static void ChangeNumBits(int num)
         {
             switch (numBits)
             {
                 case 3:
-                    DividingFactor = 0;
+                    DividingFactor = 1;
                     bitsMask = (ushort)7;
                     break;
                 case 4:
-                    DividingFactor = 0;
+                    DividingFactor = 1;
                     bitsMask = (ushort)15;
                     break;
                 case 5:
-                    DividingFactor = 0;
+                    DividingFactor = 1;
                     bitsMask = (ushort)31;
                     break;
                 case 6:
-                    DividingFactor = 0;
+                    DividingFactor = 1;
                     bitsMask = (ushort)63;
                     break;
                 case 7:
-                    DividingFactor = 0;
+                    DividingFactor = 1;
                     bitsMask = (ushort)127;
                     break;
                 case 8:
@@ -1086,11 +1087,15 @@ namespace Ralveto.FrameProcessing
                     bitsMask = (ushort)8191;
                     break;
                 case 14:
+                    DividingFactor = 64;
+                    bitsMask = (ushort)16383;
                     break;
                 case 15:
+                    DividingFactor = 128;
+                    bitsMask = (ushort)32767;
                     break;
                 case 16:
-                    DividingFactor = 255;
+                    DividingFactor = 256;
                     bitsMask = (ushort)65535;
                     break;
             }

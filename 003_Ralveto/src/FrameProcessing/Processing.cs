@@ -162,8 +162,6 @@ namespace Ralveto.FrameProcessing
                 // The list holds every frame received; index framesMeanCount - 1 is the newest.
                 if (framesMeanCount > ImagesToDoMean)
                 {
-                    ImagesToDoMean--;
-
                     for (int index = 0; index < Processing.Height * Processing.Width; index++)
                     { 
                         #region Red channel
@@ -171,13 +169,14 @@ namespace Ralveto.FrameProcessing
                         _recentKey = (UInt16)((meanImageArgb[index] & 0x00FF0000) >> 16);
                         _currentVal = (UInt16)(((framesData[framesMeanCount - 1][index] & 0x00FF0000) >> 16) / ImagesToDoMean);
 
-                        // Sliding mean per channel: subtract oldest/N and add newest/N. For
-                        // example, mean 100, oldest 40, newest 80 and N 4 give 100 - 10 + 20 =
-                        // 110. Integer division truncates each term.
-                        _newValRed = (UInt16)((( (meanImageArgb[index] & 0x00FF0000) >> 16)) - ((framesData[framesMeanCount - (ImagesToDoMean)][index] & 0x00FF0000) >> 16) / ImagesToDoMean + ((framesData[framesMeanCount - 1][index] & 0x00FF0000) >> 16) / ImagesToDoMean);
+                        // Sliding mean per channel over the last N frames: subtract the frame
+                        // that leaves the window /N and add newest/N. For example, mean 100,
+                        // leaving 40, newest 80 and N 4 give 100 - 10 + 20 = 110. Integer
+                        // division truncates each term.
+                        _newValRed = (UInt16)((( (meanImageArgb[index] & 0x00FF0000) >> 16)) - ((framesData[framesMeanCount - ImagesToDoMean - 1][index] & 0x00FF0000) >> 16) / ImagesToDoMean + ((framesData[framesMeanCount - 1][index] & 0x00FF0000) >> 16) / ImagesToDoMean);
 
-                        _newValGreen = (UInt16)(((meanImageArgb[index] & 0x0000FF00)>>8) - ((framesData[framesMeanCount - (ImagesToDoMean)][index] & 0x0000FF00) >> 8) / ImagesToDoMean + ((framesData[framesMeanCount - 1][index] & 0x0000FF00) >> 8) / ImagesToDoMean);
-                        _newValBlue = (UInt16)((meanImageArgb[index] & 0x000000ff) - (framesData[framesMeanCount - (ImagesToDoMean)][index] & 0x000000ff) / ImagesToDoMean + (framesData[framesMeanCount - 1][index] & 0x000000ff) / ImagesToDoMean);
+                        _newValGreen = (UInt16)(((meanImageArgb[index] & 0x0000FF00)>>8) - ((framesData[framesMeanCount - ImagesToDoMean - 1][index] & 0x0000FF00) >> 8) / ImagesToDoMean + ((framesData[framesMeanCount - 1][index] & 0x0000FF00) >> 8) / ImagesToDoMean);
+                        _newValBlue = (UInt16)((meanImageArgb[index] & 0x000000ff) - (framesData[framesMeanCount - ImagesToDoMean - 1][index] & 0x000000ff) / ImagesToDoMean + (framesData[framesMeanCount - 1][index] & 0x000000ff) / ImagesToDoMean);
 
                         if (ApplyInFiniteAlgorithm && framesMeanCount % ImagesToDoMean == 0)
                         {
@@ -193,13 +192,13 @@ namespace Ralveto.FrameProcessing
                         if ((int)(Weight - ImagesToDoMean) == 0)
                         {
                             for (int index_images = 0; index_images < framesMeanCount; index_images++)
-                            _newValRed = (UInt16)((Weight-1 / (1 + 1 + 1)) * ((framesData[0][index] & 0x00FF0000) >> 16) + (UInt16)(1 / (1 + 1 + 1)) * ((framesData[1][index] & 0x00FF0000) >> 16) + (UInt16)(1 / (1 + 1 + 1)) * ((framesData[2][index] & 0x00FF0000) >> 16));
+                            _newValRed = (UInt16)(((Weight - 1) * ((framesData[0][index] & 0x00FF0000) >> 16) + ((framesData[1][index] & 0x00FF0000) >> 16) + ((framesData[2][index] & 0x00FF0000) >> 16)) / (Weight - 1 + 1 + 1));
                         }
 
-                        // Red is clamped to 1023; green and blue to 255, the widest values their
-                        // 8-bit positions hold.
-                        if (_newValRed > 1023)
-                            _newValRed = 1023;
+                        // Each channel is clamped to 255, the widest value its 8-bit position
+                        // holds.
+                        if (_newValRed > 255)
+                            _newValRed = 255;
                         if (_newValGreen > 255)
                             _newValGreen = 255;
                         if (_newValBlue > 255)
@@ -214,12 +213,13 @@ namespace Ralveto.FrameProcessing
 
                 else if (framesMeanCount < ImagesToDoMean)
                 {
-                    // The first frame clears the previous ARGB mean.
+                    // The first frame clears the previous ARGB mean and the colour sums.
                     if (framesMeanCount == 1)
                     {
                         for (int index = 0; index < Processing.Height * Processing.Width; index++)
                         {
                             meanImageArgb[index] = 0;
+                            helperRed[index] = helperGreen[index] = helperBlue[index] = 0;
 
                         }
                     }
@@ -238,23 +238,23 @@ namespace Ralveto.FrameProcessing
                 else if (framesMeanCount == ImagesToDoMean)
                 {
 
-                    // This is needed in order for the filter that follows adding the new pixel and deleting the last pixel, to work correctly
-                    ImagesToDoMean--;
-
-                    // Each channel sum is divided by ImagesToDoMean after the decrement above.
+                    // The newest frame completes the sums, each divided by ImagesToDoMean.
                     for (int index = 0; index < Processing.Height * Processing.Width; index++)
                     { 
+                        helperRed[index] += (UInt16)((framesData[framesMeanCount - 1][index] & 0x00FF0000) >> 16);
+                        helperGreen[index] += (UInt16)((framesData[framesMeanCount - 1][index] & 0x0000FF00) >> 8);
+                        helperBlue[index] += (UInt16)(framesData[framesMeanCount - 1][index] & 0x000000ff);
                         meanImageArgb[index] = (UInt32)((UInt16)(helperRed[index] / ImagesToDoMean) << 16 | (UInt16)(0xff) << 24 | (UInt16)((UInt16)(helperGreen[index] / ImagesToDoMean) << 8) | (UInt16)(helperBlue[index] / ImagesToDoMean));
                         dataArgb[index] = meanImageArgb[index];
                     }
 
                 }
 
-                // Until the count passes ImagesToDoMean, the newest raw frame is returned in place
+                // Until the count reaches ImagesToDoMean, the newest raw frame is returned in place
                 // of a mean.
                 if (ApplyFiniteAlgorithm || ApplyInFiniteAlgorithm)
                 {
-                    if (framesMeanCount > ImagesToDoMean)
+                    if (framesMeanCount >= ImagesToDoMean)
                     {
                         imageData = dataArgb;
                     }

@@ -89,7 +89,7 @@ namespace Ralveto.FrameProcessing
 
                         // A neighbour outside the buffer is replaced by the pixel itself.
                         // Horizontal neighbours still wrap onto the adjacent row at the edges.
-                        if (index + rNeighbour0 > 0)
+                        if (index + rNeighbour0 >= 0)
                         {
                             neighbour0 = index + rNeighbour0;
                         }
@@ -100,7 +100,7 @@ namespace Ralveto.FrameProcessing
                         sortedValues[0] = *(framePixels + neighbour0);
 
                         int neighbour1;
-                        if (index + rNeighbour1 > 0)
+                        if (index + rNeighbour1 >= 0)
                         {
                             neighbour1 = index + rNeighbour1;
                         }

@@ -148,6 +148,13 @@ namespace Ralveto.FrameProcessing
                     countColumns = 0;
                 }
 
+                // With the lines at the top of the frame, its first pixels have no samples six
+                // columns to the left, or two rows above; they are left as they are.
+                if (indexLineA < 6 || indexLineA - 6 - 2 * Width + MedianA < 0)
+                {
+                    continue;
+                }
+
                 // Seven samples at a step of 2 keep the same colour site; the median of each set
                 // of seven is taken.
                 SortValues[0] = *(data + indexLineA - 6);

@@ -16,6 +16,7 @@ namespace Ralveto.Media
         AviManager aviManager;
         VideoStream aviStream;
         private bool recordProcessed;
+        private readonly object frameLock = new object();
 
         public AwVideo()
         {
@@ -56,11 +57,13 @@ namespace Ralveto.Media
         {
             try
             {
-                // The flag is cleared first and the short sleep gives a frame already being added
-                // time to finish before the file is closed.
-                this.recordProcessed = false;
-                Thread.Sleep(10);
-                this.aviManager.Close();
+                // Under the frame lock, so a frame already being added finishes before the file is
+                // closed, and later frames are dropped.
+                lock (frameLock)
+                {
+                    this.recordProcessed = false;
+                    this.aviManager.Close();
+                }
 
             }
             catch (Exception ex)
@@ -96,15 +99,18 @@ namespace Ralveto.Media
 
         /// <summary>
         /// Errors while adding a frame are swallowed, so a failed frame is dropped and recording
-        /// goes on.
+        /// goes on. A frame that comes once the recording has stopped is dropped.
         /// </summary>
         public void AddFrame(Bitmap bitmap)
         {
-            try
+            lock (frameLock)
             {
-                aviStream.AddFrame(bitmap);
+                try
+                {
+                    if (recordProcessed) aviStream.AddFrame(bitmap);
+                }
+                catch (Exception ex) { }
             }
-            catch (Exception ex) { }
         }
 
         public double FrameRate
@@ -127,10 +133,11 @@ namespace Ralveto.Media
 
             //Creating aviStreams with format parameters
             int remainder = (FrameProcessing.Processing.Width * 3) % 4;
-            int stride = (FrameProcessing.Processing.Width + remainder) * 3;
+            int stride = FrameProcessing.Processing.Width * 3 + (4 - remainder) % 4;
             bitmap = new Bitmap(FrameProcessing.Processing.Width, FrameProcessing.Processing.Height);
 
             aviStream = aviManager.AddVideoStream(options, _fps, bitmap);
+            bitmap.Dispose();
         }
 
 
@@ -139,8 +146,9 @@ namespace Ralveto.Media
             aviManager = new AviManager(DatVideoFileName, false);
 
             //Creating aviStreams with format parameters
+            // Rows of 24-bit pixels padded to a multiple of four bytes.
             int remainder = (FrameProcessing.Processing.Width * 3) % 4;
-            int stride = (FrameProcessing.Processing.Width + remainder) * 3;
+            int stride = FrameProcessing.Processing.Width * 3 + (4 - remainder) % 4;
 
             // The buffer size passed is stride times height, so it depends on the padded stride
             // above.
