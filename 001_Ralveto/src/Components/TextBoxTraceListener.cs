@@ -163,10 +163,14 @@ namespace Ralveto.Components
         {
             if (string.IsNullOrEmpty(msg))
                 return;
-            // Off the owning thread, the same call is re-posted and repeats on the UI thread.
+            // Off the owning thread, the same call is re-posted and repeats on the UI thread. The
+            // message's indent is taken now and queued again when the post runs, so a message
+            // written on the UI thread in between cannot take it.
             if (TextBox.InvokeRequired)
             {
-                syncContext.Post(param => WriteToTextbox(eventType, msg), null);
+                int indentSize;
+                indentSzQueue.TryDequeue(out indentSize);
+                syncContext.Post(param => { indentSzQueue.Enqueue(indentSize); WriteToTextbox(eventType, msg); }, null);
                 return;
             }
             // The control can be disposed while a posted write is pending; that message is
