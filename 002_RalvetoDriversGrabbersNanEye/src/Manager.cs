@@ -143,26 +143,30 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                     {
                         // Keeps rawFrame, argbFrame, ims and im the same length as Instances,
                         // because GetNextFrame and the event loop index all of them by instance
-                        // position.
-                        while (rawFrame.Count != Instances.Count)
+                        // position. The lock keeps Instances unchanged until the frames are read.
+                        bool isvalid;
+                        lock (thisLock)
                         {
-                            if (rawFrame.Count < Instances.Count)
+                            while (rawFrame.Count != Instances.Count)
                             {
-                                rawFrame.Add(new RawFrame(Frame_width, Frame_height));
-                                argbFrame.Add(new ArgbFrame(Frame_width, Frame_height));
-                                ims.Add(new Bitmap(Frame_width, Frame_height, System.Drawing.Imaging.PixelFormat.Format32bppRgb));
-                                im.Add(new ImageData());
+                                if (rawFrame.Count < Instances.Count)
+                                {
+                                    rawFrame.Add(new RawFrame(Frame_width, Frame_height));
+                                    argbFrame.Add(new ArgbFrame(Frame_width, Frame_height));
+                                    ims.Add(new Bitmap(Frame_width, Frame_height, System.Drawing.Imaging.PixelFormat.Format32bppRgb));
+                                    im.Add(new ImageData());
+                                }
+                                else
+                                {
+                                    rawFrame.RemoveAt(rawFrame.Count - 1);
+                                    argbFrame.RemoveAt(argbFrame.Count - 1);
+                                    ims.RemoveAt(ims.Count - 1);
+                                    im.RemoveAt(im.Count - 1);
+                                }
                             }
-                            else
-                            {
-                                rawFrame.RemoveAt(rawFrame.Count - 1);
-                                argbFrame.RemoveAt(argbFrame.Count - 1);
-                                ims.RemoveAt(ims.Count - 1);
-                                im.RemoveAt(im.Count - 1);
-                            }
-                        }
                         
-                        bool isvalid = GetNextFrame(argbFrame,rawFrame);
+                            isvalid = GetNextFrame(argbFrame,rawFrame);
+                        }
                         cFrames++;
                         try
                         {
@@ -277,7 +281,10 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         #endregion
 
         #region "Fields"
-        private object thisLock = new Object();
+        /// <summary>
+        /// Guards Instances, which callers change while the polling thread reads it.
+        /// </summary>
+        private static object thisLock = new Object();
         private static List<Manager> Instances = new List<Manager>();
         /// <summary>
         /// Private: instances are created only through GetInstance. Throws if the native interface
@@ -356,6 +363,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         /// </summary>
         public static void ReleaseInstances(int NumSen)
         {
+            lock (thisLock)
             if (Instances.Count > NumSen)
             {
                 for (int i = NumSen; i < Instances.Count; i++)
@@ -372,12 +380,15 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         /// </summary>
         public static void ClearManager()
         {
-            for (int i = 0; i < Instances.Count; i++)
+            lock (thisLock)
             {
-                CppInterface.HandleError(CppInterface.ManagerDeInit(i));
+                for (int i = 0; i < Instances.Count; i++)
+                {
+                    CppInterface.HandleError(CppInterface.ManagerDeInit(i));
+                }
+                thrPoolImages.Abort();
+                Instances.RemoveRange(0,Instances.Count);
             }
-            thrPoolImages.Abort();
-            Instances.RemoveRange(0,Instances.Count);
         }
 
         #endregion
@@ -390,16 +401,19 @@ namespace Ralveto.Drivers.Grabbers.NanEye
         /// </summary>
         public static Manager GetInstance(int managerNumber = 0)
         {
-            if (managerNumber >= Instances.Count)
+            lock (thisLock)
             {
-                for (int i = Instances.Count; i < managerNumber + 1; i++)
+                if (managerNumber >= Instances.Count)
                 {
-                    Manager m = new Manager(i);
-                    m._managerNumber = i;
-                    Instances.Add(m);
+                    for (int i = Instances.Count; i < managerNumber + 1; i++)
+                    {
+                        Manager m = new Manager(i);
+                        m._managerNumber = i;
+                        Instances.Add(m);
+                    }
                 }
+                return Instances[managerNumber];
             }
-            return Instances[managerNumber];
         }
 
         public int GetManagerNumber()
