@@ -2,6 +2,7 @@ using System;
 
 using System.IO;
 using System.Threading.Tasks;
+using Ralveto.Imaging.Processing;
 
 namespace Ralveto.Imaging.ColorProcessing
 {
@@ -24,6 +25,10 @@ namespace Ralveto.Imaging.ColorProcessing
                 throw new ArgumentException("Parameter image cannot be null");
 
             this.image = image;
+            // A source below 8 bits is read scaled up to 8 bits, and written back scaled down, so
+            // that no reconstructor shifts a sample by a negative count.
+            if (image.BitsPerPixel < 8)
+                this.image = new VisualDecorator(image) { InFormat = InputFormat.EightBitsLSB, Contrast = 1 << (8 - image.BitsPerPixel) };
             BitsPerPixel = 24;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Ralveto.Imaging.Processing;
 
 namespace Ralveto.Imaging.ColorProcessing
 {
@@ -95,10 +94,6 @@ namespace Ralveto.Imaging.ColorProcessing
             : base(image)
         {
             this.pattern = pattern;
-            // A source below 8 bits is read scaled up to 8 bits, so that no shift below is
-            // negative.
-            if (image.BitsPerPixel < 8)
-                this.image = new VisualDecorator(image) { InFormat = InputFormat.EightBitsLSB, Contrast = 1 << (8 - image.BitsPerPixel) };
             // 3 + 1 = 4 bits undo the kernel weight sum of 16; for 12-bit input the total shift
             // becomes 8.
             this.discardedBitsQnty = 3;

@@ -1,5 +1,3 @@
-using Ralveto.Imaging.Processing;
-
 namespace Ralveto.Imaging.ColorProcessing
 {
     /// <summary>
@@ -14,10 +12,6 @@ namespace Ralveto.Imaging.ColorProcessing
         public LinearInterpolator4LS(GrayImage image)
             : base(image)
         {
-            // A source below 8 bits is read scaled up to 8 bits, and written back scaled down, so
-            // that no shift below is negative.
-            if (image.BitsPerPixel < 8)
-                this.image = new VisualDecorator(image) { InFormat = InputFormat.EightBitsLSB, Contrast = 1 << (8 - image.BitsPerPixel) };
             // Shift that brings a sample down to 8 bits; for a 12-bit image it is 4, so 4095
             // becomes 255.
             this.bits2Discard = this.image.BitsPerPixel - 8;
