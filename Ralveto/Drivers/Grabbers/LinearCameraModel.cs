@@ -92,12 +92,12 @@ namespace Ralveto.Drivers.Grabbers
         /// <summary>
         /// Backing delegate updated lock-free by the accessors below.
         /// </summary>
-        EventHandler<ImageReceivedEventArgs> av;
+        EventHandler<ImageReceivedEventArgs> imageTransaction;
         public event EventHandler<ImageReceivedEventArgs> ImageTransaction
         {
             add
             {
-                EventHandler<ImageReceivedEventArgs> previousValue = av;
+                EventHandler<ImageReceivedEventArgs> previousValue = imageTransaction;
                 EventHandler<ImageReceivedEventArgs> valueBeforeMutation;
                 EventHandler<ImageReceivedEventArgs> newValue;
 
@@ -105,20 +105,20 @@ namespace Ralveto.Drivers.Grabbers
                 {
                     valueBeforeMutation = previousValue;
                     newValue = (EventHandler<ImageReceivedEventArgs>)System.Delegate.Combine(valueBeforeMutation, value);
-                    previousValue = Interlocked.CompareExchange(ref av, newValue, valueBeforeMutation);
+                    previousValue = Interlocked.CompareExchange(ref imageTransaction, newValue, valueBeforeMutation);
                 }
                 while (previousValue != valueBeforeMutation);
             }
             remove
             {
-                EventHandler<ImageReceivedEventArgs> previousValue = av;
+                EventHandler<ImageReceivedEventArgs> previousValue = imageTransaction;
                 EventHandler<ImageReceivedEventArgs> valueBeforeMutation;
                 EventHandler<ImageReceivedEventArgs> newValue;
                 do
                 {
                     valueBeforeMutation = previousValue;
                     newValue = (EventHandler<ImageReceivedEventArgs>)System.Delegate.Remove(valueBeforeMutation, value);
-                    previousValue = Interlocked.CompareExchange(ref av, newValue, valueBeforeMutation);
+                    previousValue = Interlocked.CompareExchange(ref imageTransaction, newValue, valueBeforeMutation);
                 }
                 while (previousValue != valueBeforeMutation);
             }
@@ -193,7 +193,7 @@ namespace Ralveto.Drivers.Grabbers
 
                 // Read once, so a last subscriber leaving on another thread cannot null it between
                 // the check and the invocation list read.
-                var handlers = av;
+                var handlers = imageTransaction;
                 if(isCapturing && handlers != null)
                     if(Interlocked.Increment(ref tickets) == 1)
                     {

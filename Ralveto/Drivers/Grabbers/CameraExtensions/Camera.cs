@@ -189,7 +189,7 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
             /// </summary>
             int tickets = 1;
             ManualResetEvent wh = new ManualResetEvent(false);
-            AsyncCallback au;
+            AsyncCallback operationCompleted;
             /// <summary>
             /// Concurrent because the provider may raise frames on several threads at once.
             /// </summary>
@@ -201,28 +201,28 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 // between.
                 add
                 {
-                    AsyncCallback current = au;
-                    AsyncCallback current2;
+                    AsyncCallback current = operationCompleted;
+                    AsyncCallback previous;
                     do
                     {
-                        current2 = current;
-                        AsyncCallback given = (AsyncCallback)System.Delegate.Combine(current2, value);
-                        current = Interlocked.CompareExchange(ref au, given, current2);
+                        previous = current;
+                        AsyncCallback given = (AsyncCallback)System.Delegate.Combine(previous, value);
+                        current = Interlocked.CompareExchange(ref operationCompleted, given, previous);
                     }
-                    while (current != current2);
+                    while (current != previous);
                 }
                 // Same compare-and-swap loop as add, using Remove.
                 remove
                 {
-                    AsyncCallback current = au;
-                    AsyncCallback current2;
+                    AsyncCallback current = operationCompleted;
+                    AsyncCallback previous;
                     do
                     {
-                        current2 = current;
-                        AsyncCallback given = (AsyncCallback)System.Delegate.Remove(current2, value);
-                        current = Interlocked.CompareExchange(ref au, given, current2);
+                        previous = current;
+                        AsyncCallback given = (AsyncCallback)System.Delegate.Remove(previous, value);
+                        current = Interlocked.CompareExchange(ref operationCompleted, given, previous);
                     }
-                    while (current != current2);
+                    while (current != previous);
                 }
             }
 
@@ -294,8 +294,8 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                 // Set before the handle so a waiter woken by Set sees IsCompleted as true.
                 IsCompleted = true;
                 wh.Set();
-                if (au != null)
-                    au(this);
+                if (operationCompleted != null)
+                    operationCompleted(this);
             }
 
             private void OnTimerTick(object obj)
