@@ -168,15 +168,15 @@ namespace Ralveto.Drivers.Grabbers
                 // Mean photons per pixel. Defaults: 50.34 x 49 x 0.118 x 0.55 x 380, about 60900;
                 // x 0.60 QE gives about 36500 electrons.
                 double photons = 50.34 * PixelArea * (ExposureTime * 0.001) * (Wavelenght * 0.001) * Irradiance;
-                double trx = QuantumEfficiency * photons;
+                double electrons = QuantumEfficiency * photons;
 
                 for (int i = 0; i < height && isCapturing; i++)
                 {
                     for (int j = 0; j < width && isCapturing; j++)
                     {
-                        double value = trx;
+                        double value = electrons;
                         // Shot noise scales with the square root of the signal.
-                        value += Math.Sqrt(trx) * gaussVec[r.Next(gaussVec.Length)]; //shot
+                        value += Math.Sqrt(electrons) * gaussVec[r.Next(gaussVec.Length)]; //shot
                         value += DarkOffset;
                         value += DarkNoise * gaussVec[r.Next(gaussVec.Length)];
                         value += OffsetNoise * gaussVec[r.Next(gaussVec.Length)];
@@ -209,11 +209,9 @@ namespace Ralveto.Drivers.Grabbers
                         foreach(Delegate d in invocationList)
                         {
                             EventHandler<ImageReceivedEventArgs> h = d as EventHandler<ImageReceivedEventArgs>;
-                            var asyncA = this;
-                            var asyncE = eventArgs;
                             // Each handler runs on the thread pool; the original delegate is
                             // passed as state so EndInvoke can be called on it.
-                            h.BeginInvoke(asyncA, asyncE, iar =>
+                            h.BeginInvoke(this, eventArgs, iar =>
                             {
                                 // The last handler to finish releases the ticket for the next
                                 // frame.

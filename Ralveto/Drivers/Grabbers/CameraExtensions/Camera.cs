@@ -319,7 +319,7 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                     if ((ctr = Interlocked.Increment(ref frameCtr)) > totalFrames)
                         return;
                     
-                    images.Enqueue(new PGMImage(e.Width, e.Height, (int)e.BitsPerPixel, e.PixelData));
+                    images.Enqueue(new PGMImage(e.Width, e.Height, e.BitsPerPixel, e.PixelData));
                     // The count can reach totalFrames on several threads; the ticket exchange lets
                     // only one of them signal.
                     if (images.Count == totalFrames && Interlocked.Exchange(ref tickets, 0) == 1)
@@ -394,7 +394,7 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
                     // The list lock also serves as the monitor for Pulse and Wait.
                     lock (images)
                     {
-                        images.Add(new PGMImage(e.Width, e.Height, (int)e.BitsPerPixel, e.PixelData));
+                        images.Add(new PGMImage(e.Width, e.Height, e.BitsPerPixel, e.PixelData));
                         if (images.Count == count)
                             System.Threading.Monitor.Pulse(images);
                     }
