@@ -325,16 +325,16 @@ namespace Ralveto.Imaging
             // The mean of red, green and blue, scaled from 8 to 16 bits (x257)
             PGMImage temp = new PGMImage(bmp.Width, bmp.Height, defaultBitsPerPixel); //always create with 16 bpp for we most resolution available
             double unitConvFactor = 257;
-            int bogusRed;
+            int gray;
             for (int i = 0; i < temp.height; i++)
                 for (int j = 0; j < temp.width; j++)
                 {
-                    bogusRed = (int)bmp.GetPixel(j, i).ToArgb();
-                    bogusRed = (bogusRed >> 16) & 0xFF;
-                    bogusRed += (bmp.GetPixel(j, i).ToArgb() >> 8) & 0xFF;
-                    bogusRed += (bmp.GetPixel(j, i).ToArgb() & 0x000000FF);
-                    bogusRed = (int)(bogusRed * unitConvFactor / 3);
-                    temp[i, j] = bogusRed & 0x0000ffff; 
+                    gray = bmp.GetPixel(j, i).ToArgb();
+                    gray = (gray >> 16) & 0xFF;
+                    gray += (bmp.GetPixel(j, i).ToArgb() >> 8) & 0xFF;
+                    gray += (bmp.GetPixel(j, i).ToArgb() & 0x000000FF);
+                    gray = (int)(gray * unitConvFactor / 3);
+                    temp[i, j] = gray & 0x0000ffff; 
                 }
    
             return temp;                     

@@ -58,7 +58,7 @@ namespace Ralveto.Imaging
         /// </summary>
         /// <param name="width">Image width</param>
         /// <param name="height">Image height</param>
-        /// <param name="bitsPerPixel">Bits per Pixel</param>
+        /// <param name="bitsPerColorChannel">Bits per colour channel</param>
         public PPMImage(int width, int height, int bitsPerColorChannel) : this()
         {
             this.width = width;
@@ -73,7 +73,7 @@ namespace Ralveto.Imaging
         /// </summary>
         /// <param name="width">Image width</param>
         /// <param name="height">Image Height</param>
-        /// <param name="bitsPerPixel">Bits per Pixel</param>
+        /// <param name="bitsPerColorChannel">Bits per colour channel</param>
         /// <param name="rawData">Data to fill the image</param>
         public PPMImage(int width, int height, int bitsPerColorChannel, byte[] rawData) : this()
         {
@@ -315,10 +315,10 @@ namespace Ralveto.Imaging
 
         public static explicit operator PPMImage(Bitmap bmp)
         {
-            PPMImage temp = new PPMImage(bmp.Width, bmp.Height, 8);
+            PPMImage temp = new PPMImage(bmp.Width, bmp.Height, defaultBitsPerColorChannel);
             for (int i = 0; i < temp.height; i++)
                 for (int j = 0; j < temp.width; j++)
-                    temp[i, j] = (int)bmp.GetPixel(j, i).ToArgb() | unchecked((int)0xff000000); //PPM has no alpha: stored opaque
+                    temp[i, j] = bmp.GetPixel(j, i).ToArgb() | unchecked((int)0xff000000); //PPM has no alpha: stored opaque
             return temp;                     
         }
 
