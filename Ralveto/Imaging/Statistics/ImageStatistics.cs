@@ -241,20 +241,20 @@ namespace Ralveto.Imaging.Statistics
             
             for(int Cols = 0; Cols < bounds.Width; Cols++)
             {
-                float value, aux1, aux2, varColumn;
-                aux1 = 0;
-                aux2 = 0;
+                float value, colSqrdMean, colMean, varColumn;
+                colSqrdMean = 0;
+                colMean = 0;
                 //for all the rows inside the range of the specified bounds
                 for(int Rows = 0; Rows < bounds.Height; Rows++)
                 {
                         value = image[bounds.Top + Rows, bounds.Left + Cols];
-                        aux2 += value/(float)bounds.Height; //add the proportional mean value but uses lots of division operations (POSSIBLE BOTTLENECK)
-                        aux1 += (value * value) /(float)bounds.Height; //add the proportional squared value but uses lots of division operations (POSSIBLE BOTTLENECK)
+                        colMean += value/(float)bounds.Height; //add the proportional mean value but uses lots of division operations (POSSIBLE BOTTLENECK)
+                        colSqrdMean += (value * value) /(float)bounds.Height; //add the proportional squared value but uses lots of division operations (POSSIBLE BOTTLENECK)
 
                 }
 
-                varColumn = aux1;
-                varColumn -= (aux2 * aux2);
+                varColumn = colSqrdMean;
+                varColumn -= (colMean * colMean);
                 varColumn *= (float)bounds.Height / (bounds.Height -  1);
                 colsVar.Add(new Tuple<int, float>(bounds.Left + Cols, varColumn)); //add the result to the list
             }
