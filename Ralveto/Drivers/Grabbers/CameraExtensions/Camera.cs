@@ -313,10 +313,9 @@ namespace Ralveto.Drivers.Grabbers.CameraExtensions
             {
                 try
                 {
-                    int ctr;
                     // Frames beyond the requested count are counted and dropped. Example: count 3,
-                    // a fourth concurrent frame gets ctr 4 and returns.
-                    if ((ctr = Interlocked.Increment(ref frameCtr)) > totalFrames)
+                    // a fourth concurrent frame brings frameCtr to 4 and returns.
+                    if (Interlocked.Increment(ref frameCtr) > totalFrames)
                         return;
                     
                     images.Enqueue(new PGMImage(e.Width, e.Height, e.BitsPerPixel, e.PixelData));
