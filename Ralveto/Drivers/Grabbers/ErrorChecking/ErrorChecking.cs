@@ -1,7 +1,7 @@
 namespace Ralveto.Drivers.Grabbers.ErrorChecking
 {
     /// <summary>
-    /// Implements a 16bit CRC as described in CCITT, using XModem* standards.
+    /// Implements a 16bit CRC as described in CCITT, started at 0xFFFF (not at 0 as in XModem).
     /// </summary>
     /// <remarks>http://www.thw.de/SharedDocs/Downloads/DE/Technik/FF/Pruefungsferfahren/CRC-CCITT.pdf?__blob=publicationFile&v=3 </remarks>
     public class CRC16ccitt
@@ -36,7 +36,7 @@ namespace Ralveto.Drivers.Grabbers.ErrorChecking
         }
 
         /// <summary>
-        /// Computes the Xmodem version of the CRC-CCITT checksum.
+        /// Computes the CRC-CCITT checksum, starting from 0xFFFF.
         /// </summary>
         /// <param name="msg">Array with bytes to verify.</param>
         /// <param name="offset">Offset within array for the first byte.</param>
