@@ -104,8 +104,7 @@ namespace Ralveto.Algorithms
             get
             {
                 // Only the low 8 bits are kept, so lines above 255 wrap: 300 is written as 44.
-                byte ret = (byte)(initialLine);
-                return ret;
+                return (byte)(initialLine);
             }
         }
 
@@ -211,8 +210,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                byte ret = (byte)(SupThr & 0x00ff);
-                return ret;
+                return (byte)(SupThr & 0x00ff);
             }
         }
 
@@ -225,8 +223,7 @@ namespace Ralveto.Algorithms
             {
                 // Only bits 8 to 15 are kept, so the threshold range is 0 to 65535 and higher bits
                 // are dropped.
-                byte ret = (byte)((SupThr & 0xff00) >> 8);
-                return ret;
+                return (byte)((SupThr & 0xff00) >> 8);
             }
         }
 
@@ -253,8 +250,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                byte ret = (byte)(InfThrs & 0x00ff);
-                return ret;
+                return (byte)(InfThrs & 0x00ff);
             }
         }
 
@@ -265,8 +261,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                byte ret = (byte)((InfThrs & 0xff00) >> 8);
-                return ret;
+                return (byte)((InfThrs & 0xff00) >> 8);
             }
         }
 
@@ -292,8 +287,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                byte ret = (byte)enable;
-                return ret;
+                return (byte)enable;
             }
         }
 
@@ -318,8 +312,7 @@ namespace Ralveto.Algorithms
         {
             get
             {
-                byte ret = (byte)showROI;
-                return ret;
+                return (byte)showROI;
             }
         }
 

@@ -97,8 +97,7 @@ namespace Ralveto.Algorithms
                 // 22, frame number from bit 26, Enabled at bit 30 and ShowROI at bit 31. Fields
                 // are neither masked nor range-checked, so an oversized value spills into the next
                 // field. With the defaults, 0x10<<12 | 0x08<<22 | 0x200 gives 0x02010200.
-                UInt32 ret = (UInt32)(ShowROI << 31 | Enabled << 30 | FrameNumber << 26 | StepSize << 22 | Hysteresis << 12 | TargetGreyValue);
-                return ret;
+                return (UInt32)(ShowROI << 31 | Enabled << 30 | FrameNumber << 26 | StepSize << 22 | Hysteresis << 12 | TargetGreyValue);
             }
         }
 
@@ -140,8 +139,7 @@ namespace Ralveto.Algorithms
             {
                 // Right bound in bits 0 to 11 and left bound from bit 12. The defaults 50 and 200
                 // give 0x000320C8. Bounds of 4096 or more overlap.
-                UInt32 ret = (UInt32)(LeftROI << 12 | RightROI);
-                return ret;
+                return (UInt32)(LeftROI << 12 | RightROI);
             }
         }
 
@@ -181,8 +179,7 @@ namespace Ralveto.Algorithms
             {
                 // Same layout as the horizontal pair: bottom in the low 12 bits and top from bit
                 // 12, written to offset 0x08.
-                UInt32 ret = (UInt32)(topROI << 12 | bottomROI);
-                return ret;
+                return (UInt32)(topROI << 12 | bottomROI);
             }
         }
 
@@ -232,8 +229,7 @@ namespace Ralveto.Algorithms
             {
                 // Gain 0 has no Low field, so bits 8 to 15 are always zero. Each value needs to
                 // fit in 8 bits, or it spills into the byte above.
-                UInt32 ret = (UInt32)(MaxExpValueGain0 << 24 | HighExpValueGain0 << 16 | MinExpValueGain0);
-                return ret;
+                return (UInt32)(MaxExpValueGain0 << 24 | HighExpValueGain0 << 16 | MinExpValueGain0);
             }
         }
 
@@ -294,8 +290,7 @@ namespace Ralveto.Algorithms
             {
                 // One byte per value, from low to high: Min, Low, High, Max. The defaults give
                 // 0xFAAF967D.
-                UInt32 ret = (UInt32)(MaxExpValueGain1 << 24 | HighExpValueGain1 << 16 | LowExpValueGain1 << 8 | MinExpValueGain1);
-                return ret;
+                return (UInt32)(MaxExpValueGain1 << 24 | HighExpValueGain1 << 16 | LowExpValueGain1 << 8 | MinExpValueGain1);
             }
         }
 
@@ -355,8 +350,7 @@ namespace Ralveto.Algorithms
             get
             {
                 // Same byte layout as gain 1, written to offset 0x18.
-                UInt32 ret = (UInt32)(MaxExpValueGain2 << 24 | HighExpValueGain2 << 16 | LowExpValueGain2 << 8 | MinExpValueGain2);
-                return ret;
+                return (UInt32)(MaxExpValueGain2 << 24 | HighExpValueGain2 << 16 | LowExpValueGain2 << 8 | MinExpValueGain2);
             }
         }
 
@@ -404,8 +398,7 @@ namespace Ralveto.Algorithms
             get
             {
                 // Gain 3 has no High field, so bits 16 to 23 are always zero.
-                UInt32 ret = (UInt32)(MaxExpValueGain3 << 24 | LowExpValueGain3 << 8 | MinExpValueGain3);
-                return ret;
+                return (UInt32)(MaxExpValueGain3 << 24 | LowExpValueGain3 << 8 | MinExpValueGain3);
             }
         }
 

@@ -98,7 +98,7 @@ namespace Ralveto.Algorithms
         /// <summary>
         /// Writes a specified FrameProcessing register
         /// </summary>
-        public bool WriteReg(string type, object value, int senId)
+        public bool WriteReg(string type, object registerValue, int senId)
         {
             // Returns false without writing when no 32-bit image has arrived yet or when this
             // sensor has not been written successfully by WriteAll. An unknown type still returns
@@ -106,7 +106,6 @@ namespace Ralveto.Algorithms
             if ((!valid) || !validSensors[senId])
                 return false;
             SenId = senId;
-            object registerValue = value;
             switch (type)
             {
                 case "FramesMeanNumberImages":
