@@ -394,149 +394,149 @@ namespace Ralveto.Algorithms
             // Gains are fixed point with 1.0 = 1024, split into a high byte then a low byte. For
             // example, 1.5 becomes 1536 = 0x0600, written as 0x06 then 0x00. Values of 64.0 or
             // more lose their upper bits. Negative values are written in two's complement.
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x02), false, SenId, (workaround & 0xFF00) >> 8);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x02), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x03), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x03), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WritePreGainBlue(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x04), false, SenId, (workaround & 0xFF00) >> 8);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x04), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x05), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x05), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WritePreGainGreenRed(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x06), false, SenId, (workaround & 0xFF00) >> 8);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x06), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x07), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x07), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WritePreGainGreenBlue(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x08), false, SenId, (workaround & 0xFF00) >> 8);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x08), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x09), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x09), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixRedRed(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
             // Matrix coefficients use the same 1.0 = 1024 scale over three bytes, high first. For
             // example, -0.25 becomes -256, written as 0xFF, 0xFF, 0x00. The register offsets do
             // not follow the matrix order, so each method carries its own addresses.
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x0a), false, SenId, (workaround & 0xFF0000) >> 16);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x0a), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x0B), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x0B), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x0C), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x0C), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixRedBlue(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x1c), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x1c), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x1d), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x1d), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x1e), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x1e), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixRedGreen(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x13), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x13), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x14), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x14), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x15), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x15), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixGreenRed(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x10), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x10), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x11), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x11), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x12), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x12), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixGreenBlue(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x22), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x22), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x23), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x23), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x24), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x24), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixGreenGreen(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x19), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x19), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x1a), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x1a), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x1b), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x1b), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixBlueRed(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x0d), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x0d), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x0e), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x0e), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x0f), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x0f), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixBlueBlue(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x1f), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x1f), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x20), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x20), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x21), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x21), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteColorMatrixBlueGreen(object value)
         {
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x16), false, SenId, (workaround & 0xFF0000) >> 16);
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x16), false, SenId, (scaled & 0xFF0000) >> 16);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x17), false, SenId, (workaround & 0xFF00) >> 8);
+            rp = new RegisterPayload((int)(baseAddress + 0x17), false, SenId, (scaled & 0xFF00) >> 8);
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x18), false, SenId, workaround & 0xFF);
+            rp = new RegisterPayload((int)(baseAddress + 0x18), false, SenId, scaled & 0xFF);
             provider.WriteRegister(rp);
         }
 
         private void WriteBrightness(object value)
         {
             // Uses the same two-byte 1.0 = 1024 format as the pre-gains, at 0x26 then 0x27.
-            Int32 workaround = Convert.ToInt32(Convert.ToSingle(value) * 1024);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x26), false, SenId, ((workaround & 0xFF00) >> 8));
+            Int32 scaled = Convert.ToInt32(Convert.ToSingle(value) * 1024);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x26), false, SenId, ((scaled & 0xFF00) >> 8));
             provider.WriteRegister(rp);
-            rp = new RegisterPayload((int)(baseAddress + 0x27), false, SenId, (workaround & 0xFF));
+            rp = new RegisterPayload((int)(baseAddress + 0x27), false, SenId, (scaled & 0xFF));
             provider.WriteRegister(rp);
         }
 
@@ -544,8 +544,8 @@ namespace Ralveto.Algorithms
         {
             // Sent as gamma*10 - 10, so 1.0 gives 0 and 2.2 gives 12. Values below 1.0 go negative
             // and wrap in the low byte. For example, 0.5 gives -5, which is sent as 0xFB.
-            Int32 workaround = Convert.ToInt32((Convert.ToSingle(value)*10)-10);
-            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x25), false, SenId, (workaround & 0xFF));
+            Int32 scaled = Convert.ToInt32((Convert.ToSingle(value)*10)-10);
+            RegisterPayload rp = new RegisterPayload((int)(baseAddress + 0x25), false, SenId, (scaled & 0xFF));
             provider.WriteRegister(rp);
         }
         #endregion
