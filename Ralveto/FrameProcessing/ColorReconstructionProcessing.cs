@@ -130,8 +130,8 @@ namespace Ralveto.FrameProcessing
                 blueMean = (valB1 + valB2 + valB3 + valB4 + valB5 + valB6 + valB7 + valB8) / 8;
                 greenMean = (valG1 + valG2 + valG3 + valG4 + valG5 + valG6 + valG7 + valG8) / 8;
 
-                // Compares the second-smallest of the four direct greens with their mean; if it is
-                // larger, the result from Module1.kg replaces the eight-point green average.
+                // Compares the second-smallest of the four direct greens with their mean; if it is larger,
+                // the result from ProcessingHelpers.GreenMedian replaces the eight-point green average.
                 var med = (valG1 + valG2 + valG3 + valG4) /4;
                 // The int and ushort casts cannot lose data, because each value was already masked
                 // to 16 bits.
@@ -139,7 +139,7 @@ namespace Ralveto.FrameProcessing
                 Array.Sort(sortValues);
                 if (sortValues[1] > med)
                 {
-                    greenMean = (long)(Module1.kg((ushort)valG1, (ushort)valG2, (ushort)valG3, (ushort)valG4));
+                    greenMean = ProcessingHelpers.GreenMedian((ushort)valG1, (ushort)valG2, (ushort)valG3, (ushort)valG4);
                 }
             }
 
@@ -395,7 +395,7 @@ namespace Ralveto.FrameProcessing
                 // Same green outlier check as in GrabRed.
                 if (sortValues[1] > med)
                 {
-                    greenMean = (long)(Module1.kg((ushort)valG1, (ushort)valG2, (ushort)valG3, (ushort)valG4));
+                    greenMean = ProcessingHelpers.GreenMedian((ushort)valG1, (ushort)valG2, (ushort)valG3, (ushort)valG4);
                 }
             }
 

@@ -326,7 +326,7 @@ namespace Ralveto.FrameProcessing
                         {
                             // Running sum: remove the oldest stored frame and add the new one,
                             // instead of summing all frames again.
-                            sumImage[index] = Module1.ke((UInt16)(sumImage[index] - this.framesData[0][index] + newImage[index]),maxval,0);
+                            sumImage[index] = ProcessingHelpers.ClampSum((UInt16)(sumImage[index] - this.framesData[0][index] + newImage[index]),maxval,0);
                             // The divisor is counted per pixel, so pixels reset by the jump test
                             // are averaged over the frames they actually hold.
                             meanFrame[index] = (UInt16)(sumImage[index] / imagesCounter[index]);
@@ -506,7 +506,7 @@ namespace Ralveto.FrameProcessing
                 allocLength = UInt32.MaxValue;
 	        }
             
-            sumImage = (UInt16*)Module1.ps(allocLength);
+            sumImage = (UInt16*)ProcessingHelpers.AllocZeroed(allocLength);
 
             imagesCounter = new UInt16[currentWidth * currentHeight];
 
@@ -517,9 +517,9 @@ namespace Ralveto.FrameProcessing
                 imagesCounter[index] = 0;
             }
 
-            meanFrame = (UInt16*)Module1.malloc((uint)(currentWidth * currentHeight * sizeof(UInt16)));
+            meanFrame = (UInt16*)ProcessingHelpers.malloc((uint)(currentWidth * currentHeight * sizeof(UInt16)));
 
-            framesDataAvg = (UInt16*)Module1.malloc((uint)(currentWidth * currentHeight * sizeof(UInt16)));
+            framesDataAvg = (UInt16*)ProcessingHelpers.malloc((uint)(currentWidth * currentHeight * sizeof(UInt16)));
 
             size = (UInt32)(currentWidth * currentHeight);
             // The limit is halved because each element here takes 4 bytes.
@@ -532,7 +532,7 @@ namespace Ralveto.FrameProcessing
                 allocLength = UInt32.MaxValue;
 	        }
             
-            meanImageArgb = (UInt32*)Module1.ps(allocLength);
+            meanImageArgb = (UInt32*)ProcessingHelpers.AllocZeroed(allocLength);
 
             dataArgb = new UInt32[currentWidth * currentHeight];
 

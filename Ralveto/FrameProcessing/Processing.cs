@@ -118,7 +118,7 @@ namespace Ralveto.FrameProcessing
             AutoBalancePixels = new AutoWhiteBalance();
             // Unmanaged buffer of Width*Height ushort values (2 bytes each). It holds the working
             // copy of the raw frame for every correction step.
-            dataHelper = (ushort*)Module1.malloc((uint)Width * (uint)Height * 2);
+            dataHelper = (ushort*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 2);
             
             ReduceProcessing = false;
             imageData = new ImageData();
@@ -465,7 +465,7 @@ namespace Ralveto.FrameProcessing
 
             int tempCount = 0;
 
-                processedData = (long*)Module1.malloc((uint)Width * (uint)Height * 8);
+                processedData = (long*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 8);
 
                 for (i = 0; i < totalsize; i = i + bytesPixel)
                 {
@@ -492,7 +492,7 @@ namespace Ralveto.FrameProcessing
             
             // Frees the buffer allocated by this method. The pointer returned by the adjustment
             // steps is the one freed.
-            Module1.free((void*)processedData);
+            ProcessingHelpers.free(processedData);
 
             return imageData.GetProcessedDataRGBByte;
 
@@ -543,7 +543,7 @@ namespace Ralveto.FrameProcessing
            
 
             /*This malloc is used for all processing tasks*/
-            processedData = (long*)Module1.malloc((uint)Processing.Width * (uint)Processing.Height * 8);
+            processedData = (long*)ProcessingHelpers.malloc((uint)Processing.Width * (uint)Processing.Height * 8);
             tempDataRGB = null;
 
             tempSum = 0;
@@ -554,8 +554,8 @@ namespace Ralveto.FrameProcessing
             {
                 internalWidth = Processing.Width;
                 internalHeight = Processing.Height;
-                Module1.free((void*)dataHelper);
-                dataHelper = (ushort*)Module1.malloc((uint)Width * (uint)Height * 2);
+                ProcessingHelpers.free(dataHelper);
+                dataHelper = (ushort*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 2);
             }
             
             //get data to local and sum pixel's values
@@ -702,7 +702,7 @@ namespace Ralveto.FrameProcessing
 
             // processedData is freed here, after the last read from it. The bitmaps below use only
             // managed arrays.
-            Module1.free((void*)processedData);
+            ProcessingHelpers.free(processedData);
 
             watch.Stop();
 
@@ -756,8 +756,8 @@ namespace Ralveto.FrameProcessing
             {
                 internalWidth = Width;
                 internalHeight = Height;
-                Module1.free((void*)dataHelper);
-                dataHelper = (ushort*)Module1.malloc((uint)Width * (uint)Height * 2);
+                ProcessingHelpers.free(dataHelper);
+                dataHelper = (ushort*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 2);
                 openCV.UpdateArraySize(Width, Height);
             }
             imageData = new ImageData();
@@ -875,7 +875,7 @@ namespace Ralveto.FrameProcessing
         private unsafe double[] DoPixelsMean(ushort[] data, [MarshalAs(UnmanagedType.U1)] bool MoreBits)
         {
             int i = 0;
-            ushort* dataUshort = (ushort*)Module1.malloc((uint)Width * (uint)Height * 2);
+            ushort* dataUshort = (ushort*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 2);
             double[] resultPixel = null;
 
             for (i = 0; i < Width * Height; i++)
@@ -885,7 +885,7 @@ namespace Ralveto.FrameProcessing
 
             resultPixel = DoPixelsMean(dataUshort, MoreBits);
 
-            Module1.delete((void*)dataUshort);
+            ProcessingHelpers.delete(dataUshort);
 
             return resultPixel;
         }

@@ -6,7 +6,7 @@ namespace Ralveto.FrameProcessing
     /// <summary>
     /// Unmanaged memory and small numeric helpers used by the processing code.
     /// </summary>
-    static unsafe class Module1
+    static unsafe class ProcessingHelpers
     {
         public static void* malloc(uint size)
         {
@@ -27,7 +27,7 @@ namespace Ralveto.FrameProcessing
         /// <summary>
         /// Array allocation: size bytes, zero filled.
         /// </summary>
-        public static void* ps(uint size)
+        public static void* AllocZeroed(uint size)
         {
             byte* data = (byte*)malloc(size);
             for (uint i = 0; i < size; i++)
@@ -39,7 +39,7 @@ namespace Ralveto.FrameProcessing
         /// Clamps a running sum of frames to min..ushort.MaxValue: max is one frame's range, which
         /// the sum of several frames passes.
         /// </summary>
-        public static ushort ke(ushort value, ushort max, ushort min)
+        public static ushort ClampSum(ushort value, ushort max, ushort min)
         {
             return (ushort)Processing.clamp(min, ushort.MaxValue, value);
         }
@@ -48,7 +48,7 @@ namespace Ralveto.FrameProcessing
         /// Green estimate from the four neighbouring greens: the mean of the middle two, so one
         /// outlier does not pull it.
         /// </summary>
-        public static ushort kg(ushort g1, ushort g2, ushort g3, ushort g4)
+        public static ushort GreenMedian(ushort g1, ushort g2, ushort g3, ushort g4)
         {
             int[] values = { g1, g2, g3, g4 };
             Array.Sort(values);
@@ -60,7 +60,7 @@ namespace Ralveto.FrameProcessing
     {
         public static void* malloc(uint size)
         {
-            return Module1.malloc(size);
+            return ProcessingHelpers.malloc(size);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Ralveto.FrameProcessing
         /// </summary>
         public static void free(void* data)
         {
-            Module1.free(data);
+            ProcessingHelpers.free(data);
         }
 
         public static int Clamp(ushort min, ushort max, int value)
