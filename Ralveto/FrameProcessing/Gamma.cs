@@ -26,18 +26,18 @@ namespace Ralveto.FrameProcessing
                 gammaGain[0] = 1;
 
                 // LUT alternative
-                float numFrames = (float)(Math.Pow(2, Processing.numBits) - 1);
-                for (int i = 1; i < (float)numFrames + 1; i++)
+                float maxValue = (float)(Math.Pow(2, Processing.numBits) - 1);
+                for (int i = 1; i < maxValue + 1; i++)
                 {
                     // Standard gamma curve with rounding. At 8 bits and Value 2, i = 64 gives
                     // 255*sqrt(64/255)+0.5, which truncates to 128.
-                    int aux = (int)((float)(numFrames * Math.Pow((float)i / numFrames, 1 / Value) + 0.5f));
-                    rampValues[i] = Math.Min((int)(float)numFrames, (int)((float)(numFrames * Math.Pow((float)i / numFrames, 1 / Value) + 0.5f)));
-                    if (aux > numFrames)
-                        aux = (int)(float)(numFrames);
+                    int aux = (int)((float)(maxValue * Math.Pow((float)i / maxValue, 1 / Value) + 0.5f));
+                    rampValues[i] = Math.Min((int)maxValue, (int)((float)(maxValue * Math.Pow((float)i / maxValue, 1 / Value) + 0.5f)));
+                    if (aux > maxValue)
+                        aux = (int)maxValue;
                     if (aux < 0)
                         aux = 0;
-                    gammaGain[i] = (int)(((float)rampValues[i] / (float)i) * ((float)numFrames));
+                    gammaGain[i] = (int)(((float)rampValues[i] / (float)i) * maxValue);
                 }
                 PreviousGamma = Value;
             }
