@@ -27,14 +27,14 @@ namespace Ralveto.FrameProcessing
             int finalValue = (int)(Value * 256);
             for (int i = 0; i < Processing.Width * Processing.Height; i++)
             {
-                long tmp = *(value + i) & 0xFFFF;
-                long newTmp2 = (*(value + i) >> 16) & 0xFFFF;
-                long newTmp3 = (*(value + i) >> 32) & 0xFFFF;
+                long blue = *(value + i) & 0xFFFF;
+                long green = (*(value + i) >> 16) & 0xFFFF;
+                long red = (*(value + i) >> 32) & 0xFFFF;
                 // Clamped to DividingFactor*256-1, for example 1023 when the factor is 4.
-                tmp = Ralveto.FrameProcessing.WrapperStaticAPIHelper.Clamp((ushort)(0), (ushort)(Processing.DividingFactor * 256 - 1), (int)(tmp * finalValue >> 8));
-                newTmp2 = Ralveto.FrameProcessing.WrapperStaticAPIHelper.Clamp((ushort)(0), (ushort)(Processing.DividingFactor * 256 - 1), (int)(newTmp2 * finalValue >> 8));
-                newTmp3 = Ralveto.FrameProcessing.WrapperStaticAPIHelper.Clamp((ushort)(0), (ushort)(Processing.DividingFactor * 256 - 1), (int)(newTmp3 * finalValue >> 8));
-                *(value + i) = (newTmp3 << 32) | unchecked((long)0xFFFF000000000000) | (newTmp2 << 16) | tmp;
+                blue = WrapperStaticAPIHelper.Clamp(0, (ushort)(Processing.DividingFactor * 256 - 1), (int)(blue * finalValue >> 8));
+                green = WrapperStaticAPIHelper.Clamp(0, (ushort)(Processing.DividingFactor * 256 - 1), (int)(green * finalValue >> 8));
+                red = WrapperStaticAPIHelper.Clamp(0, (ushort)(Processing.DividingFactor * 256 - 1), (int)(red * finalValue >> 8));
+                *(value + i) = (red << 32) | unchecked((long)0xFFFF000000000000) | (green << 16) | blue;
             }
             return value;
         }
