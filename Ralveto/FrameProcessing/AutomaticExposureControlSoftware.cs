@@ -206,10 +206,7 @@ namespace Ralveto.FrameProcessing
                 }
             }
 
-            int auxValue = pixelsMean / totalOfCalculatedPixels;
-
-            int result = auxValue;
-            return result;
+            return pixelsMean / totalOfCalculatedPixels;
         }
 
         int GetMedian(int value)
@@ -227,8 +224,7 @@ namespace Ralveto.FrameProcessing
                 }
             }
 
-            int Result = pseudoMedian;
-            return Result;
+            return pseudoMedian;
 
         }
     }

@@ -120,8 +120,7 @@ namespace Ralveto.FrameProcessing
         /// <returns>1 = Pure Average, 2 = Alternative Algorithm </returns>
         public int GetColorReconstructionAlgorithm()
         {
-            int temp = ColorReconstructionProcessing.ColorReconstructionAlgorithm;
-            return temp;
+            return ColorReconstructionProcessing.ColorReconstructionAlgorithm;
         }
 
         /// <summary>
@@ -130,8 +129,7 @@ namespace Ralveto.FrameProcessing
         /// <returns></returns>
         public IPP.IppiBayerGrid GetIppiBayerGrid()
         {
-            var temp = bayerGrid;
-            return temp;
+            return bayerGrid;
         }
 
         /// <summary>
@@ -153,8 +151,7 @@ namespace Ralveto.FrameProcessing
         {
             // Returns the internal array itself, so changes the caller makes also change this
             // object's pattern.
-            var temp = rgbOrder;
-            return temp;
+            return rgbOrder;
         }
         /// <summary>
         /// Get current Bayer Grid for OpenCv used in Color Software Filter
@@ -162,8 +159,7 @@ namespace Ralveto.FrameProcessing
         /// <returns></returns>
         public int GetOpenCvBayerGrid()
         {
-            var temp = openCvBayerGrid;
-            return temp;
+            return openCvBayerGrid;
         }
         /// <summary>
         /// Sets the current Bayer Grid. These are the possible patterns supported
@@ -223,8 +219,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[0];
-                return pixelGainTmp;
+                return pixelGain[0];
             }
             set
             {
@@ -240,8 +235,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[1];
-                return pixelGainTmp;
+                return pixelGain[1];
             }
             set
             {
@@ -258,8 +252,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[2];
-                return pixelGainTmp;
+                return pixelGain[2];
             }
             set
             {
@@ -275,8 +268,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[3];
-                return pixelGainTmp;
+                return pixelGain[3];
             }
             set
             {
@@ -299,8 +291,7 @@ namespace Ralveto.FrameProcessing
             get
             {
                 // Returns -1 if the letter is not in rgbOrder.
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'R', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'R', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -316,8 +307,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'G', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'G', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -333,8 +323,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'H', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'H', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -350,8 +339,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'B', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'B', 0, rgbOrder.Length);
             }
         }
 

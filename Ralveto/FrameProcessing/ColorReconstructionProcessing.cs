@@ -146,8 +146,7 @@ namespace Ralveto.FrameProcessing
             // The result is written back into the frame, so later pixels that read this index see
             // the rebuilt values and not the raw ones.
             imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
-            long value = imageData[i];
-            return value;
+            return imageData[i];
         }
 
         /// <summary>
@@ -226,8 +225,7 @@ namespace Ralveto.FrameProcessing
                 greenMean = (valG1 + valG2 + valG3 + valG4 + valG5 + valG6 + valG7 + valG8 + valG9)/9;
             }
             imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
-            long value = imageData[i];
-            return value;
+            return imageData[i];
 
         }
 
@@ -303,8 +301,7 @@ namespace Ralveto.FrameProcessing
                 greenMean = (valG1 + valG2 + valG3 + valG4 + valG5 + valG6 + valG7 + valG8 + valG9) /9;
             }
             imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
-            long value = imageData[i];
-            return value;
+            return imageData[i];
         }
 
         /// <summary>
@@ -400,8 +397,7 @@ namespace Ralveto.FrameProcessing
             }
 
             imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
-            long value = imageData[i];
-            return value;
+            return imageData[i];
         }
     }
 }

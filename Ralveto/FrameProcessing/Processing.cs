@@ -156,8 +156,7 @@ namespace Ralveto.FrameProcessing
         /// <param name="height">The height of the image</param>
         public Bitmap CreateProcessedBitmap(byte[] dataByte, int width, int height)
         {
-            Bitmap img = CreateBitmap(dataByte, rotation, width, height);
-            return img;
+            return CreateBitmap(dataByte, rotation, width, height);
            
         }
 
@@ -167,8 +166,7 @@ namespace Ralveto.FrameProcessing
         /// <param name="dataByte"></param>
         public Bitmap CreateProcessedBitmap(byte[] dataByte)
         {
-            Bitmap img = CreateBitmap(dataByte, rotation,Width, Height);
-            return img;
+            return CreateBitmap(dataByte, rotation,Width, Height);
 
         }
 
@@ -178,8 +176,7 @@ namespace Ralveto.FrameProcessing
         /// <param name="image"></param>
         public Bitmap CreateProcessedBitmap(ImageData image)
         {
-            Bitmap img = CreateBitmap(image.GetProcessedDataARGBByte, rotation, Width, Height);
-            return img;
+            return CreateBitmap(image.GetProcessedDataARGBByte, rotation, Width, Height);
 
         }
 
@@ -208,8 +205,7 @@ namespace Ralveto.FrameProcessing
                 processedByteData[i + 3] = pixelValue;
                 i += 4;
             }
-            Bitmap img = CreateBitmap(processedByteData, rotation, Processing.Width, Processing.Height);
-            return img;
+            return CreateBitmap(processedByteData, rotation, Processing.Width, Processing.Height);
 
         }
 
@@ -501,8 +497,7 @@ namespace Ralveto.FrameProcessing
         {
             imageData = new ImageData();
             imageData.SetDataRaw(dataByte, numBytesPerPixel);
-            byte[] processedData = DoRalvetoProcessing(imageData.GetRawPixelsUShort);
-            return processedData;
+            return DoRalvetoProcessing(imageData.GetRawPixelsUShort);
         }
 
         /*14 BITS INPUT*/
@@ -771,9 +766,7 @@ namespace Ralveto.FrameProcessing
                 tempDataRGBmono[i] = (byte)((data[i]) / DividingFactor);
             }
 
-            byte[] processedData = DoOpenCVProcessing(tempDataRGBmono,1);
-
-            return processedData;
+            return DoOpenCVProcessing(tempDataRGBmono,1);
         }
 
     /// <summary>
@@ -802,7 +795,6 @@ namespace Ralveto.FrameProcessing
             int sumRowPixels = 0;
             int sumOddRowPixels = 0;
             int limit;
-            double[] resultPixel;
             int incrementIdx;
             int iniRow = (Height / 2 - centerpos / 2) & ~1;
             int iniColumn = (Width / 2 - centerpos / 2) & ~1;
@@ -865,8 +857,7 @@ namespace Ralveto.FrameProcessing
             // Gains are derived from the same means and stored in AutoBalancePixels.
             DoAutoAdjustment(totalSum);
 
-            resultPixel = totalSum;
-            return resultPixel;
+            return totalSum;
         }
 
 

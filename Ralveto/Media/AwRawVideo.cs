@@ -97,7 +97,7 @@ namespace Ralveto.Media
 
         public double FrameRate
         {
-            get { double FPS = 0; return FPS; }
+            get { return 0; }
         }
 
         /// <summary>

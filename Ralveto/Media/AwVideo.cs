@@ -91,8 +91,7 @@ namespace Ralveto.Media
                 }
                 else
                 {
-                    Avi.AVICOMPRESSOPTIONS emptyOptions = new Avi.AVICOMPRESSOPTIONS();
-                    return emptyOptions;
+                    return new Avi.AVICOMPRESSOPTIONS();
                 }
             }
         }
