@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 using Ralveto;
 using Ralveto.Drivers;
@@ -610,8 +609,6 @@ namespace Ralveto.FrameProcessing
         /// </summary>
         public bool IsAdjusting
 		{
-			// The getter's result is marshalled as a single byte.
-			[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
                 // Adjusting means at least one stored tone is non-zero; all four at zero read as

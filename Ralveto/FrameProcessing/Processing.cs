@@ -786,7 +786,7 @@ namespace Ralveto.FrameProcessing
         /// an even row and column, so totalSum[0..3] are the mosaic sites 0..3 (even row, then odd
         /// row), each divided by its sample count.
         /// </summary>
-        private unsafe double[] DoPixelsMean(ushort* data, [MarshalAs(UnmanagedType.U1)] bool MoreBits)
+        private unsafe double[] DoPixelsMean(ushort* data, bool MoreBits)
         {
             double[] totalSum = null;
             totalSum = new double[4];
@@ -863,7 +863,7 @@ namespace Ralveto.FrameProcessing
 
 
 
-        private unsafe double[] DoPixelsMean(ushort[] data, [MarshalAs(UnmanagedType.U1)] bool MoreBits)
+        private unsafe double[] DoPixelsMean(ushort[] data, bool MoreBits)
         {
             int i = 0;
             ushort* dataUshort = (ushort*)ProcessingHelpers.malloc((uint)Width * (uint)Height * 2);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Collections.Generic;
 namespace Ralveto.Media
 {
@@ -31,7 +30,6 @@ namespace Ralveto.Media
             recordRaw = false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool StartVideo(string DatVideoFileName)
         {
 
@@ -83,7 +81,6 @@ namespace Ralveto.Media
             writer.Write(frame, 0, frame.Length);
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool Close()
         {
             recordRaw = false;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Runtime.InteropServices;
 using AviFile;
 
 using Ralveto.FrameProcessing;
@@ -22,7 +21,6 @@ namespace Ralveto.Media
         {
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool StartVideo(float _fps, string DatVideoFileName, Avi.AVICOMPRESSOPTIONS options)
         {
             try
@@ -37,8 +35,7 @@ namespace Ralveto.Media
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        public bool StartVideo(float _fps, string DatVideoFileName, [MarshalAs(UnmanagedType.U1)] bool _compressionOptions)
+        public bool StartVideo(float _fps, string DatVideoFileName, bool _compressionOptions)
         {
             try
             {
@@ -52,7 +49,6 @@ namespace Ralveto.Media
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool StopVideo()
         {
             try
@@ -140,7 +136,7 @@ namespace Ralveto.Media
         }
 
 
-        private void AddAwVideo(float _fps, string DatVideoFileName, [MarshalAs(UnmanagedType.U1)] bool _compressionOptions)
+        private void AddAwVideo(float _fps, string DatVideoFileName, bool _compressionOptions)
         {
             aviManager = new AviManager(DatVideoFileName, false);
 
