@@ -107,8 +107,8 @@ namespace Ralveto.FrameProcessing
             RemoveBadPixel = new RemoveBadPixels();
             brightness = new Brightness();
 
-            // framesMean is built for the size at construction time and is not resized in the code
-            // shown here.
+            // framesMean is built for the size at construction time; DoFramesMean reallocates its
+            // buffers when the static size changes.
             framesMean = new FramesMean(Width, Height);
             framesMean.ThresholdValue = 50;
             framesMean.ImagesToDoMean = 10;

@@ -11,8 +11,8 @@ namespace Ralveto.FrameProcessing
     public class ResetLineInternal
     {
         /// <summary>
-        /// Tables are indexed by line type (0 for line A, 2 for line B) and sensor gain 0..3; line
-        /// 1 is never used in the code shown.
+        /// Tables are indexed by line (0 for line A, 1 for the first posted reference line, 2 for
+        /// line B) and sensor gain 0..3.
         /// </summary>
         public int[,] Max;
         public float[,] LineOffset;
