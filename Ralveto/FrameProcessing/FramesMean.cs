@@ -151,7 +151,7 @@ namespace Ralveto.FrameProcessing
 
             try
             {
-                UInt16 _recentKey = 0;
+                UInt16 _meanRed = 0;
                 UInt16 _currentVal = 0;
                 UInt16 _newValRed;
                 UInt16 _newValGreen;
@@ -165,7 +165,7 @@ namespace Ralveto.FrameProcessing
                     { 
                         #region Red channel
 
-                        _recentKey = (UInt16)((meanImageArgb[index] & 0x00FF0000) >> 16);
+                        _meanRed = (UInt16)((meanImageArgb[index] & 0x00FF0000) >> 16);
                         _currentVal = (UInt16)(((framesData[framesMeanCount - 1][index] & 0x00FF0000) >> 16) / ImagesToDoMean);
 
                         // Sliding mean per channel over the last N frames: subtract the frame
@@ -180,8 +180,8 @@ namespace Ralveto.FrameProcessing
                         if (ApplyInFiniteAlgorithm && framesMeanCount % ImagesToDoMean == 0)
                         {
                             // The ratio is fixed point, scaled by 32.
-                            Int32 ratio = (Int32)((float)((float)(_recentKey) / (float)(_currentVal + 1))*32);
-                            Int32 average = (Int32)((((((((uint)(_newValRed) * 32 + ratio * _recentKey)) * 32)- 1024) / (32*32)) / 1)-4);
+                            Int32 ratio = (Int32)((float)((float)(_meanRed) / (float)(_currentVal + 1))*32);
+                            Int32 average = (Int32)((((((((uint)(_newValRed) * 32 + ratio * _meanRed)) * 32)- 1024) / (32*32)) / 1)-4);
 
                             _newValRed = (UInt16)average;
                         }

@@ -59,7 +59,7 @@ namespace Ralveto.FrameProcessing
 
         //used to get raw image
         public bool GetRawProcessedData = false;
-        private Bitmap rf = null;
+        private Bitmap processedImage = null;
         private PGMImage rawImg = null;
         //
 
@@ -235,11 +235,11 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                return rf;
+                return processedImage;
             }
             set
             {
-                rf = value;
+                processedImage = value;
             }
         }
         
@@ -269,10 +269,9 @@ namespace Ralveto.FrameProcessing
             {
                 int i = 0;
                 byte[] processedByteData = null;
-                byte[] processedByteDataMono = null;
-                processedByteDataMono = null;
+                byte[] processedByteDataARGB = null;
                 processedByteData = new byte[internalWidth * internalHeight * 3];
-                processedByteDataMono = new byte[internalWidth * internalHeight * 4];
+                processedByteDataARGB = new byte[internalWidth * internalHeight * 4];
 
                 i = 0;
                 int index = 0;
@@ -292,10 +291,10 @@ namespace Ralveto.FrameProcessing
 
                     // Channel order is reversed and alpha is set to 255, giving the B,G,R,A memory
                     // order that a 32bpp ARGB bitmap expects.
-                    processedByteDataMono[i] = dataByte[i + 3];
-                    processedByteDataMono[i + 1] = dataByte[i + 2];
-                    processedByteDataMono[i + 2] = dataByte[i + 1];
-                    processedByteDataMono[i + 3] = 255;
+                    processedByteDataARGB[i] = dataByte[i + 3];
+                    processedByteDataARGB[i + 1] = dataByte[i + 2];
+                    processedByteDataARGB[i + 2] = dataByte[i + 1];
+                    processedByteDataARGB[i + 3] = 255;
 
                     imageData.ProcessedDataRGBByte[index] = pR;
                     imageData.ProcessedDataRGBByte[index + 1] = pG;
@@ -325,7 +324,7 @@ namespace Ralveto.FrameProcessing
                 if (awVideo.pixelFormat == 0){awVideo.pixelFormat = img.PixelFormat;}
                 if (awVideo.RecordingProcessed)
                 {
-                     img = CreateBitmap(processedByteDataMono, rotation, Width, Height);
+                     img = CreateBitmap(processedByteDataARGB, rotation, Width, Height);
                     awVideo.AddFrame(img);
                 }
 
@@ -338,7 +337,7 @@ namespace Ralveto.FrameProcessing
                 {
                     // Snapshot capture: only done while TakeSnapshost is waiting with
                     // GetRawProcessedData set.
-                    GetProcessedImage = CreateBitmap(processedByteDataMono, rotation, Width, Height);
+                    GetProcessedImage = CreateBitmap(processedByteDataARGB, rotation, Width, Height);
                     rawImg = new PGMImage(Width, Height, numBits, imageData.GetRawPixels2Byte);
                 }
 
@@ -887,9 +886,9 @@ namespace Ralveto.FrameProcessing
         /// the one left is the reference. Gain is reference/x - 1. For example, a reference of 100
         /// gives -0.2 for 125 and 0.25 for 80, with 0 for the reference itself.
         /// </summary>
-        private void DoAutoAdjustment(double[] aux)
+        private void DoAutoAdjustment(double[] means)
         {
-            var arr = (double[])aux.Clone();
+            var arr = (double[])means.Clone();
 
             bool[] available = { true, true, true, true };
 
