@@ -145,7 +145,7 @@ namespace Ralveto.FrameProcessing
 
             // The result is written back into the frame, so later pixels that read this index see
             // the rebuilt values and not the raw ones.
-            imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
+            imageData[i] = (redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean;
             return imageData[i];
         }
 
@@ -224,7 +224,7 @@ namespace Ralveto.FrameProcessing
                 // steps away, divided by 9.
                 greenMean = (valG1 + valG2 + valG3 + valG4 + valG5 + valG6 + valG7 + valG8 + valG9)/9;
             }
-            imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
+            imageData[i] = (redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean;
             return imageData[i];
 
         }
@@ -300,7 +300,7 @@ namespace Ralveto.FrameProcessing
                 blueMean = (valB1 + valB2 + valB3 + valB4 + valB5 + valB6 + valB7 + valB8) / 8;
                 greenMean = (valG1 + valG2 + valG3 + valG4 + valG5 + valG6 + valG7 + valG8 + valG9) /9;
             }
-            imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
+            imageData[i] = (redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean;
             return imageData[i];
         }
 
@@ -396,7 +396,7 @@ namespace Ralveto.FrameProcessing
                 }
             }
 
-            imageData[i] = (long)((redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean);
+            imageData[i] = (redMean << 32) | ((long)(65535) << (32 + 16))| (greenMean << 16) | blueMean;
             return imageData[i];
         }
     }

@@ -188,7 +188,7 @@ namespace Ralveto.FrameProcessing
 
                         #endregion
 
-                        if ((int)(Weight - ImagesToDoMean) == 0)
+                        if (Weight - ImagesToDoMean == 0)
                         {
                             for (int index_images = 0; index_images < framesMeanCount; index_images++)
                             _newValRed = (UInt16)(((Weight - 1) * ((framesData[0][index] & 0x00FF0000) >> 16) + ((framesData[1][index] & 0x00FF0000) >> 16) + ((framesData[2][index] & 0x00FF0000) >> 16)) / (Weight - 1 + 1 + 1));
@@ -369,7 +369,7 @@ namespace Ralveto.FrameProcessing
                                 
                                 for (int _i = 0; _i < ImagesToDoMean; _i++)
                                 {
-                                    this.framesData[_i][index] = (UInt16)(meanFrame[index]);
+                                    this.framesData[_i][index] = meanFrame[index];
                                 }
                                 //Deliberate removal of pixel (noise);
                                 sumImage[index] = (UInt16)(newImage[index] * ImagesToDoMean);
@@ -383,7 +383,7 @@ namespace Ralveto.FrameProcessing
                                 // already subtracted row 0, so it must be read before this shift.
                                 for (int _i = 0; _i < ImagesToDoMean-1 ; _i++)
                                 {
-                                    this.framesData[_i][index] = (UInt16)(this.framesData[_i+1][index]);
+                                    this.framesData[_i][index] = this.framesData[_i+1][index];
                                 }
                                 this.framesData[ImagesToDoMean-1][index] =newImage[index] ;
 
@@ -465,7 +465,7 @@ namespace Ralveto.FrameProcessing
                 else {
                     for (int index = 0; index < Processing.Height * Processing.Width; index++)
                     {
-                        framesData[index] = (UInt16)(newImage[index]);
+                        framesData[index] = newImage[index];
 
                     }
                     toRet = framesData;
@@ -613,7 +613,7 @@ namespace Ralveto.FrameProcessing
 			{
                 // Adjusting means at least one stored tone is non-zero; all four at zero read as
                 // not adjusting.
-                float i = (float)((float)redPixel + green1Pixel + green2Pixel + bluePixel);
+                float i = redPixel + green1Pixel + green2Pixel + bluePixel;
 				bool returnValue;
 				
                 if ( i == 0)

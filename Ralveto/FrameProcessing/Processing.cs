@@ -680,7 +680,7 @@ namespace Ralveto.FrameProcessing
                     imageData.ProcessedDataRGBByte[ipos + 2] = (byte)tR;
                     imageData.ProcessedDataRGBByte[ipos + 1] = (byte)tG;
                     imageData.ProcessedDataRGBByte[ipos] = (byte)tB;
-                    imageData.RawData[i] = (ushort)(data[i]);
+                    imageData.RawData[i] = data[i];
                     // This shift uses numBits directly rather than bitShift.
                     imageData.dataRawPixels1Byte[i] = (byte)((data[i]) >> (Processing.numBits - 8));
                     // Raw value stored as two bytes, high byte first, which is the order

@@ -242,7 +242,7 @@ namespace Ralveto.FrameProcessing
             ushort computedDataValue = 0;
             float gainAdjustment = 0;
 
-            gainAdjustment = (float)(LineOffset[line, sensor.Gain] + dataValue * LineSlope[line, sensor.Gain]);
+            gainAdjustment = LineOffset[line, sensor.Gain] + dataValue * LineSlope[line, sensor.Gain];
             if (gainAdjustment < Max[line, sensor.Gain])
             {
                 gainAdjustment = (float)(Max[line, sensor.Gain]);
@@ -250,7 +250,7 @@ namespace Ralveto.FrameProcessing
 
             // A measured offset within Tolerance of the expected one is used directly; otherwise
             // the expected offset is added.
-            if ((float)Median > (float)(gainAdjustment - Tolerance) && (float)Median < (float)(gainAdjustment + Tolerance))
+            if (Median > gainAdjustment - Tolerance && Median < gainAdjustment + Tolerance)
             {
                 computedDataValue = (ushort)(dataValue + Median);
             }
