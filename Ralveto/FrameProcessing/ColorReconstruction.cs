@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using OpenCvSharp;
 
 namespace Ralveto.FrameProcessing
 {
@@ -28,7 +29,7 @@ namespace Ralveto.FrameProcessing
             rgbOrder = new sbyte[4];
             // The default pattern is the one of SetBayerGrid case 2.
             bayerGrid = IPP.IppiBayerGrid.ippiBayerGBRG;
-            openCvBayerGrid = 47;
+            openCvBayerGrid = (int)ColorConversion.BayerGB2BGR;
             rgbOrder[0] = (sbyte)'H';
             rgbOrder[1] = (sbyte)'B';
             rgbOrder[2] = (sbyte)'R';
@@ -181,7 +182,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'G';
                     rgbOrder[2] = (sbyte)'H';
                     rgbOrder[3] = (sbyte)'B';
-                    openCvBayerGrid = 48;
+                    openCvBayerGrid = (int)ColorConversion.BayerRG2BGR;
                     break;
                 case 1:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerGRBG;
@@ -189,7 +190,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'R';
                     rgbOrder[2] = (sbyte)'B';
                     rgbOrder[3] = (sbyte)'H';
-                    openCvBayerGrid = 49;
+                    openCvBayerGrid = (int)ColorConversion.BayerGR2BGR;
                     break;
                 case 2:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerGBRG;
@@ -197,7 +198,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'B';
                     rgbOrder[2] = (sbyte)'R';
                     rgbOrder[3] = (sbyte)'G';
-                    openCvBayerGrid = 47;
+                    openCvBayerGrid = (int)ColorConversion.BayerGB2BGR;
                     break;
                 case 3:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerBGGR;
@@ -205,7 +206,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'H';
                     rgbOrder[2] = (sbyte)'G';
                     rgbOrder[3] = (sbyte)'R';
-                    openCvBayerGrid = 46;
+                    openCvBayerGrid = (int)ColorConversion.BayerBG2BGR;
                     break;
             }
         }

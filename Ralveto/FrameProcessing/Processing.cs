@@ -321,7 +321,7 @@ namespace Ralveto.FrameProcessing
                 
                 // The video pixel format is set only once, on the first frame, while it is still
                 // Undefined (0).
-                if (awVideo.pixelFormat == 0){awVideo.pixelFormat = img.PixelFormat;}
+                if (awVideo.pixelFormat == PixelFormat.Undefined){awVideo.pixelFormat = img.PixelFormat;}
                 if (awVideo.RecordingProcessed)
                 {
                      img = CreateBitmap(processedByteDataARGB, rotation, Width, Height);
@@ -702,7 +702,7 @@ namespace Ralveto.FrameProcessing
 
              /*this is a visual image*/
              bmp = new Bitmap(Width, Height,pixelFormat);
-             if (awVideo.pixelFormat == 0) awVideo.pixelFormat = bmp.PixelFormat;
+             if (awVideo.pixelFormat == PixelFormat.Undefined) awVideo.pixelFormat = bmp.PixelFormat;
              
             if (awVideo.RecordingProcessed)
             {

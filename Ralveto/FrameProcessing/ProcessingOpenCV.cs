@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Drawing.Imaging;
 using OpenCvSharp;
 using Ralveto.Imaging;
 
@@ -64,7 +65,7 @@ namespace Ralveto.FrameProcessing
                 }
             }
 
-            if (awVideo.pixelFormat == 0) awVideo.pixelFormat = pixelFormat;
+            if (awVideo.pixelFormat == PixelFormat.Undefined) awVideo.pixelFormat = pixelFormat;
             if (awVideo.RecordingProcessed)
             {
                 awVideo.AddFrame(CreateBitmap(imageData.ProcessedDataARGBByte, rotation, Width, Height));
