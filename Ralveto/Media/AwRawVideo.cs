@@ -66,8 +66,8 @@ namespace Ralveto.Media
         {
             this.frameCount++;
 
-            // Samples are 16-bit and stored low byte first. On a big-endian host each pair is
-            // swapped in place, which also changes the caller's array.
+            // Samples are 16-bit and written as given, high byte first from ImageData. On a
+            // big-endian host each pair is swapped in place, which also changes the caller's array.
             if (!BitConverter.IsLittleEndian)
             {
                 for (int i = 0; i < frame.Length; i += 2)
