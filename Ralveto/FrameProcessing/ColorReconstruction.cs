@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using OpenCvSharp;
 
 namespace Ralveto.FrameProcessing
 {
@@ -28,7 +29,7 @@ namespace Ralveto.FrameProcessing
             rgbOrder = new sbyte[4];
             // The default pattern is the one of SetBayerGrid case 2.
             bayerGrid = IPP.IppiBayerGrid.ippiBayerGBRG;
-            openCvBayerGrid = 47;
+            openCvBayerGrid = (int)ColorConversion.BayerGB2BGR;
             rgbOrder[0] = (sbyte)'H';
             rgbOrder[1] = (sbyte)'B';
             rgbOrder[2] = (sbyte)'R';
@@ -120,8 +121,7 @@ namespace Ralveto.FrameProcessing
         /// <returns>1 = Pure Average, 2 = Alternative Algorithm </returns>
         public int GetColorReconstructionAlgorithm()
         {
-            int temp = ColorReconstructionProcessing.ColorReconstructionAlgorithm;
-            return temp;
+            return ColorReconstructionProcessing.ColorReconstructionAlgorithm;
         }
 
         /// <summary>
@@ -130,8 +130,7 @@ namespace Ralveto.FrameProcessing
         /// <returns></returns>
         public IPP.IppiBayerGrid GetIppiBayerGrid()
         {
-            var temp = bayerGrid;
-            return temp;
+            return bayerGrid;
         }
 
         /// <summary>
@@ -153,8 +152,7 @@ namespace Ralveto.FrameProcessing
         {
             // Returns the internal array itself, so changes the caller makes also change this
             // object's pattern.
-            var temp = rgbOrder;
-            return temp;
+            return rgbOrder;
         }
         /// <summary>
         /// Get current Bayer Grid for OpenCv used in Color Software Filter
@@ -162,8 +160,7 @@ namespace Ralveto.FrameProcessing
         /// <returns></returns>
         public int GetOpenCvBayerGrid()
         {
-            var temp = openCvBayerGrid;
-            return temp;
+            return openCvBayerGrid;
         }
         /// <summary>
         /// Sets the current Bayer Grid. These are the possible patterns supported
@@ -185,7 +182,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'G';
                     rgbOrder[2] = (sbyte)'H';
                     rgbOrder[3] = (sbyte)'B';
-                    openCvBayerGrid = 48;
+                    openCvBayerGrid = (int)ColorConversion.BayerRG2BGR;
                     break;
                 case 1:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerGRBG;
@@ -193,7 +190,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'R';
                     rgbOrder[2] = (sbyte)'B';
                     rgbOrder[3] = (sbyte)'H';
-                    openCvBayerGrid = 49;
+                    openCvBayerGrid = (int)ColorConversion.BayerGR2BGR;
                     break;
                 case 2:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerGBRG;
@@ -201,7 +198,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'B';
                     rgbOrder[2] = (sbyte)'R';
                     rgbOrder[3] = (sbyte)'G';
-                    openCvBayerGrid = 47;
+                    openCvBayerGrid = (int)ColorConversion.BayerGB2BGR;
                     break;
                 case 3:
                     bayerGrid = IPP.IppiBayerGrid.ippiBayerBGGR;
@@ -209,7 +206,7 @@ namespace Ralveto.FrameProcessing
                     rgbOrder[1] = (sbyte)'H';
                     rgbOrder[2] = (sbyte)'G';
                     rgbOrder[3] = (sbyte)'R';
-                    openCvBayerGrid = 46;
+                    openCvBayerGrid = (int)ColorConversion.BayerBG2BGR;
                     break;
             }
         }
@@ -223,8 +220,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[0];
-                return pixelGainTmp;
+                return pixelGain[0];
             }
             set
             {
@@ -240,8 +236,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[1];
-                return pixelGainTmp;
+                return pixelGain[1];
             }
             set
             {
@@ -258,8 +253,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[2];
-                return pixelGainTmp;
+                return pixelGain[2];
             }
             set
             {
@@ -275,8 +269,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                float pixelGainTmp = pixelGain[3];
-                return pixelGainTmp;
+                return pixelGain[3];
             }
             set
             {
@@ -299,8 +292,7 @@ namespace Ralveto.FrameProcessing
             get
             {
                 // Returns -1 if the letter is not in rgbOrder.
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'R', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'R', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -316,8 +308,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'G', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'G', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -333,8 +324,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'H', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'H', 0, rgbOrder.Length);
             }
         }
         ///<summary>
@@ -350,8 +340,7 @@ namespace Ralveto.FrameProcessing
         {
             get
             {
-                int tmpPixelIndex = Array.IndexOf(rgbOrder, (sbyte)'B', 0, rgbOrder.Length);
-                return tmpPixelIndex;
+                return Array.IndexOf(rgbOrder, (sbyte)'B', 0, rgbOrder.Length);
             }
         }
 

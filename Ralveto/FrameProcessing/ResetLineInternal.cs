@@ -11,8 +11,8 @@ namespace Ralveto.FrameProcessing
     public class ResetLineInternal
     {
         /// <summary>
-        /// Tables are indexed by line type (0 for line A, 2 for line B) and sensor gain 0..3; line
-        /// 1 is never used in the code shown.
+        /// Tables are indexed by line (0 for line A, 1 for the first posted reference line, 2 for
+        /// line B) and sensor gain 0..3.
         /// </summary>
         public int[,] Max;
         public float[,] LineOffset;
@@ -242,7 +242,7 @@ namespace Ralveto.FrameProcessing
             ushort computedDataValue = 0;
             float gainAdjustment = 0;
 
-            gainAdjustment = (float)(LineOffset[line, sensor.Gain] + dataValue * LineSlope[line, sensor.Gain]);
+            gainAdjustment = LineOffset[line, sensor.Gain] + dataValue * LineSlope[line, sensor.Gain];
             if (gainAdjustment < Max[line, sensor.Gain])
             {
                 gainAdjustment = (float)(Max[line, sensor.Gain]);
@@ -250,7 +250,7 @@ namespace Ralveto.FrameProcessing
 
             // A measured offset within Tolerance of the expected one is used directly; otherwise
             // the expected offset is added.
-            if ((float)Median > (float)(gainAdjustment - Tolerance) && (float)Median < (float)(gainAdjustment + Tolerance))
+            if (Median > gainAdjustment - Tolerance && Median < gainAdjustment + Tolerance)
             {
                 computedDataValue = (ushort)(dataValue + Median);
             }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Collections.Generic;
 namespace Ralveto.Media
 {
@@ -31,7 +30,6 @@ namespace Ralveto.Media
             recordRaw = false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool StartVideo(string DatVideoFileName)
         {
 
@@ -68,8 +66,8 @@ namespace Ralveto.Media
         {
             this.frameCount++;
 
-            // Samples are 16-bit and stored low byte first. On a big-endian host each pair is
-            // swapped in place, which also changes the caller's array.
+            // Samples are 16-bit and written as given, high byte first from ImageData. On a
+            // big-endian host each pair is swapped in place, which also changes the caller's array.
             if (!BitConverter.IsLittleEndian)
             {
                 for (int i = 0; i < frame.Length; i += 2)
@@ -83,7 +81,6 @@ namespace Ralveto.Media
             writer.Write(frame, 0, frame.Length);
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool Close()
         {
             recordRaw = false;
@@ -97,7 +94,7 @@ namespace Ralveto.Media
 
         public double FrameRate
         {
-            get { double FPS = 0; return FPS; }
+            get { return 0; }
         }
 
         /// <summary>
