@@ -112,8 +112,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             
             Stopwatch swStep100Frames;
 
-            int cFrames = new int();
-            cFrames = 0;
+            int cFrames = 0;
 
             rawFrame = new List<RawFrame>();
             argbFrame = new List<ArgbFrame>();
@@ -123,7 +122,6 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             List<ImageData> im = new List<ImageData>();
             imageReceived = new List<OnImageReceivedBitmapEventArgs>();
             ImageTransactionFrame = new List<ImageReceivedEventArgs>();
-            im = new List<ImageData>();
             im.Add(new ImageData());
             
             List<System.Drawing.Bitmap> ims = new List<System.Drawing.Bitmap>();
@@ -209,11 +207,8 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                             frameMiliseconds = Convert.ToUInt32(f.TimeStamp.TotalMilliseconds);
                                             senId = f.SenId;
                                             swStep100Frames = Stopwatch.StartNew();
-                                            ProcessingWrapper.pr[senId].RunImageProcessingAlgorithms(f.Data, Convert.ToUInt16(1));
+                                            ProcessingWrapper.pr[senId].RunImageProcessingAlgorithms(f.Data, 1);
                                             im[senId] = ProcessingWrapper.pr[senId].imageData;
-                                            int Width = f.Width;
-                                            int Height = f.Height;
-                                            int Channels = im.Count;
                                             swStep100Frames.Stop();
 
                                             // measures time
