@@ -110,7 +110,7 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             CppInterface.GetFrameDimensions(out Frame_width, out Frame_height, 0);
             Thread.Sleep(1000);
             
-            Stopwatch swStep100Frames;
+            Stopwatch swProcessing;
 
             int cFrames = 0;
 
@@ -206,15 +206,15 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         {
                                             frameMiliseconds = Convert.ToUInt32(f.TimeStamp.TotalMilliseconds);
                                             senId = f.SenId;
-                                            swStep100Frames = Stopwatch.StartNew();
+                                            swProcessing = Stopwatch.StartNew();
                                             ProcessingWrapper.pr[senId].RunImageProcessingAlgorithms(f.Data, 1);
                                             im[senId] = ProcessingWrapper.pr[senId].imageData;
-                                            swStep100Frames.Stop();
+                                            swProcessing.Stop();
 
                                             // measures time
-                                            if (swStep100Frames.ElapsedMilliseconds > MaxMiliseconds || _frameCounter % 30 == 0)
+                                            if (swProcessing.ElapsedMilliseconds > MaxMiliseconds || _frameCounter % 30 == 0)
                                             {
-                                                MaxMiliseconds = swStep100Frames.ElapsedMilliseconds;
+                                                MaxMiliseconds = swProcessing.ElapsedMilliseconds;
                                             }
                                         }
                                     }
@@ -761,11 +761,10 @@ namespace Ralveto.Drivers.Grabbers.NanEye
     public class SensorSource : Source
     {
         /// <summary>
-        /// The argument is passed on as the device id, not as the source type. The source type is
-        /// always SourceSensor.
+        /// The source type is always SourceSensor.
         /// </summary>
-        public SensorSource(int type)
-            : base(SourceSensor, "", type)
+        public SensorSource(int deviceId)
+            : base(SourceSensor, "", deviceId)
         {
         }
     }
