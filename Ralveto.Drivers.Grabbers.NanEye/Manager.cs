@@ -110,10 +110,9 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             CppInterface.GetFrameDimensions(out Frame_width, out Frame_height, 0);
             Thread.Sleep(1000);
             
-            Stopwatch swStep100Frames;
+            Stopwatch swProcessing;
 
-            int cFrames = new int();
-            cFrames = 0;
+            int cFrames = 0;
 
             rawFrame = new List<RawFrame>();
             argbFrame = new List<ArgbFrame>();
@@ -123,7 +122,6 @@ namespace Ralveto.Drivers.Grabbers.NanEye
             List<ImageData> im = new List<ImageData>();
             imageReceived = new List<OnImageReceivedBitmapEventArgs>();
             ImageTransactionFrame = new List<ImageReceivedEventArgs>();
-            im = new List<ImageData>();
             im.Add(new ImageData());
             
             List<System.Drawing.Bitmap> ims = new List<System.Drawing.Bitmap>();
@@ -208,18 +206,15 @@ namespace Ralveto.Drivers.Grabbers.NanEye
                                         {
                                             frameMiliseconds = Convert.ToUInt32(f.TimeStamp.TotalMilliseconds);
                                             senId = f.SenId;
-                                            swStep100Frames = Stopwatch.StartNew();
-                                            ProcessingWrapper.pr[senId].RunImageProcessingAlgorithms(f.Data, Convert.ToUInt16(1));
+                                            swProcessing = Stopwatch.StartNew();
+                                            ProcessingWrapper.pr[senId].RunImageProcessingAlgorithms(f.Data, 1);
                                             im[senId] = ProcessingWrapper.pr[senId].imageData;
-                                            int Width = f.Width;
-                                            int Height = f.Height;
-                                            int Channels = im.Count;
-                                            swStep100Frames.Stop();
+                                            swProcessing.Stop();
 
                                             // measures time
-                                            if (swStep100Frames.ElapsedMilliseconds > MaxMiliseconds || _frameCounter % 30 == 0)
+                                            if (swProcessing.ElapsedMilliseconds > MaxMiliseconds || _frameCounter % 30 == 0)
                                             {
-                                                MaxMiliseconds = swStep100Frames.ElapsedMilliseconds;
+                                                MaxMiliseconds = swProcessing.ElapsedMilliseconds;
                                             }
                                         }
                                     }
@@ -766,11 +761,10 @@ namespace Ralveto.Drivers.Grabbers.NanEye
     public class SensorSource : Source
     {
         /// <summary>
-        /// The argument is passed on as the device id, not as the source type. The source type is
-        /// always SourceSensor.
+        /// The source type is always SourceSensor.
         /// </summary>
-        public SensorSource(int type)
-            : base(SourceSensor, "", type)
+        public SensorSource(int deviceId)
+            : base(SourceSensor, "", deviceId)
         {
         }
     }
