@@ -211,44 +211,44 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 // A snapshot of the current list. The loop only publishes its result if the field
                 // still holds this snapshot.
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
+                    snapshot = handler;
                     // Delegate.Combine builds a new list and leaves the old one untouched, so
                     // readers holding the snapshot are unaffected.
-                    EventHandler<InterruptEventArgs> value2 = (
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
-                    // CompareExchange stores value2 only if the field still equals handler2. It
+                        Delegate.Combine(snapshot, value);
+                    // CompareExchange stores updated only if the field still equals snapshot. It
                     // returns what was actually in the field, so a different value means another
                     // thread won the race and the loop retries with the newer list.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 // Same retry scheme as add. Removing a handler that was never added leaves the
                 // list unchanged, and the loop then ends after one pass.
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
     }
@@ -413,35 +413,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -633,37 +633,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // Retries until the swap succeeds against an unchanged snapshot, so concurrent
                     // subscriptions are all kept.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -858,37 +858,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // The store succeeds only if no other thread changed the field since the
                     // snapshot was taken; otherwise the loop retries.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1073,35 +1073,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1287,35 +1287,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1502,35 +1502,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1730,37 +1730,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // Publishes the combined list only if no other thread has changed the field in
                     // the meantime; otherwise the loop retries.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
     }
@@ -1829,35 +1829,35 @@ namespace Ralveto.Drivers.Grabbers
             // one relay handler added in the constructor.
             add
             {
-                EventHandler<OnImageReceivedBitmapEventArgs> handler2;
+                EventHandler<OnImageReceivedBitmapEventArgs> snapshot;
                 EventHandler<OnImageReceivedBitmapEventArgs> handler = this._ImageProcessed;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<OnImageReceivedBitmapEventArgs> value2 = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Combine(handler2, value);
+                    snapshot = handler;
+                    EventHandler<OnImageReceivedBitmapEventArgs> updated = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Combine(snapshot, value);
                     // Compare-and-swap retry, so a subscription made while images are arriving on
                     // another thread is not lost.
                     handler = Interlocked.CompareExchange<EventHandler<OnImageReceivedBitmapEventArgs>>(
                         ref 
-                        this._ImageProcessed, value2, handler2);
+                        this._ImageProcessed, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<OnImageReceivedBitmapEventArgs> handler2;
+                EventHandler<OnImageReceivedBitmapEventArgs> snapshot;
                 EventHandler<OnImageReceivedBitmapEventArgs> handler = this._ImageProcessed;
                 do
                 {
-                    handler2 = handler;
+                    snapshot = handler;
                     // Removing a handler that is not in the list leaves the list unchanged, and
                     // the loop ends after one pass.
-                    EventHandler<OnImageReceivedBitmapEventArgs> value2 = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Remove(handler2, value);
+                    EventHandler<OnImageReceivedBitmapEventArgs> updated = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<OnImageReceivedBitmapEventArgs>>(
                         ref 
-                        this._ImageProcessed, value2, handler2);
+                        this._ImageProcessed, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1999,35 +1999,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
         /// <summary>
