@@ -131,8 +131,7 @@ namespace Ralveto.Drivers.Grabbers
         /// </summary>
         public bool IsConnected
         {
-            // Read on every call, so the value follows the board being plugged in or removed
-            // without this wrapper having to be told.
+            // Read on every call from the provider, which always reports true.
             get
             {
                 return provider.IsConnected; 
@@ -1573,7 +1572,7 @@ namespace Ralveto.Drivers.Grabbers
     {
         /// <summary>
         /// Configured once in the constructor. The firmware file name is always assigned here and
-        /// does not depend on a configured path.
+        /// a configured path still replaces it in Initialize.
         /// </summary>
         private BravaTix provider = null;
 
@@ -1585,8 +1584,8 @@ namespace Ralveto.Drivers.Grabbers
             // All properties are assigned before Initialize, so the board is brought up with this
             // sensor id and size.
             provider = new BravaTix();
-            // Unlike the other wrappers, this one ignores Location.Paths.BinFile and always uses
-            // this file name.
+            // Unlike the other wrappers, this one sets the name even when Location.Paths.BinFile is
+            // set; Initialize then replaces it with the configured file.
             provider.BinFile = "efm01_ralveto_viewer_top_NanEye3.bin";            
             provider.Height = 250;
             provider.Width = 250;
@@ -1786,7 +1785,7 @@ namespace Ralveto.Drivers.Grabbers
             // The relay is subscribed before Initialize, so an image raised as soon as the board
             // starts is already passed on.
             provider.ImageProcessed += new System.EventHandler<OnImageReceivedBitmapEventArgs>(provider_ImageProcessed);           
-            // The firmware name is always set here and does not depend on a configured path.
+            // The firmware name is always set here; a configured path still replaces it in Initialize.
             provider.BinFile = "efm01_ralveto_viewer_top_v06_2D_141103.bin";   
             provider.Height = 250;
             provider.Width = 250;

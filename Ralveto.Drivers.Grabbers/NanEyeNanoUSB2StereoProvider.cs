@@ -17,7 +17,7 @@ namespace Ralveto.Drivers.Grabbers
             provider = new BravaTix();
 
             // The default FPGA file is only assigned when no shared bin file has been configured
-            // in Location.Paths; otherwise the provider keeps its own setting.
+            // in Location.Paths; otherwise Initialize takes the configured file.
             if (Location.Paths.BinFile == "")
             {
                 provider.BinFile = "nanousb2_fpga_v07.bin";

@@ -44,7 +44,7 @@ namespace Ralveto.Drivers.Grabbers
             get
             {
                 // With allDevices set, the sensor ID is 8 whatever ID was passed in; a receiver
-                // that indexes per-sensor lists with it needs that many entries.
+                // that indexes per-sensor lists with it needs nine entries.
                 if (_allDevices)
                     return 8;
                 else
