@@ -131,8 +131,7 @@ namespace Ralveto.Drivers.Grabbers
         /// </summary>
         public bool IsConnected
         {
-            // Read on every call, so the value follows the board being plugged in or removed
-            // without this wrapper having to be told.
+            // Read on every call from the provider, which always reports true.
             get
             {
                 return provider.IsConnected; 
@@ -211,44 +210,44 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 // A snapshot of the current list. The loop only publishes its result if the field
                 // still holds this snapshot.
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
+                    snapshot = handler;
                     // Delegate.Combine builds a new list and leaves the old one untouched, so
                     // readers holding the snapshot are unaffected.
-                    EventHandler<InterruptEventArgs> value2 = (
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
-                    // CompareExchange stores value2 only if the field still equals handler2. It
+                        Delegate.Combine(snapshot, value);
+                    // CompareExchange stores updated only if the field still equals snapshot. It
                     // returns what was actually in the field, so a different value means another
                     // thread won the race and the loop retries with the newer list.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 // Same retry scheme as add. Removing a handler that was never added leaves the
                 // list unchanged, and the loop then ends after one pass.
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
     }
@@ -413,35 +412,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -633,37 +632,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // Retries until the swap succeeds against an unchanged snapshot, so concurrent
                     // subscriptions are all kept.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -858,37 +857,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // The store succeeds only if no other thread changed the field since the
                     // snapshot was taken; otherwise the loop retries.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1073,35 +1072,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1287,35 +1286,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1502,35 +1501,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1573,7 +1572,7 @@ namespace Ralveto.Drivers.Grabbers
     {
         /// <summary>
         /// Configured once in the constructor. The firmware file name is always assigned here and
-        /// does not depend on a configured path.
+        /// a configured path still replaces it in Initialize.
         /// </summary>
         private BravaTix provider = null;
 
@@ -1585,8 +1584,8 @@ namespace Ralveto.Drivers.Grabbers
             // All properties are assigned before Initialize, so the board is brought up with this
             // sensor id and size.
             provider = new BravaTix();
-            // Unlike the other wrappers, this one ignores Location.Paths.BinFile and always uses
-            // this file name.
+            // Unlike the other wrappers, this one sets the name even when Location.Paths.BinFile is
+            // set; Initialize then replaces it with the configured file.
             provider.BinFile = "efm01_ralveto_viewer_top_NanEye3.bin";            
             provider.Height = 250;
             provider.Width = 250;
@@ -1730,37 +1729,37 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     // Publishes the combined list only if no other thread has changed the field in
                     // the meantime; otherwise the loop retries.
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
     }
@@ -1786,7 +1785,7 @@ namespace Ralveto.Drivers.Grabbers
             // The relay is subscribed before Initialize, so an image raised as soon as the board
             // starts is already passed on.
             provider.ImageProcessed += new System.EventHandler<OnImageReceivedBitmapEventArgs>(provider_ImageProcessed);           
-            // The firmware name is always set here and does not depend on a configured path.
+            // The firmware name is always set here; a configured path still replaces it in Initialize.
             provider.BinFile = "efm01_ralveto_viewer_top_v06_2D_141103.bin";   
             provider.Height = 250;
             provider.Width = 250;
@@ -1829,35 +1828,35 @@ namespace Ralveto.Drivers.Grabbers
             // one relay handler added in the constructor.
             add
             {
-                EventHandler<OnImageReceivedBitmapEventArgs> handler2;
+                EventHandler<OnImageReceivedBitmapEventArgs> snapshot;
                 EventHandler<OnImageReceivedBitmapEventArgs> handler = this._ImageProcessed;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<OnImageReceivedBitmapEventArgs> value2 = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Combine(handler2, value);
+                    snapshot = handler;
+                    EventHandler<OnImageReceivedBitmapEventArgs> updated = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Combine(snapshot, value);
                     // Compare-and-swap retry, so a subscription made while images are arriving on
                     // another thread is not lost.
                     handler = Interlocked.CompareExchange<EventHandler<OnImageReceivedBitmapEventArgs>>(
                         ref 
-                        this._ImageProcessed, value2, handler2);
+                        this._ImageProcessed, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<OnImageReceivedBitmapEventArgs> handler2;
+                EventHandler<OnImageReceivedBitmapEventArgs> snapshot;
                 EventHandler<OnImageReceivedBitmapEventArgs> handler = this._ImageProcessed;
                 do
                 {
-                    handler2 = handler;
+                    snapshot = handler;
                     // Removing a handler that is not in the list leaves the list unchanged, and
                     // the loop ends after one pass.
-                    EventHandler<OnImageReceivedBitmapEventArgs> value2 = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Remove(handler2, value);
+                    EventHandler<OnImageReceivedBitmapEventArgs> updated = (EventHandler<OnImageReceivedBitmapEventArgs>)Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<OnImageReceivedBitmapEventArgs>>(
                         ref 
-                        this._ImageProcessed, value2, handler2);
+                        this._ImageProcessed, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
 
@@ -1999,35 +1998,35 @@ namespace Ralveto.Drivers.Grabbers
         {
             add
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Combine(handler2, value);
+                        Delegate.Combine(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
             remove
             {
-                EventHandler<InterruptEventArgs> handler2;
+                EventHandler<InterruptEventArgs> snapshot;
                 EventHandler<InterruptEventArgs> handler = this._Interrupt;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler<InterruptEventArgs> value2 = (
+                    snapshot = handler;
+                    EventHandler<InterruptEventArgs> updated = (
                         EventHandler<InterruptEventArgs>)
-                        Delegate.Remove(handler2, value);
+                        Delegate.Remove(snapshot, value);
                     handler = Interlocked.CompareExchange<EventHandler<InterruptEventArgs>>(
                         ref 
-                        this._Interrupt, value2, handler2);
+                        this._Interrupt, updated, snapshot);
                 }
-                while (handler != handler2);
+                while (handler != snapshot);
             }
         }
         /// <summary>
