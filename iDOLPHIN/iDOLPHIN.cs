@@ -258,8 +258,7 @@ namespace iDOLPHIN
                     if (tempString == "There")
                     {
                         Text = "iDOLPHIN Viewer v2.0 - No USB connected";
-                        Bitmap b = new Bitmap(250, 250, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-                        BitmapIMG = b;
+                        BitmapIMG = new Bitmap(250, 250, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                         VideoBox.BackgroundImage = BitmapIMG;
                     }
                     else
@@ -327,7 +326,7 @@ namespace iDOLPHIN
 
             int pointI = 0;
             int pointJ = 0;
-            int[] WrongSum = new int[2] { 0, 249 };
+            int[] Edges = new int[2] { 0, 249 };
 
             // Blackens the outer ring of a 250x250 ARGB buffer at 4 bytes per pixel: rows 0 and
             // 249 through pointI, columns 0 and 249 through pointJ. Example: row 249, column 10
@@ -338,8 +337,8 @@ namespace iDOLPHIN
             {
                 for (int j = 0; j < 2; j++)
                 {
-                    pointI = 250 * WrongSum[j] * 4 + i1 * 4;
-                    pointJ = 250 * i1 * 4 + WrongSum[j] * 4;
+                    pointI = 250 * Edges[j] * 4 + i1 * 4;
+                    pointJ = 250 * i1 * 4 + Edges[j] * 4;
 
                     for (int x = 0; x < 4; x++)
                     {
