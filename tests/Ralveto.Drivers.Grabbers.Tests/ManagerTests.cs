@@ -30,7 +30,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             return WaitFor(() => Manager.GetInstance(0).GetNextFrame(argb, raw) && raw[number].Valid == 1);
         }
 
-        /// <summary>Job 30: sources, sensor configuration, destination, pipe config, error text.</summary>
+        /// <summary>Sources, sensor configuration, destination, pipe config, error text.</summary>
         [Fact]
         public void ManagerRunsSourcesSensorDestinationAndPipe()
         {

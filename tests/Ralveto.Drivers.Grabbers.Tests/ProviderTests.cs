@@ -14,7 +14,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
     /// <summary>The providers as iDOLPHIN and other callers use them, on the stand-in board.</summary>
     public class ProviderTests : BoardTest
     {
-        /// <summary>Job 31: processed frames, once each, while capturing and not after.</summary>
+        /// <summary>Processed frames, once each, while capturing and not after.</summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -34,7 +34,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.Contains(frames.Last().GetImageData.ProcessedDataARGBByte, b => b != 0);
         }
 
-        /// <summary>Job 32: each sensor's frames carry its id and its own raw data.</summary>
+        /// <summary>Each sensor's frames carry its id and its own raw data.</summary>
         [Fact]
         public void StereoFramesCarryTheirOwnSensorAndData()
         {
@@ -103,7 +103,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.Equal(new[] { 0, 3 }, ProcessingWrapper.pr.Select(x => x.SensorGain));
         }
 
-        /// <summary>Job 33: eFM01, fibre-source and Chicago boards deliver processed frames.</summary>
+        /// <summary>The eFM01, fibre-source and Chicago boards deliver processed frames.</summary>
         [Theory]
         [InlineData("eFM01")]
         [InlineData("fibre")]
@@ -132,7 +132,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             Assert.Equal(new[] { 100, 100, 100 * 100 * 2 }, new[] { last.Width, last.Height, last.GetImageData.dataRawPixels2Byte.Length });
         }
 
-        /// <summary>Job 34: the Red pattern comes out red.</summary>
+        /// <summary>The Red pattern comes out red.</summary>
         [Fact]
         public void RedPatternComesOutRed()
         {
@@ -166,7 +166,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             }
         }
 
-        /// <summary>Job 35: registers read back as written; the exposure controller's writes reach the board.</summary>
+        /// <summary>Registers read back as written; the exposure controller's writes reach the board.</summary>
         [Fact]
         public void RegistersReadBackAsWritten()
         {
@@ -188,7 +188,7 @@ namespace Ralveto.Drivers.Grabbers.Tests
             return (string)provider.GetType().GetField("BinFile").GetValue(provider);
         }
 
-        /// <summary>Job 36: the bin file a provider hands to the board, and the viewer's folders.</summary>
+        /// <summary>The bin file a provider hands to the board, and the viewer's folders.</summary>
         [Fact]
         public void ProvidersTakeTheConfiguredBinFile()
         {

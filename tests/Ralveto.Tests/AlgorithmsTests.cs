@@ -52,7 +52,7 @@ namespace Ralveto.Tests
             return Enumerable.Repeat(level, 250 * 250).ToArray();
         }
 
-        /// <summary>Job 26: a centre brighter than the band shortens the exposure.</summary>
+        /// <summary>A centre brighter than the band shortens the exposure.</summary>
         [Fact]
         public void SoftwareAecMovesRowsInResetTowardTheBand()
         {
@@ -82,7 +82,7 @@ namespace Ralveto.Tests
             Assert.Equal(2, aec.Gain_Output);
         }
 
-        /// <summary>Job 27: a sensor reset, then the packed exposure words at their offsets.</summary>
+        /// <summary>A sensor reset, then the packed exposure words at their offsets.</summary>
         [Fact]
         public void HardwareAecWritesItsRegisters()
         {
@@ -107,7 +107,7 @@ namespace Ralveto.Tests
             Assert.True(aec.IsEnabled);
         }
 
-        /// <summary>Job 28: the ten byte registers, thresholds low byte first.</summary>
+        /// <summary>The ten byte registers, thresholds low byte first.</summary>
         [Fact]
         public void AutoIlluminationLedWritesItsRegisters()
         {
@@ -134,7 +134,7 @@ namespace Ralveto.Tests
             Assert.Equal(1, count);
         }
 
-        /// <summary>Job 29: WriteAll sends a sensor's processing settings; WriteReg then one.</summary>
+        /// <summary>WriteAll sends a sensor's processing settings; WriteReg then one.</summary>
         [Fact]
         public void FpgaFrameProcessingWritesItsRegisters()
         {

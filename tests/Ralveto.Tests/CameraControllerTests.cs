@@ -12,7 +12,7 @@ namespace Ralveto.Tests
 {
     public class CameraControllerTests
     {
-        // Job 17: a controller over a LinearCameraModel raises ImageProcessed with the frame.
+        // A controller over a LinearCameraModel raises ImageProcessed with the frame.
         [Fact]
         public void ImageProcessedCarriesTheAssembledFrame()
         {

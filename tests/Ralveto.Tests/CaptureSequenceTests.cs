@@ -9,7 +9,7 @@ namespace Ralveto.Tests
 {
     public class CaptureSequenceTests
     {
-        // Job 19: the synchronous, Begin/End and Task sequences return the frames asked and stop the capture they started.
+        // The synchronous, Begin/End and Task sequences return the frames asked and stop the capture they started.
         [Fact]
         public void SyncBeginEndAndTaskSequencesReturnTheFramesAsked()
         {

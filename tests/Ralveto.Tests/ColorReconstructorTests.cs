@@ -31,7 +31,7 @@ namespace Ralveto.Tests
             return PPMImage.FromStream(ms);
         }
 
-        // Job 13: a Bayer frame debayered and a four-line-sequential frame reconstructed, both saved as PPM.
+        // A Bayer frame debayered and a four-line-sequential frame reconstructed, both saved as PPM.
         [Fact]
         public void ReconstructedColourIsSavedAsPpm()
         {

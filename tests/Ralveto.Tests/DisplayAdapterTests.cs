@@ -36,7 +36,7 @@ namespace Ralveto.Tests
             }
         }
 
-        // Job 15: the control paints the image it is given, at one and at two screen pixels per image pixel.
+        // The control paints the image it is given, at one and at two screen pixels per image pixel.
         [Fact]
         public void DrawnImageIsPaintedAndZoomed()
         {

@@ -9,7 +9,7 @@ namespace Ralveto.Tests
     {
         static readonly byte[] Check = Encoding.ASCII.GetBytes("123456789");
 
-        // Job 20: the standard check values of CRC-16/CCITT (initial 0xFFFF) and of the 8-bit checksum (polynomial 0x07).
+        // The standard check values of CRC-16/CCITT (initial 0xFFFF) and of the 8-bit checksum (polynomial 0x07).
         [Fact]
         public void ChecksumsGiveTheStandardCheckValues()
         {

@@ -47,7 +47,7 @@ namespace Ralveto.Tests
             return frame;
         }
 
-        /// <summary>Job 22: both paths, Ralveto (0) and OpenCV (1), show a red-sites frame red.</summary>
+        /// <summary>Both paths, Ralveto (0) and OpenCV (1), show a red-sites frame red.</summary>
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
@@ -289,7 +289,7 @@ namespace Ralveto.Tests
             Assert.Contains("all zero", e.Message);
         }
 
-        /// <summary>Job 23: a snapshot holds the frame processed while it waited, and keeps it.</summary>
+        /// <summary>A snapshot holds the frame processed while it waited, and keeps it.</summary>
         [Fact]
         public async Task SnapshotTakesRawAndProcessedOfTheNextFrame()
         {

@@ -13,7 +13,7 @@ namespace Ralveto.Tests
             return PGMImage.From2DArray(new[,] { { 10, 10, 10, 10 }, { 10, 100, 10, 10 }, { 10, 10, 10, 10 } });
         }
 
-        // Job 12: decorators stacked over a frame and copied into a PGM image.
+        // Decorators stacked over a frame and copied into a PGM image.
         [Fact]
         public void DecoratorsStackOverAFrame()
         {

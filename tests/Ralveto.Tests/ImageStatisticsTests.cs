@@ -13,7 +13,7 @@ namespace Ralveto.Tests
         static readonly PGMImage A = PGMImage.From2DArray(new[,] { { 10, 20, 30 }, { 40, 50, 60 } });
         static readonly PGMImage B = PGMImage.From2DArray(new[,] { { 20, 20, 50 }, { 40, 70, 60 } });
 
-        // Job 14: per-pixel mean and sample variance of a set of frames, and one frame's own statistics.
+        // Per-pixel mean and sample variance of a set of frames, and one frame's own statistics.
         [Fact]
         public void FramesGivePixelwiseMeanAndVariance()
         {

@@ -17,7 +17,7 @@ namespace Ralveto.Tests
             public bool IsSensorRegister { get { return true; } }
         }
 
-        // Job 18: registers written are read back and shape the frames the model produces.
+        // Registers written are read back and shape the frames the model produces.
         [Fact]
         public void RegistersShapeTheSimulatedFrames()
         {

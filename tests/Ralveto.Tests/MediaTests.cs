@@ -23,7 +23,7 @@ namespace Ralveto.Tests
             Directory.Delete(dir, true);
         }
 
-        /// <summary>Job 24: the frames processed while recording, and only those, go to the AVI.</summary>
+        /// <summary>The frames processed while recording, and only those, go to the AVI.</summary>
         [Fact]
         public void AwVideoWritesTheFramesProcessedWhileRecording()
         {
@@ -45,7 +45,7 @@ namespace Ralveto.Tests
             Assert.True(avi[at + 2] > 150 && avi[at + 1] < 20 && avi[at] < 20);
         }
 
-        /// <summary>Job 25: header (big-endian magic, count, width, height), then the raw frames.</summary>
+        /// <summary>Header (big-endian magic, count, width, height), then the raw frames.</summary>
         [Fact]
         public void AwRawVideoWritesHeaderAndRawFrames()
         {

@@ -20,7 +20,7 @@ namespace Ralveto.Tests
             return ms;
         }
 
-        // Job 10: P5 written and read back, P2 text read back, and the Bitmap conversions both ways.
+        // P5 written and read back, P2 text read back, and the Bitmap conversions both ways.
         [Fact]
         public void PgmRoundTripsThroughP5P2AndBitmap()
         {
@@ -94,7 +94,7 @@ namespace Ralveto.Tests
             Assert.Throws<InvalidOperationException>(() => new PGMImage(2, 2, 8)[2, 0]);
         }
 
-        // Job 11: P6 written and read back, P3 text read back, and the Bitmap conversions both ways.
+        // P6 written and read back, P3 text read back, and the Bitmap conversions both ways.
         [Fact]
         public void PpmRoundTripsThroughP6P3AndBitmap()
         {

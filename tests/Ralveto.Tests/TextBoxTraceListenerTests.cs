@@ -17,7 +17,7 @@ namespace Ralveto.Tests
             return source;
         }
 
-        // Job 16: traced events are appended to a rich text box (Mono does not colour text inserted at an empty selection).
+        // Traced events are appended to a rich text box (Mono does not colour text inserted at an empty selection).
         [Fact]
         public void TracedEventsAppearInTheRichTextBox()
         {

@@ -32,7 +32,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job1_StartOpensTheWindowSetsUpTheBoardAndMakesTheImageFolder()
+        public void StartOpensTheWindowSetsUpTheBoardAndMakesTheImageFolder()
         {
             Assert.True(v.Do(f => f.Visible));
             Assert.Equal("iDOLPHIN Viewer v2.0", v.Do(f => f.Text).Trim());
@@ -43,7 +43,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job2_PlayShowsFramesFromTheBoardAndPauseStopsThem()
+        public void PlayShowsFramesFromTheBoardAndPauseStopsThem()
         {
             v.PlayUntilFrame();
             Image first = v.Do(f => f.Controls["VideoBox"].BackgroundImage);
@@ -57,7 +57,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job2_TheTitleShowsAnErrorThatKeepsComingUntilItStops()
+        public void TheTitleShowsAnErrorThatKeepsComingUntilItStops()
         {
             // The same error before each tick of the form's one-second timer, as the provider
             // reports a board that is gone.
@@ -71,7 +71,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job3_ZoomGoesThroughTheFourSizesAndStopsAtBothEnds()
+        public void ZoomGoesThroughTheFourSizesAndStopsAtBothEnds()
         {
             v.Play(true);
             foreach (var step in new[] { "BZoomIn:1", "BZoomIn:2", "BZoomIn:3", "BZoomIn:3", "BZoomOut:2", "BZoomOut:1", "BZoomOut:0", "BZoomOut:0" })
@@ -111,7 +111,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job4_RotateAndMirrorTurnAndFlipTheFrame()
+        public void RotateAndMirrorTurnAndFlipTheFrame()
         {
             v.PlayUntilFrame();
             Assert.Equal("right", BrightSide());
@@ -133,7 +133,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job4_MirrorAloneShowsTheFrameOnTheScreen()
+        public void MirrorAloneShowsTheFrameOnTheScreen()
         {
             v.PlayUntilFrame();
             v.Click("BReverse");
@@ -154,7 +154,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job5_BrightnessSliderSetsTheBrightness()
+        public void BrightnessSliderSetsTheBrightness()
         {
             v.Do(f =>
             {
@@ -172,7 +172,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job6_ScreenshotWritesTheFrameAsJpegWhilePlayingOnly()
+        public void ScreenshotWritesTheFrameAsJpegWhilePlayingOnly()
         {
             v.PlayUntilFrame();
             v.Click("BScreenshot");
@@ -190,7 +190,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job7_RecordWritesAnAviUntilTheSecondClick()
+        public void RecordWritesAnAviUntilTheSecondClick()
         {
             v.PlayUntilFrame();
             Stopwatch watch = Stopwatch.StartNew();
@@ -216,7 +216,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job8_EffectsDialogStartsFromTheSlotsAndAppliesChanges()
+        public void EffectsDialogStartsFromTheSlotsAndAppliesChanges()
         {
             v.Play(true);
             int[] start = null;
@@ -246,7 +246,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job9_FolderButtonHandsExplorerTheChosenFileWhole()
+        public void FolderButtonHandsExplorerTheChosenFileWhole()
         {
             // An Explorer on PATH that writes down its first argument.
             string chosen = Path.Combine(ImageFolder, "2026 December notes.txt"), handed = Path.Combine(v.Folder, "handed");
@@ -277,7 +277,7 @@ namespace iDOLPHIN.Tests
         }
 
         [Fact]
-        public void Job9_FolderButtonMakesAMissingFolderAgainWithoutTheDialog()
+        public void FolderButtonMakesAMissingFolderAgainWithoutTheDialog()
         {
             v.Play(true);
             Directory.Delete(Path.Combine(v.Folder, ImageFolder));
@@ -294,7 +294,7 @@ namespace iDOLPHIN.Tests
     public class ClosingTests
     {
         [Fact]
-        public void Job7_ClosingWhileRecordingFinishesTheAviAndEndsTheProgram()
+        public void ClosingWhileRecordingFinishesTheAviAndEndsTheProgram()
         {
             using (var v = new Viewer())
             {
